@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Timers;
+
+namespace Jalveren
+{
+  public class Notification
+  {
+    public NotificationTypes Type { get; set; }
+    public string Text { get; set; }
+  }
+
+  /// <summary>
+  /// Static, so every component shares one notification list.
+  /// </summary>
+  public static class NotificationService
+  {
+    public delegate void UpdateNotificationsDelegate();
+    public static List<Notification> Notifications { get; set; }
+
+    public static event UpdateNotificationsDelegate OnUpdateNotifications;
+
+    static NotificationService()
+    {
+      Notifications = new List<Notification>();
+    }
+
+    public static void Add(NotificationTypes type, string text)
+    {
+      var notification = new Notification
+      {
+        Type = type,
+        Text = text
+      };
+
+      Notifications.Add(notification);
+      OnUpdateNotifications?.Invoke();
+
+      // Each notification removes itself after 5 seconds; AutoReset false makes the timer fire
+      // once, and it disposes itself after removing.
+      var timer = new Timer(5000);
+      timer.AutoReset = false;
+      timer.Elapsed += (sender, args) =>
+      {
+        // Runs on a timer thread, so listeners must marshal back to the UI themselves.
+        Notifications.Remove(notification);
+        OnUpdateNotifications?.Invoke();
+        timer.Dispose();
+      };
+      timer.Start();
+    }
+  }
+}

@@ -1,0 +1,87 @@
+#region
+
+using Sentry;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jalveren.Components;
+
+#endregion
+
+namespace Jalveren
+{
+  public class ScanningState
+  {
+    public bool IsFolderMode = false;
+    public ScannedDirectoryUnit DirectoryUnit { get; set; }
+    public ScannedData ScannedData { get; set; }
+    public List<ScannedDirectoryUnit> ScannedDirectoryUnits { get; set; }
+    public List<ScannedFileUnit> ScannedFileUnits { get; set; }
+    public List<Tuple<ScannedDirectoryUnit, int>> NavigationScannedDirectoryUnits { get; set; }
+    public DriveInfoData DriveInfo { get; set; }
+    public List<TableWrapper.TableWrapperData> TableData { get; set; }
+    public Dictionary<FileTypesCategory, FileTypeSegmentInfo> TypesInfoData { get; set; }
+    public int LastSegmentColor { get; set; } = -1;
+    public int GeneralDirectoryColor { get; set; } = -1;
+  }
+
+  /// <summary>
+  /// Keeps the largest files seen, up to FilesCount, sorted smallest first so Files[0] is the one
+  /// to replace.
+  /// </summary>
+  public class LargeFiles : IDisposable
+  {
+    public List<ScannedFileUnit> Files { get; set; }
+    private int FilesCount = 500;
+    private long SmallestSize; 
+    private object locker = new object();
+
+    public LargeFiles()
+    {
+      Files = new List<ScannedFileUnit>();
+    }
+
+    public void AddFile(ScannedFileUnit fileUnit)
+    {
+      try
+      {
+        if (Files.Count < FilesCount)
+        {
+          lock (locker)
+          {
+            Files.Add(fileUnit);
+            Files = Files.OrderBy(x => x.File.Length).ToList();
+          }
+        }
+        else
+        {
+          lock (locker)
+          {
+            // A new file only gets in if bigger than the current smallest; it replaces Files[0]
+            // and the list is re-sorted.
+            if (fileUnit.File.Length > SmallestSize)
+            {
+              Files[0] = fileUnit;
+
+              Files = Files.OrderBy(x => x.File.Length).ToList();
+            }
+          }
+        }
+
+        // Cached so the next call can compare without searching; on the first file it becomes that
+        // file's length.
+        SmallestSize = Files[0].File.Length;
+      }
+      catch (Exception e)
+      {
+        // Failures are reported to Sentry and that file is skipped, so a scan keeps going.
+        SentrySdk.CaptureException(e);
+      }
+    }
+
+    public void Dispose()
+    {
+      Files.Clear();
+    }
+  }
+}
