@@ -14,8 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Standart.Hash.xxHash;
 using System.Runtime.InteropServices;
-using Jalveren.Interfaces;
-using Jalveren.Data.ClassLibrary;
 
 namespace Jalveren
 {

@@ -10,11 +10,11 @@ internal class StringFileRepository<T> {
     public string BundleId = "com.quarovia.jalveren.app";
 
     /// <summary>
-    /// When writing, the file goes in a per-user "Jalveren" folder, created when missing; otherwise
+    /// With saveInUserData, the file goes in a per-user "Jalveren" folder, created when missing; otherwise
     /// the given path is used unchanged.
     /// </summary>
-    public StringFileRepository(string filePath, bool isWrite = true) {
-        if (isWrite) {
+    public StringFileRepository(string filePath, bool saveInUserData = true) {
+        if (saveInUserData) {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
                 if (!Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "/Jalveren")) {
                     Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "/Jalveren");

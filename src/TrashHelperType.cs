@@ -1,11 +1,11 @@
 namespace Jalveren
 {
     /// <summary>
-    /// Trash moves an item to the trash, Remove deletes it. Trash is 0 and is the default.
+    /// Add moves an item to the trash, Remove deletes it. Add is 0 and is the default.
     /// </summary>
     public enum TrashHelperType
     {
-        Trash = 0,
+        Add = 0,
 
         Remove = 1
     }

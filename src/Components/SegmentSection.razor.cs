@@ -1,9 +1,5 @@
 using Jalveren.Components.GeneralSegmentBar;
-using Jalveren.Data;
 using Jalveren.Pages;
-using Jalveren.Services;
-using Jalveren.ScanClasses;
-using Jalveren.Services.Helpers;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Design;
 using System.IO;
 using Jalveren.Components.RoundButton;
-using Jalveren.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalveren.Components.OAuthHandler;
 using ElectronNET.API;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

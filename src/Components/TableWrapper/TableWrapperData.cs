@@ -1,0 +1,58 @@
+global using TableWrapper = Jalveren.Components.TableWrapper;
+
+using System;
+using System.Linq;
+
+namespace Jalveren.Components.TableWrapper
+{
+    /// <summary>
+    /// One table row: a scanned folder (Data) or file (FileData), a duplicate or an important
+    /// item. Path is the full path and the row's key.
+    /// </summary>
+    public class TableWrapperData
+    {
+        public string Drive { get; set; }
+        public string Path { get; set; }
+        public string IconPath { get; set; }
+        public string Name { get; set; }
+        public string Extension { get; set; }
+        public long Size { get; set; }
+        public DateTime Date { get; set; }
+        public string Link { get; set; }
+        public ScannedDirectoryUnit Data { get; set; }
+        public ScannedFileUnit FileData { get; set; }
+
+        public TableWrapperData()
+        {
+        }
+
+        /// <summary>
+        /// Extension holds the translated category name, which gives the icon.
+        /// </summary>
+        public TableWrapperData(FileTypesService fileTypesService, DuplicatesTableDataListItem data)
+        {
+            Drive = data.Drive;
+            Path = data.Path;
+            IconPath = fileTypesService.FileIconsPath[
+                fileTypesService.TypeNames.FirstOrDefault(type => type.Value == data.Extension).Key
+            ];
+            Name = data.Name;
+            Extension = data.Extension;
+            Size = data.Size;
+            Date = data.Date;
+            Link = data.Link;
+        }
+
+        public TableWrapperData(ImportantItem data)
+        {
+            Drive = data.Drive;
+            Path = data.Path;
+            IconPath = data.IconPath;
+            Name = data.Name;
+            Extension = data.Extension;
+            Size = data.Size;
+            Date = data.Date;
+            Link = data.Link;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalveren
+{
+    public class ScannedFileUnit : ScannedBaseUnit
+    {
+        public FileInfoData File { get; set; }
+    }
+}

@@ -1,0 +1,60 @@
+using System.Threading.Tasks;
+using ElectronNET.API;
+using ElectronNET.API.Entities;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Jalveren
+{
+    /// <summary>
+    /// Razor Pages host the Blazor Server app; every service is one instance for the whole run.
+    /// Inside Electron the app opens its frameless main window, whose buttons Header draws.
+    /// </summary>
+    public class Startup
+    {
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddRazorPages();
+            services.AddServerSideBlazor();
+            services.AddSingleton<SettingsService>();
+            services.AddSingleton<ThemeService>();
+            services.AddSingleton<NavigationService>();
+            services.AddSingleton<FileTypesService>();
+            services.AddSingleton<ScanningService>();
+            services.AddSingleton<UpdateService>();
+            services.AddSingleton<BookmarksService>();
+            services.AddSingleton<DuplicatesService>();
+            services.AddSingleton<BackupService>();
+            services.AddSingleton<ImportantService>();
+            services.AddSingleton<TrashService>();
+        }
+
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
+        {
+            app.UseStaticFiles();
+            app.UseRouting();
+            app.UseEndpoints(endpoints =>
+            {
+                endpoints.MapBlazorHub();
+                endpoints.MapFallbackToPage("/_Host");
+            });
+
+            if (HybridSupport.IsElectronActive)
+            {
+                Task.Run(CreateWindow);
+            }
+        }
+
+        private static async Task CreateWindow()
+        {
+            await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
+            {
+                Width = 1280,
+                Height = 800,
+                Frame = false,
+                Title = "Jalveren"
+            });
+        }
+    }
+}
