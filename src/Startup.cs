@@ -17,6 +17,11 @@ namespace Jalveren
         {
             services.AddRazorPages();
             services.AddServerSideBlazor();
+            AddAppServices(services);
+        }
+
+        public static void AddAppServices(IServiceCollection services)
+        {
             services.AddSingleton<SettingsService>();
             services.AddSingleton<ThemeService>();
             services.AddSingleton<NavigationService>();
