@@ -1,0 +1,35 @@
+using Jalveren.Components.TableWrapper;
+
+namespace Jalveren.Tests;
+
+public class CoreTypesTests
+{
+    [Theory]
+    [InlineData(1023, "1023 B")]
+    [InlineData(1536, "1.5 KB")]
+    public void ByteToStringFormatUsesPowersOf1024WithOneDecimal(long bytes, string expected)
+    {
+        Assert.Equal(expected, Helper.ByteToStringFormat(bytes));
+    }
+
+    [Fact]
+    public void DrivesBuiltByInitializerAreLocalAndNetworkDrivesKeepTheirType()
+    {
+        Assert.Equal(DriveInfoType.LocalDrive, new DriveInfoData { Name = "/", Path = "/" }.DriveInfoType);
+        var network = new DriveInfoData("//host/share", "/mnt/share", new NetworkDriveData(), DriveInfoType.NetworkDrive);
+        Assert.Equal(DriveInfoType.NetworkDrive, network.DriveInfoType);
+    }
+
+    [Fact]
+    public void TableRowsAreTheSameWhenDriveAndPathMatch()
+    {
+        var comparer = new TableWrapperDataComparer();
+        var row = new TableWrapperData { Drive = "/", Path = "/a/b.txt", Name = "b.txt", Size = 10 };
+
+        Assert.True(comparer.Equals(row, new TableWrapperData { Drive = "/", Path = "/a/b.txt" }));
+        Assert.False(comparer.Equals(row, new TableWrapperData { Drive = "/mnt", Path = "/a/b.txt" }));
+        Assert.False(comparer.Equals(row, new TableWrapperData { Drive = "/", Path = "/a/c.txt" }));
+        var set = new HashSet<TableWrapperData>(new[] { row, new TableWrapperData { Drive = "/", Path = "/a/b.txt" } }, comparer);
+        Assert.Single(set);
+    }
+}
