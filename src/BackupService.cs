@@ -133,10 +133,10 @@ namespace Jalveren
             // Scan progress fills the first half of the bar. Copying fills the rest.
             fromDrive.DriveSystem.OnUpdateScanProgress += (double percent) => { Progress = percent / 2; };
 
-            // The folder name is made from the source drive name without backslashes or colons
+            // The folder name is made from the source drive name without slashes, backslashes or colons
             // plus Unix seconds, for example "C:\" at 1700000000 gives "backup-C-1700000000".
             var dirName = (!string.IsNullOrEmpty(toPath) ? toPath + "/" : "") + "backup-" +
-                          from.Replace("\\", "").Replace(":", "") + "-" +
+                          from.Replace("\\", "").Replace(":", "").Replace("/", "") + "-" +
                           new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
 
             if (toDrive.NetworkDriveInfo is {Type: NetworkDriveDataType.NetworkDrive})
