@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Components;
+
+namespace Jalveren.Pages.Backup
+{
+    [Route("/backup")]
+    public partial class Backup
+    {
+        [Inject]
+        private BackupService BackupService { get; set; }
+        [Inject]
+        private NavigationService NavigationService { get; set; }
+
+        private readonly List<NetworkDriveDataType> FromExcludedDriveTypes = new List<NetworkDriveDataType>();
+
+        // These accounts cannot be written to: their CreateFile returns false.
+        private readonly List<NetworkDriveDataType> ToExcludedDriveTypes = new List<NetworkDriveDataType>
+        {
+            NetworkDriveDataType.Gmail,
+            NetworkDriveDataType.GooglePhotos
+        };
+
+        private bool IsSelectFromOpen;
+        private bool IsSelectToOpen;
+        private bool IsRunning;
+
+        private DriveInfoData FromDrive;
+        private DriveInfoData ToDrive;
+        private string FromPath;
+        private string ToPath;
+
+        private CancellationTokenSource Cancellation;
+
+        /// <summary>
+        /// CreateBackup reads and writes local drives through the paths it is given, so a local drive
+        /// starts at its own path; for other drives no path means the account's root or the share's
+        /// address.
+        /// </summary>
+        private static string DrivePath(DriveInfoData drive) => drive.NetworkDriveInfo == null ? drive.Path : null;
+
+        private void OnSelectFrom(DriveInfoData drive)
+        {
+            FromDrive = drive;
+            FromPath = DrivePath(drive);
+            IsSelectFromOpen = false;
+        }
+
+        private void OnSelectTo(DriveInfoData drive)
+        {
+            ToDrive = drive;
+            ToPath = DrivePath(drive);
+            IsSelectToOpen = false;
+        }
+
+        /// <summary>
+        /// CreateBackup blocks until it ends, so it runs on the thread pool while the page re-renders
+        /// its counters every 200 ms; the menu stays blocked until then.
+        /// </summary>
+        private async Task StartBackup()
+        {
+            IsRunning = true;
+            Cancellation = new CancellationTokenSource();
+            NavigationService.SetRouteChangeBlock(true);
+
+            var backup = Task.Run(() => BackupService.CreateBackup(FromDrive.Name, ToDrive.Name, FromPath, ToPath, Cancellation.Token));
+            while (!backup.IsCompleted)
+            {
+                StateHasChanged();
+                await Task.WhenAny(backup, Task.Delay(200));
+            }
+
+            IsRunning = false;
+            NavigationService.SetRouteChangeBlock(false);
+        }
+    }
+}
