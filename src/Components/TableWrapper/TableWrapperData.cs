@@ -43,6 +43,28 @@ namespace Jalveren.Components.TableWrapper
             Link = data.Link;
         }
 
+        /// <summary>
+        /// A scanned file of the named drive. Its category is the one whose extensions hold the
+        /// file's, else Other; Extension holds its translated name, as for duplicates.
+        /// </summary>
+        public TableWrapperData(FileTypesService fileTypesService, string drive, ScannedFileUnit file)
+        {
+            var category = fileTypesService.FileTypesData.TypeInfos
+                .Where(type => type.Value.Contains(file.File.Extension))
+                .Select(type => type.Key)
+                .DefaultIfEmpty(FileTypesCategory.Other)
+                .First();
+            Drive = drive;
+            Path = file.File.FullName;
+            IconPath = fileTypesService.FileIconsPath[category];
+            Name = file.File.Name;
+            Extension = fileTypesService.TypeNames[category];
+            Size = file.File.Length;
+            Date = file.File.LastWriteTime;
+            Link = file.File.Link;
+            FileData = file;
+        }
+
         public TableWrapperData(ImportantItem data)
         {
             Drive = data.Drive;

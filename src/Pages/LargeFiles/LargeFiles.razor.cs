@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Jalveren.Components.Table;
+using Jalveren.Components.TableWrapper;
+using Microsoft.AspNetCore.Components;
+
+namespace Jalveren.Pages.LargeFiles
+{
+    /// <summary>
+    /// The drives and scanned folders to choose from, then the chosen one's largest files, largest
+    /// first. The choice is NavigationService.LargeFileActiveDiskName, which Header's first crumb
+    /// sets back to "" (raising RouteChange).
+    /// </summary>
+    [Route("/largeFiles")]
+    public partial class LargeFiles : IDisposable
+    {
+        [Inject]
+        private NavigationService NavigationService { get; set; }
+        [Inject]
+        private ScanningService ScanningService { get; set; }
+        [Inject]
+        private FileTypesService FileTypesService { get; set; }
+
+        private bool IsScanning;
+
+        /// <summary>
+        /// The scanned drive or folder shown, found by LargeFileActiveDiskName; null shows the
+        /// choice.
+        /// </summary>
+        private ScannedData ActiveData;
+
+        private TableOptions<TableWrapperData> TableOptions;
+        private readonly TableSort Sort = new();
+        private readonly List<object> CheckOptions = new();
+
+        private List<DriveInfoData> Drives => ScanningService.GetDrives().Concat(ScanningService.GetNetworkDrives()).ToList();
+
+        /// <summary>
+        /// Scanned results that are no drive's: the folders scanned in folder mode.
+        /// </summary>
+        private List<DriveInfoData> ScannedFolders => ScanningService.ScannedDataDrives.Values
+            .Select(scannedData => scannedData.DriveInfoData)
+            .ExceptBy(Drives.Select(drive => drive.Path), folder => folder.Path)
+            .ToList();
+
+        protected override void OnInitialized()
+        {
+            TableOptions = new TableOptions<TableWrapperData>
+            {
+                TableRowOptions = new List<TableRowOption>
+                {
+                    new() { Field = "IconPath", Label = TranslateService.GetTranslate("tableType"), Width = "60px", Template = TableHelper.Icon },
+                    new() { Field = "Name", Label = TranslateService.GetTranslate("tableName"), Search = true },
+                    new() { Field = "Size", Label = TranslateService.GetTranslate("tableSize"), Width = "100px", Template = TableHelper.Size },
+                    new() { Field = "Date", Label = TranslateService.GetTranslate("tableDate"), Width = "160px" },
+                    new() { Field = "Path", Label = TranslateService.GetTranslate("tablePath"), Search = true }
+                }
+            };
+            NavigationService.RouteChange += OnRouteChange;
+            ShowActiveDrive();
+        }
+
+        private void OnRouteChange(string route)
+        {
+            InvokeAsync(() =>
+            {
+                ShowActiveDrive();
+                StateHasChanged();
+            });
+        }
+
+        private void ShowActiveDrive()
+        {
+            var activeData = ScanningService.ScannedDataDrives.Values
+                .FirstOrDefault(scannedData => scannedData.DriveInfoData.Name == NavigationService.LargeFileActiveDiskName);
+            if (activeData == ActiveData)
+            {
+                return;
+            }
+
+            ActiveData = activeData;
+            CheckOptions.Clear();
+            // LargeFiles keeps its files smallest first.
+            TableOptions.Data = activeData == null
+                ? new List<TableWrapperData>()
+                : Enumerable.Reverse(activeData.LargeFiles.Files)
+                    .Select(file => new TableWrapperData(FileTypesService, activeData.DriveInfoData.Name, file))
+                    .ToList();
+        }
+
+        /// <summary>
+        /// StorageItem raises the same callback to scan and to view a result.
+        /// </summary>
+        private async Task OpenDrive(DriveInfoData drive, bool isFolder)
+        {
+            if (!ScanningService.ScannedDataDrives.ContainsKey(drive.Path))
+            {
+                await ScanDrive(drive, isFolder);
+                return;
+            }
+
+            NavigationService.SetLargeFileActiveDiskName(drive.Name);
+        }
+
+        private async Task ScanDrive(DriveInfoData drive, bool isFolder)
+        {
+            // A folder has no TotalBusySize, so its progress is counted in folder mode.
+            NavigationService.IsFolderMode = isFolder;
+            IsScanning = true;
+            var scannedData = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, StateHasChanged);
+            IsScanning = false;
+            if (scannedData != null)
+            {
+                NavigationService.SetLargeFileActiveDiskName(drive.Name);
+            }
+        }
+
+        public void Dispose()
+        {
+            NavigationService.RouteChange -= OnRouteChange;
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using Jalveren.Pages.Duplicates;
+
+namespace Jalveren.Tests;
+
+public class DuplicatesTests
+{
+    private static string Write(string folder, string name, byte value, int size)
+    {
+        var path = Path.Combine(folder, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, Enumerable.Repeat(value, size).ToArray());
+        return path;
+    }
+
+    private static DuplicatesService NewService() =>
+        new(new FileTypesService(), new ScanningService(new NavigationService(), new SettingsService(), new FileTypesService()));
+
+    [Fact]
+    public void FindsTheTwoGroupsOfAListedFolderThroughThePage()
+    {
+        using var context = new AppTestContext();
+        var folder = TestData.MakeFolder(("empty1.txt", 0), ("empty2.txt", 0));
+        var a = new[] { Write(folder, "a1.bin", 1, 1000), Write(folder, "sub/a2.bin", 1, 1000) };
+        var b = new[] { Write(folder, "b1.mp3", 2, 3000), Write(folder, "sub/deep/b2.mp3", 2, 3000) };
+        Write(folder, "other.bin", 3, 1000);
+        var title = "list " + Guid.NewGuid();
+        var navigation = context.Get<NavigationService>();
+        var blocks = new List<bool>();
+        navigation.RouteChangeBlock += blocks.Add;
+
+        var page = context.Render<Duplicates>();
+        page.Find(".duplicates-list-title input").Input(title);
+        page.Find(".duplicates-list-title button").Click();
+        context.Get<DuplicatesService>().AddToList(title, folder);
+        page.FindAll("button").Single(button => button.TextContent == TranslateService.GetTranslate("duplicatesFind")).Click();
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".columnContainer").Count), TimeSpan.FromSeconds(10));
+        var rows = page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column").Select(c => c.TextContent).ToList());
+        Assert.Equal(new[] { "2|2.9 KB", "2|1000 B" }, rows.Select(row => row[1] + "|" + row[2]));
+        Assert.Equal(title, navigation.DuplicatesList);
+        Assert.Equal(new[] { true, false }, blocks);
+        var groups = context.Get<DuplicatesService>().GetDuplicates(title, false, CancellationToken.None).Values
+            .Select(group => group.Select(item => item.Path).Order().ToArray()).OrderBy(paths => paths[0]);
+        Assert.Equal(new[] { a, b }, groups);
+
+        // What Header's first crumb does: back to the lists, where the result is now cached.
+        navigation.GoToDuplicatesRoute();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), button => button.TextContent == TranslateService.GetTranslate("duplicatesViewResult")));
+    }
+
+    [Fact]
+    public void ListsRefuseTakenTitlesAndAreSaved()
+    {
+        var duplicates = NewService();
+        var title = "list " + Guid.NewGuid();
+        Assert.True(duplicates.AddList(title));
+        Assert.False(duplicates.AddList(title));
+        Assert.True(duplicates.AddList(title + " 2"));
+        Assert.False(duplicates.UpdateList(title, title + " 2"));
+        Assert.False(duplicates.UpdateList(title + " missing", title + " 3"));
+        duplicates.AddToList(title, "/some/path");
+
+        Assert.True(duplicates.UpdateList(title, title + " 3"));
+
+        var reloaded = NewService();
+        Assert.False(reloaded.ScanList.ContainsKey(title));
+        Assert.Equal(new[] { "/some/path" }, reloaded.ScanList[title + " 3"]);
+    }
+
+    [Fact]
+    public void AResultIsServedFromTheCacheUntilARescan()
+    {
+        var duplicates = NewService();
+        var folder = TestData.MakeFolder();
+        Write(folder, "a1.bin", 1, 500);
+        Write(folder, "a2.bin", 1, 500);
+        var title = "list " + Guid.NewGuid();
+        duplicates.AddToList(title, folder);
+        Assert.False(duplicates.CheckIsScanned(title));
+        Assert.Equal(2, duplicates.GetDuplicates(title, false, CancellationToken.None).Single().Value.Count);
+
+        Write(folder, "a3.bin", 1, 500);
+
+        Assert.True(duplicates.CheckIsScanned(title));
+        Assert.Equal(2, duplicates.GetDuplicates(title, false, CancellationToken.None).Single().Value.Count);
+        Assert.Equal(3, duplicates.GetDuplicates(title, true, CancellationToken.None).Single().Value.Count);
+    }
+}
