@@ -23,6 +23,7 @@ public class DuplicatesTests
         var a = new[] { Write(folder, "a1.bin", 1, 1000), Write(folder, "sub/a2.bin", 1, 1000) };
         var b = new[] { Write(folder, "b1.mp3", 2, 3000), Write(folder, "sub/deep/b2.mp3", 2, 3000) };
         Write(folder, "other.bin", 3, 1000);
+        File.SetLastWriteTime(b[1], new DateTime(2020, 1, 1));
         var title = "list " + Guid.NewGuid();
         var navigation = context.Get<NavigationService>();
         var blocks = new List<bool>();
@@ -42,6 +43,12 @@ public class DuplicatesTests
         var groups = context.Get<DuplicatesService>().GetDuplicates(title, false, CancellationToken.None).Values
             .Select(group => group.Select(item => item.Path).Order().ToArray()).OrderBy(paths => paths[0]);
         Assert.Equal(new[] { a, b }, groups);
+
+        // The group opens to its files; checking it checks all but the oldest.
+        page.Find(".columnArrow").Click();
+        page.Find(".columnContainer .checkbox").Click();
+        Assert.Equal(2, page.FindAll(".collapseContainer").Count);
+        Assert.Contains("b1.mp3", page.FindAll(".collapseContainer").Single(row => row.QuerySelector(".checkbox.active") != null).TextContent);
 
         // What Header's first crumb does: back to the lists, where the result is now cached.
         navigation.GoToDuplicatesRoute();

@@ -272,8 +272,9 @@ namespace Jalveren.Components.Table
         {
             // Maps a ShowData position back to an Options.Data index. Rows past the expanded one
             // are shifted back by its copies. For example, ShowIndex 30, index 5, expanded row 20
-            // and 3 copies give 25 - 3 = 22.
-            int collapseIndex = (((CollapseIndex != -1) && ((ShowIndex - 10 + index) > CollapseIndex)) ? (ShowIndex - 10 + index - CollapseData.Count) : (ShowIndex - 10 + index));
+            // and 3 copies give 25 - 3 = 22. At the top the window starts at 0, as in FilterData.
+            int start = ShowIndex == 0 ? 0 : ShowIndex - 10;
+            int collapseIndex = (((CollapseIndex != -1) && ((start + index) > CollapseIndex)) ? (start + index - CollapseData.Count) : (start + index));
             // Clicking the expanded row again collapses it.
             if (CollapseIndex == collapseIndex)
             {
