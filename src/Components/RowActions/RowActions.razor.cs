@@ -94,17 +94,5 @@ namespace Jalveren.Components.RowActions
                 builder.CloseComponent();
             }
         };
-
-        /// <summary>
-        /// Keeps a table's checked rows (its CheckOptions) in step with OnRowCheck and OnRowCheckAll.
-        /// </summary>
-        public static void Check(List<object> checkedRows, TableRowCheckEventArgs e)
-        {
-            checkedRows.Remove(e.Item);
-            if (e.Checked)
-            {
-                checkedRows.Add(e.Item);
-            }
-        }
     }
 }

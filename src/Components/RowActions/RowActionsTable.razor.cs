@@ -43,7 +43,7 @@ namespace Jalveren.Components.RowActions
                     {
                         Field = "Size",
                         Label = TranslateService.GetTranslate("tableSize"),
-                        Template = (value, row) => builder => builder.AddContent(0, Helper.ByteToStringFormat((long)value))
+                        Template = TableHelper.Size
                     },
                     RowActions.Column(TrashHelper, Actions)
                 }

@@ -15,6 +15,18 @@ namespace Jalveren.Components.Table
             builder => builder.AddContent(0, Helper.ByteToStringFormat((long)value));
 
         /// <summary>
+        /// The row's name, marked "deleted" once its folder or file went to the trash.
+        /// </summary>
+        public static RenderFragment Name(object value, object row) => builder =>
+        {
+            var data = row as TableWrapper.TableWrapperData;
+            builder.OpenElement(0, "span");
+            builder.AddAttribute(1, "class", data?.Data?.IsDeleted == true || data?.FileData?.IsDeleted == true ? "deleted" : null);
+            builder.AddContent(2, value);
+            builder.CloseElement();
+        };
+
+        /// <summary>
         /// The image whose path the column's field holds, e.g. a type icon.
         /// </summary>
         public static RenderFragment Icon(object value, object row) => builder =>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Jalveren.Components.RowActions;
 using Jalveren.Components.Select;
 using Jalveren.Components.Table;
 using Microsoft.AspNetCore.Components;
@@ -21,6 +22,14 @@ namespace Jalveren.Pages.Duplicates
         private NavigationService NavigationService { get; set; }
         [Inject]
         private DuplicatesService DuplicatesService { get; set; }
+        [Inject]
+        private ScanningService ScanningService { get; set; }
+        [Inject]
+        private ImportantService ImportantService { get; set; }
+        [Inject]
+        private TrashService TrashService { get; set; }
+
+        private TrashHelper TrashHelper;
 
         private string SelectedList;
         private string ListTitle = "";
@@ -43,6 +52,10 @@ namespace Jalveren.Pages.Duplicates
 
         protected override void OnInitialized()
         {
+            TrashHelper = new TrashHelper(ScanningService, ImportantService, TrashService, TrashHelperType.Add)
+            {
+                OnStateHasChanged = () => InvokeAsync(StateHasChanged)
+            };
             TableOptions = new TableOptions<DuplicatesGroup>
             {
                 TableRowOptions = new List<TableRowOption>
@@ -57,7 +70,8 @@ namespace Jalveren.Pages.Duplicates
                     new() { Field = "Name" },
                     new() { Field = "Size", Width = "100px", Template = TableHelper.Size },
                     new() { Field = "Date", Width = "160px" },
-                    new() { Field = "Path" }
+                    new() { Field = "Path" },
+                    RowActions.Column(TrashHelper)
                 }
             };
             // The page starts at the lists, as after Header's first crumb.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Jalveren.Components.RowActions;
 using Jalveren.Components.Table;
 using Jalveren.Components.TableWrapper;
 using Microsoft.AspNetCore.Components;
@@ -22,6 +23,12 @@ namespace Jalveren.Pages.LargeFiles
         private ScanningService ScanningService { get; set; }
         [Inject]
         private FileTypesService FileTypesService { get; set; }
+        [Inject]
+        private ImportantService ImportantService { get; set; }
+        [Inject]
+        private TrashService TrashService { get; set; }
+
+        private TrashHelper TrashHelper;
 
         private bool IsScanning;
 
@@ -47,15 +54,20 @@ namespace Jalveren.Pages.LargeFiles
 
         protected override void OnInitialized()
         {
+            TrashHelper = new TrashHelper(ScanningService, ImportantService, TrashService, TrashHelperType.Add)
+            {
+                OnStateHasChanged = () => InvokeAsync(StateHasChanged)
+            };
             TableOptions = new TableOptions<TableWrapperData>
             {
                 TableRowOptions = new List<TableRowOption>
                 {
                     new() { Field = "IconPath", Label = TranslateService.GetTranslate("tableType"), Width = "60px", Template = TableHelper.Icon },
-                    new() { Field = "Name", Label = TranslateService.GetTranslate("tableName"), Search = true },
+                    new() { Field = "Name", Label = TranslateService.GetTranslate("tableName"), Search = true, Template = TableHelper.Name },
                     new() { Field = "Size", Label = TranslateService.GetTranslate("tableSize"), Width = "100px", Template = TableHelper.Size },
                     new() { Field = "Date", Label = TranslateService.GetTranslate("tableDate"), Width = "160px" },
-                    new() { Field = "Path", Label = TranslateService.GetTranslate("tablePath"), Search = true }
+                    new() { Field = "Path", Label = TranslateService.GetTranslate("tablePath"), Search = true },
+                    RowActions.Column(TrashHelper)
                 }
             };
             NavigationService.RouteChange += OnRouteChange;
