@@ -105,6 +105,7 @@ namespace Jalveren.Pages.Home
                 }
                 catch (OperationCanceledException)
                 {
+                    // Cancelled only when the page is disposed; nothing is kept.
                 }
                 finally
                 {
