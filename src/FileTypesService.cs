@@ -1,6 +1,7 @@
 #region
 
 using System.Collections.Generic;
+using System.Linq;
 using Jalveren.Components;
 
 #endregion
@@ -57,6 +58,18 @@ namespace Jalveren
       {FileTypesCategory.Folder, "icons/fileTypes/folder.svg"},
       {FileTypesCategory.Archive, "icons/fileTypes/archive.svg"}
     };
+
+    /// <summary>
+    /// As the scan groups: the first category whose extensions hold this one, else Other.
+    /// </summary>
+    public FileTypesCategory GetCategory(string extension)
+    {
+      return FileTypesData.TypeInfos
+        .Where(type => type.Value.Contains(extension))
+        .Select(type => type.Key)
+        .DefaultIfEmpty(FileTypesCategory.Other)
+        .First();
+    }
 
     public FileTypesService()
     {

@@ -2,6 +2,8 @@ using AngleSharp.Dom;
 using Jalveren.Components;
 using Jalveren.Components.AddNetworkDriveModal;
 using Jalveren.Pages.Home;
+using Jalveren.Pages.Important;
+using Jalveren.Pages.Trash;
 
 namespace Jalveren.Tests;
 
@@ -17,7 +19,7 @@ public class HomePageTests
     private static string MakeTree() => TestData.MakeFolder(("song.mp3", 300), ("docs/report.pdf", 50), ("docs/deep/notes.xyz", 25));
 
     private static List<string> RowNames(IRenderedComponent<Home> page) =>
-        page.FindAll(".columnContainer .column:first-of-type").Select(cell => cell.TextContent.Trim()).ToList();
+        page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column").Select(cell => cell.TextContent.Trim()).First(text => text != "")).ToList();
 
     /// <summary>
     /// Lists the folder as a local drive of 10000 bytes and scans it with its card's button.
@@ -48,6 +50,26 @@ public class HomePageTests
         Assert.Equal(folder, context.Get<NavigationService>().DriveInfo.Path);
         Assert.Equal(25, context.Get<ScanningService>().ScannedDataDrives[folder].TypesInfoData[FileTypesCategory.Other].Size);
         Assert.Contains(context.Get<BookmarksService>().GetRecentlyScanned(), recent => recent.Path == folder);
+    }
+
+    [Fact]
+    public void RowsOfTheScannedTableAreMarkedImportantAndTrashedFromTheTable()
+    {
+        using var context = new AppTestContext();
+        var folder = MakeTree();
+        var page = ScanAsDrive(context, folder);
+        var song = Path.Combine(folder, "song.mp3");
+        var docs = Path.Combine(folder, "docs");
+
+        page.FindAll(".columnContainer").Single(row => row.TextContent.Contains("docs")).QuerySelector(".checkbox").Click();
+        page.Find(".rowActions button").Click();
+        page.FindAll(".columnContainer").Single(row => row.TextContent.Contains("song.mp3")).QuerySelectorAll("li")[1].Click();
+
+        Assert.Contains(context.Get<ImportantService>().ImportantData, item => item.Path == docs);
+        Assert.Contains(docs, context.Render<Important>().Markup);
+        Assert.Contains(context.Get<TrashService>().TrashData, row => row.Path == song);
+        Assert.NotNull(page.FindAll(".columnContainer").Single(row => row.TextContent.Contains("song.mp3")).QuerySelector(".deleted"));
+        Assert.Contains(song, context.Render<Trash>().Markup);
     }
 
     [Fact]

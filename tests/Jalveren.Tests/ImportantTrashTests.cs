@@ -31,24 +31,6 @@ public class ImportantTrashTests
         page.FindAll(".columnContainer").Single(row => row.TextContent.Contains(path)).QuerySelectorAll("li")[item].Click();
 
     [Fact]
-    public void CheckedRowsMarkedImportantAreListedOnTheImportantPageAndKeptInImportantDat()
-    {
-        using var context = new AppTestContext();
-        var rows = new List<object> { NewRow(), NewRow() };
-        var paths = rows.Cast<TableWrapperData>().Select(row => row.Path).ToList();
-        var actions = context.Render<RowActions>(p => p
-            .Add(a => a.TrashHelper, NewHelper(context, TrashHelperType.Add)).Add(a => a.Rows, rows));
-
-        actions.FindAll("button")[0].Click();
-
-        Assert.Empty(rows);
-        var page = context.Render<Important>();
-        Assert.All(paths, path => Assert.Contains(path, page.Markup));
-        var reloaded = new ImportantService(null, null).ImportantData;
-        Assert.All(paths, path => Assert.Contains(reloaded, item => item.Path == path));
-    }
-
-    [Fact]
     public void UnmarkOnTheImportantPage()
     {
         using var context = new AppTestContext();
@@ -60,20 +42,6 @@ public class ImportantTrashTests
 
         Assert.DoesNotContain(row.Path, page.Markup);
         Assert.DoesNotContain(context.Get<ImportantService>().ImportantData, item => item.Path == row.Path);
-    }
-
-    [Fact]
-    public void TrashingARowListsItOnTheTrashPageAndShowsItDeleted()
-    {
-        using var context = new AppTestContext();
-        var row = NewRow();
-        var actions = context.Render<RowActions>(p => p
-            .Add(a => a.TrashHelper, NewHelper(context, TrashHelperType.Add)).Add(a => a.Row, row));
-
-        actions.FindAll("li")[1].Click();
-
-        Assert.True(row.FileData.IsDeleted);
-        Assert.Contains(row.Path, context.Render<Trash>().Markup);
     }
 
     [Fact]

@@ -49,11 +49,7 @@ namespace Jalveren.Components.TableWrapper
         /// </summary>
         public TableWrapperData(FileTypesService fileTypesService, string drive, ScannedFileUnit file)
         {
-            var category = fileTypesService.FileTypesData.TypeInfos
-                .Where(type => type.Value.Contains(file.File.Extension))
-                .Select(type => type.Key)
-                .DefaultIfEmpty(FileTypesCategory.Other)
-                .First();
+            var category = fileTypesService.GetCategory(file.File.Extension);
             Drive = drive;
             Path = file.File.FullName;
             IconPath = fileTypesService.FileIconsPath[category];

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Jalveren.Components.RowActions;
 using Jalveren.Components.Table;
 using Jalveren.Components.TableWrapper;
 using Microsoft.AspNetCore.Components;
@@ -29,6 +30,13 @@ namespace Jalveren.Pages.Home
         private BookmarksService BookmarksService { get; set; }
         [Inject]
         private SettingsService SettingsService { get; set; }
+        [Inject]
+        private ImportantService ImportantService { get; set; }
+        [Inject]
+        private TrashService TrashService { get; set; }
+
+        private TrashHelper TrashHelper;
+        private readonly List<object> CheckOptions = new List<object>();
 
         /// <summary>
         /// The view shown; its DriveInfo is null on the drive cards.
@@ -43,6 +51,10 @@ namespace Jalveren.Pages.Home
 
         protected override void OnInitialized()
         {
+            TrashHelper = new TrashHelper(ScanningService, ImportantService, TrashService, TrashHelperType.Add)
+            {
+                OnStateHasChanged = () => InvokeAsync(StateHasChanged)
+            };
             NavigationService.ScannedRouteChange += OpenFolder;
             NavigationService.ToDriveRoute += ShowRoot;
             NavigationService.ToHomeRoute += ShowHome;
@@ -52,25 +64,15 @@ namespace Jalveren.Pages.Home
             {
                 TableRowOptions = new List<TableRowOption>
                 {
-                    new TableRowOption
-                    {
-                        Field = "Name", Label = TranslateService.GetTranslate("tableName"), Search = true, Sort = true,
-                        Template = (value, row) => builder =>
-                        {
-                            builder.AddMarkupContent(0, $"<img src=\"{((TableWrapperData)row).IconPath}\" alt>");
-                            builder.AddContent(1, value);
-                        }
-                    },
-                    new TableRowOption
-                    {
-                        Field = "Size", Label = TranslateService.GetTranslate("tableSize"), Sort = true,
-                        Template = (value, row) => builder => builder.AddContent(0, Helper.ByteToStringFormat((long)value))
-                    },
-                    new TableRowOption { Field = "Date", Label = TranslateService.GetTranslate("tableDate"), Sort = true }
+                    new TableRowOption { Field = "IconPath", Label = TranslateService.GetTranslate("tableType"), Width = "60px", Template = TableHelper.Icon },
+                    new TableRowOption { Field = "Name", Label = TranslateService.GetTranslate("tableName"), Search = true, Sort = true, Template = TableHelper.Name },
+                    new TableRowOption { Field = "Size", Label = TranslateService.GetTranslate("tableSize"), Sort = true, Template = TableHelper.Size },
+                    new TableRowOption { Field = "Date", Label = TranslateService.GetTranslate("tableDate"), Sort = true },
+                    RowActions.Column(TrashHelper)
                 }
             };
             // Largest first: Direction false sorts descending.
-            Sort = new TableSort { Option = Options.TableRowOptions[1] };
+            Sort = new TableSort { Option = Options.TableRowOptions[2] };
 
             // Coming back from another page shows the view the history stands at.
             if (NavigationService.HistoryScannedDirectoryUnits.Count == 0)
@@ -92,16 +94,10 @@ namespace Jalveren.Pages.Home
             NavigationService.IsFolderMode = isFolder || drive.TotalSize == 0;
             if (!ScanningService.ScannedDataDrives.TryGetValue(drive.Path, out var scanned))
             {
-                NavigationService.SetRouteChangeBlock(true);
                 IsScanning = true;
                 try
                 {
-                    // StartScanning works through the whole tree before its first await; the
-                    // timer redraws the percent meanwhile.
-                    using (new Timer(_ => InvokeAsync(StateHasChanged), null, 300, 300))
-                    {
-                        scanned = await Task.Run(() => ScanningService.StartScanning(drive, Cancellation.Token));
-                    }
+                    scanned = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, StateHasChanged, Cancellation.Token);
                 }
                 catch (OperationCanceledException)
                 {
@@ -110,7 +106,6 @@ namespace Jalveren.Pages.Home
                 finally
                 {
                     IsScanning = false;
-                    NavigationService.SetRouteChangeBlock(false);
                 }
 
                 if (scanned == null)
@@ -118,7 +113,6 @@ namespace Jalveren.Pages.Home
                     return;
                 }
 
-                ScanningService.ScannedDataDrives[drive.Path] = scanned;
                 BookmarksService.AddRecentlyScanned(new RecentlyScannedData { Name = drive.Path, Path = drive.Path, IsFolder = isFolder });
             }
 
@@ -199,8 +193,8 @@ namespace Jalveren.Pages.Home
         {
             var folder = State.DirectoryUnit;
             var files = AllFiles(folder?.Directories ?? State.ScannedData.Directories, folder?.Files ?? State.ScannedData.Files)
-                .Where(file => !file.IsDeleted && Category(file.File.Extension) == category);
-            Show(NewState(State.DriveInfo, State.ScannedData, files.Select(file => Row(State.DriveInfo, file)).ToList()));
+                .Where(file => !file.IsDeleted && FileTypesService.GetCategory(file.File.Extension) == category);
+            Show(NewState(State.DriveInfo, State.ScannedData, files.Select(file => new TableWrapperData(FileTypesService, State.DriveInfo.Name, file)).ToList()));
         }
 
         private static IEnumerable<ScannedFileUnit> AllFiles(List<ScannedDirectoryUnit> directories, List<ScannedFileUnit> files)
@@ -234,7 +228,7 @@ namespace Jalveren.Pages.Home
                 LastSegmentColor = folder == null ? -1 : Math.Max(folder.Item2, 0),
                 GeneralDirectoryColor = top?.Item2 ?? -1,
                 TableData = tableData ?? directories.Where(directory => !directory.IsDeleted).Select(directory => Row(drive, directory))
-                    .Concat(files.Where(file => !file.IsDeleted).Select(file => Row(drive, file))).ToList()
+                    .Concat(files.Where(file => !file.IsDeleted).Select(file => new TableWrapperData(FileTypesService, drive.Name, file))).ToList()
             };
         }
 
@@ -249,6 +243,7 @@ namespace Jalveren.Pages.Home
             NavigationService.ScannedData = state.ScannedData;
             NavigationService.ScannedDirectoryUnits = new List<Tuple<ScannedDirectoryUnit, int>>(state.NavigationScannedDirectoryUnits);
             Options.Data = Sorted(state.TableData);
+            CheckOptions.Clear();
             if (isNewStep)
             {
                 NavigationService.AddScannedHistoryItem(state);
@@ -276,32 +271,6 @@ namespace Jalveren.Pages.Home
             Link = directory.DirectoryInfo.Link,
             Data = directory
         };
-
-        private TableWrapperData Row(DriveInfoData drive, ScannedFileUnit file)
-        {
-            var category = Category(file.File.Extension);
-            return new TableWrapperData
-            {
-                Drive = drive.Name,
-                Path = file.File.FullName,
-                IconPath = FileTypesService.FileIconsPath[category],
-                Name = file.File.Name,
-                Extension = FileTypesService.TypeNames[category],
-                Size = file.File.Length,
-                Date = file.File.LastWriteTime,
-                Link = file.File.Link,
-                FileData = file
-            };
-        }
-
-        /// <summary>
-        /// As the scan groups: the first category listing the extension, else Other.
-        /// </summary>
-        private FileTypesCategory Category(string extension)
-        {
-            var type = FileTypesService.FileTypesData.TypeInfos.FirstOrDefault(t => t.Value.Contains(extension));
-            return type.Value == null ? FileTypesCategory.Other : type.Key;
-        }
 
         private bool IsBookmarked(string path) => BookmarksService.GetBookmarks().Exists(bookmark => bookmark.Path == path);
 
