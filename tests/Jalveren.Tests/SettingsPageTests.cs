@@ -1,14 +1,174 @@
+using System.Globalization;
 using Jalveren.Pages.Settings;
+
+// The services keep their state in shared files (one data folder) and TranslateService is static,
+// so tests that change them must not run beside each other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Jalveren.Tests;
 
 public class SettingsPageTests
 {
+    /// <summary>
+    /// The page is rendered first: ThemeService's constructor starts an async void Electron call,
+    /// and xunit waits for async void calls begun on the test's own thread.
+    /// </summary>
+    private static IRenderedComponent<Settings> RenderTab(AppTestContext context, int tab, Action setup = null)
+    {
+        var page = context.Render<Settings>();
+        setup?.Invoke();
+        page.FindAll(".settings-menu li")[tab].Click();
+        return page;
+    }
+
+    private static ThemeData SavedTheme() => new StringFileRepository<ThemeData>("theme.dat").Load();
+
+    private static List<string> Extensions(FileTypesCategory category) => new FileTypesService().FileTypesData.TypeInfos[category];
+
     [Fact]
-    public void RendersWithTheRealServices()
+    public void ThemeFollowsTheSystemOrTheChosenThemeAndIsKept()
     {
         using var context = new AppTestContext();
-        var page = context.Render<Settings>();
-        Assert.Contains("settings-menu", page.Markup);
+        string raised = null;
+        var page = RenderTab(context, 0, () =>
+        {
+            context.Get<ThemeService>().ThemeData.IsSystemTheme = true;
+            context.Get<ThemeService>().OnChangeTheme += t => raised = t;
+        });
+        Assert.Empty(page.FindAll(".settings-theme button"));
+
+        page.Find(".trigger").Click();
+        page.FindAll(".settings-theme button")[1].Click();
+
+        Assert.Equal("light", raised);
+        Assert.Contains("active", page.FindAll(".settings-theme button")[1].ClassName);
+        Assert.False(SavedTheme().IsSystemTheme);
+        Assert.Equal("light", SavedTheme().Theme);
+    }
+
+    [Fact]
+    public void FollowingTheSystemIsSavedAtOnceAndLeavesTheThemeToTheSystemsAnswer()
+    {
+        using var context = new AppTestContext();
+        string raised = null;
+        var page = RenderTab(context, 0, () =>
+        {
+            context.Get<ThemeService>().ThemeData.IsSystemTheme = false;
+            context.Get<ThemeService>().SetTheme("dark");
+            context.Get<ThemeService>().OnChangeTheme += t => raised = t;
+        });
+
+        page.Find(".trigger").Click();
+
+        Assert.Empty(page.FindAll(".settings-theme button"));
+        Assert.True(SavedTheme().IsSystemTheme);
+        // The theme changes only when Electron answers ShouldUseDarkColors; no host answers here.
+        Assert.Null(raised);
+        Assert.Equal("dark", SavedTheme().Theme);
+    }
+
+    [Fact]
+    public void LanguageSwitchesEveryTextAndIsKept()
+    {
+        using var context = new AppTestContext();
+        TranslateService.ChangeLanguage("en");
+        var page = RenderTab(context, 0);
+        Assert.Equal("General", page.Find(".settings-menu li").TextContent);
+
+        page.Find("select").Change("pt");
+
+        Assert.Equal("Geral", page.Find(".settings-menu li").TextContent);
+        Assert.Equal("Idioma", page.FindAll("h3")[1].TextContent);
+        Assert.Equal("pt", new StringFileRepository<string>("language.dat").Load());
+        TranslateService.ChangeLanguage("en");
+    }
+
+    [Fact]
+    public void AutoAndUnsupportedLanguagesFollowTheSystemOrFallBackToEnglish()
+    {
+        var system = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName;
+        var supported = TranslateService.Languages.Contains(system);
+
+        foreach (var choice in new[] { "auto", "de" })
+        {
+            TranslateService.ChangeLanguage(choice);
+
+            Assert.Equal(supported ? system : "en", TranslateService.Language);
+            Assert.Equal(supported ? "auto" : "en", TranslateService.SelectedLanguage);
+            Assert.Equal(TranslateService.SelectedLanguage, new StringFileRepository<string>("language.dat").Load());
+            Assert.Equal(supported && system == "pt" ? "Áudio" : "Audio", TranslateService.GetTranslate("Audio"));
+        }
+        TranslateService.ChangeLanguage("en");
+    }
+
+    [Fact]
+    public void HiddenFilesFoldersAndAutoUpdateTogglesAreSaved()
+    {
+        using var context = new AppTestContext();
+        var settings = context.Get<SettingsService>().Settings;
+        settings.IsShowHiddenFiles = settings.IsShowHiddenFolders = settings.IsAutoCheckUpdate = true;
+        var page = RenderTab(context, 0);
+        var triggers = page.FindAll(".trigger");
+
+        foreach (var trigger in triggers.Skip(triggers.Count - 3))
+        {
+            trigger.Click();
+        }
+
+        var saved = new SettingsService().Settings;
+        Assert.False(saved.IsShowHiddenFiles);
+        Assert.False(saved.IsShowHiddenFolders);
+        Assert.False(saved.IsAutoCheckUpdate);
+        foreach (var trigger in page.FindAll(".trigger").Skip(triggers.Count - 3))
+        {
+            trigger.Click();
+        }
+        Assert.True(new SettingsService().Settings.IsShowHiddenFiles);
+    }
+
+    [Fact]
+    public void FileTypesAreAddedDeletedResetAndTheBoxFocusesItsInput()
+    {
+        using var context = new AppTestContext();
+        var page = RenderTab(context, 1);
+
+        page.Find(".settings-type-data").Click();
+        Assert.Equal("Audio", context.JSInterop.VerifyInvoke("jsfunction.focusElement").Arguments.Single());
+        page.Find("#Audio").Input("zza");
+        page.Find("#Audio").Input("zza ");
+        Assert.Contains(".zza", Extensions(FileTypesCategory.Audio));
+        Assert.Equal("", page.Find("#Audio").GetAttribute("value"));
+
+        page.Find("#Video").Input("zzb");
+        page.Find("#Video").Input("zzb ");
+        page.FindAll(".settings-type-data")[1].QuerySelectorAll("div").Last().QuerySelector("button").Click();
+        Assert.DoesNotContain(".zzb", Extensions(FileTypesCategory.Video));
+
+        page.FindAll(".settings-type > button")[0].Click();
+        Assert.DoesNotContain(".zza", Extensions(FileTypesCategory.Audio));
+        Assert.Contains(".aiff", Extensions(FileTypesCategory.Audio));
+    }
+
+    [Fact]
+    public void ExtensionInputCommitsOnCommaOrEnterKeepsAGivenDotAndDropsTextOnBlur()
+    {
+        using var context = new AppTestContext();
+        var page = RenderTab(context, 1);
+
+        page.Find("#Documents").Input("zzc");
+        page.Find("#Documents").Input("zzc,");
+        page.Find("#Documents").Input(".zzd");
+        page.Find("#Documents").KeyDown(Key.Enter);
+        page.Find("#Documents").Input("zze");
+        page.Find("#Documents").Blur();
+        page.Find("#Documents").KeyDown(Key.Enter);
+        page.Find("#Images").Input(".mp3");
+        page.Find("#Images").KeyDown(Key.Enter);
+
+        var documents = Extensions(FileTypesCategory.Documents);
+        Assert.Equal(new[] { ".zzc", ".zzd" }, documents.Skip(documents.Count - 2));
+        Assert.DoesNotContain(documents, e => e.Contains("zze"));
+        Assert.DoesNotContain(".mp3", Extensions(FileTypesCategory.Images));
+        page.FindAll(".settings-type > button")[3].Click();
     }
 }
