@@ -146,13 +146,6 @@ namespace Jalveren.Components
             builder.CloseElement();
             builder.CloseElement();
             builder.AddMarkupContent(14, "\r\n");
-            builder.OpenElement(15, "script");
-            // segmentIsFits returns false when the element is missing, or when its left edge plus
-            // the dropdown width (385 for "more", 330 otherwise) passes the window width minus 32.
-            // For example, in a 1200 px window a segment at x=900 gives 900+330=1230 > 1168, so
-            // the result is false.
-            builder.AddMarkupContent(16, "\r\n   window.exampleJsFunctions = {\r\n     segmentIsFits: function (id, isOther) {\r\n         function getCoordX(elem) { // кроме IE8-\r\n           var box = elem.getBoundingClientRect();\r\n         \r\n            return box.left + pageXOffset;\r\n         \r\n         }\r\n       let windowSize = document.body.getBoundingClientRect();\r\n       let segment = document.getElementById(id);\r\n       let w = isOther ? 385 : 330;\r\n      if (segment == null) return false;\r\n      if (getCoordX(segment) + w > (windowSize.width - 32)) {\r\n           return false;\r\n       }\r\n       else {\r\n           return true;\r\n       }\r\n     }\r\n   };\r\n");
-            builder.CloseElement();
         }
 
         /// <summary>

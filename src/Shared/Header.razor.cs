@@ -366,14 +366,6 @@ namespace Jalveren.Shared
             }
 
             builder.CloseElement();
-
-            // The script is emitted on every render and defines calcBreadcrumbsSize. It returns
-            // the free width: the first centerContainer's width, minus 78, minus the first
-            // breadcrumbsContentContainer's width. For example, 800 - 78 - 600 = 122. A result of
-            // 0 or less means the crumbs overflow.
-            builder.OpenElement(220, "script");
-            builder.AddMarkupContent(221, "\r\n   window.exampleJsFunctions = {\r\n     calcBreadcrumbsSize: function () {\r\n         let generalContainerWidth = document.getElementsByClassName(\"centerContainer\")[0].clientWidth - 78;\r\n         let breadcrumbsContainerWidth = document.getElementsByClassName(\"breadcrumbsContentContainer\")[0].clientWidth;\r\n         return generalContainerWidth - breadcrumbsContainerWidth;\r\n     }\r\n   };\r\n");
-            builder.CloseElement();
         }
 
         /// <summary>

@@ -35,6 +35,7 @@ public class HomePageTests
         var page = context.Render<Home>();
         page.FindAll(".storageItem").Single(card => card.TextContent.Contains(drive.Name)).QuerySelector(".buttonDef").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { "song.mp3", "docs" }, RowNames(page)), ScanTime);
+        TestData.Settle(page);
         return page;
     }
 

@@ -33,6 +33,20 @@ public static class TestData
         return root;
     }
 
+    /// <summary>
+    /// Waits until the page has stopped re-rendering: after a scan the segment bars go on
+    /// re-rendering for a while, and a click between two renders reaches a handler that is gone.
+    /// </summary>
+    public static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
+    {
+        int count;
+        do
+        {
+            count = page.RenderCount;
+            Thread.Sleep(30);
+        } while (count != page.RenderCount);
+    }
+
     public static DriveInfoData FolderDrive(string folder) => new DriveInfoData
     {
         Name = Path.GetFileName(folder),

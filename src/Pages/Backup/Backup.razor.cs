@@ -55,24 +55,19 @@ namespace Jalveren.Pages.Backup
         }
 
         /// <summary>
-        /// CreateBackup blocks until it ends, so it runs on the thread pool while the page re-renders
-        /// its counters every 200 ms; the menu stays blocked until then.
+        /// CreateBackup blocks until it ends, so it runs off the UI thread while the page redraws
+        /// its counters and the menu stays blocked.
         /// </summary>
         private async Task StartBackup()
         {
             IsRunning = true;
             Cancellation = new CancellationTokenSource();
-            NavigationService.SetRouteChangeBlock(true);
-
-            var backup = Task.Run(() => BackupService.CreateBackup(FromDrive.Name, ToDrive.Name, FromPath, ToPath, Cancellation.Token));
-            while (!backup.IsCompleted)
+            await ScanRunner.Run(NavigationService, () =>
             {
-                StateHasChanged();
-                await Task.WhenAny(backup, Task.Delay(200));
-            }
-
+                BackupService.CreateBackup(FromDrive.Name, ToDrive.Name, FromPath, ToPath, Cancellation.Token);
+                return Task.FromResult(true);
+            }, StateHasChanged);
             IsRunning = false;
-            NavigationService.SetRouteChangeBlock(false);
         }
     }
 }

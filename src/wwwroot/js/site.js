@@ -1,5 +1,6 @@
 // The site script: every function the C# calls through IJSRuntime, and the page handlers that the
-// components' inline <script> blocks hold (Blazor never runs those blocks).
+// components' inline <script> blocks defined; Header's and SegmentBar's script elements are gone, their
+// functions live here.
 
 // Header (calcBreadcrumbsSize) and SegmentBar (segmentIsFits) each assigned window.exampleJsFunctions;
 // here they are one object.
