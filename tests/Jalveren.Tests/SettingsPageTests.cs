@@ -9,13 +9,19 @@ namespace Jalveren.Tests;
 
 public class SettingsPageTests
 {
+    private static readonly TimeSpan Answered = TimeSpan.FromSeconds(10);
+
     /// <summary>
-    /// The page is rendered first: ThemeService's constructor starts an async void Electron call,
-    /// and xunit waits for async void calls begun on the test's own thread.
+    /// Once the version shows, the host has answered the page, and no answer re-renders it between
+    /// the test's steps.
     /// </summary>
     private static IRenderedComponent<Settings> RenderTab(AppTestContext context, int tab, Action setup = null)
     {
+        ElectronHost.ThemeAnswered(context);
         var page = context.Render<Settings>();
+        page.WaitForAssertion(() => Assert.EndsWith(": 2.0", page.FindAll(".settings-check-update-container p")[1].TextContent), Answered);
+        // The check runs within that render: a click made before the render ends is queued, not done.
+        page.InvokeAsync(() => { }).Wait();
         setup?.Invoke();
         page.FindAll(".settings-menu li")[tab].Click();
         return page;
@@ -38,7 +44,8 @@ public class SettingsPageTests
         Assert.Empty(page.FindAll(".settings-theme button"));
 
         page.Find(".trigger").Click();
-        page.FindAll(".settings-theme button")[1].Click();
+        // The host's answer to the trigger's call may hold the page for a moment: the click waits.
+        page.FindAll(".settings-theme button")[1].ClickAsync().Wait();
 
         Assert.Equal("light", raised);
         Assert.Contains("active", page.FindAll(".settings-theme button")[1].ClassName);
@@ -47,7 +54,7 @@ public class SettingsPageTests
     }
 
     [Fact]
-    public void FollowingTheSystemIsSavedAtOnceAndLeavesTheThemeToTheSystemsAnswer()
+    public void FollowingTheSystemIsSavedAtOnceAndTakesTheSystemsThemeAndItsChanges()
     {
         using var context = new AppTestContext();
         string raised = null;
@@ -61,10 +68,43 @@ public class SettingsPageTests
         page.Find(".trigger").Click();
 
         Assert.Empty(page.FindAll(".settings-theme button"));
+        // The theme is the host's answer (not dark); the page does not show it while it follows the system.
+        Assert.True(SpinWait.SpinUntil(() => raised == "light", 10000));
         Assert.True(SavedTheme().IsSystemTheme);
-        // The theme changes only when Electron answers ShouldUseDarkColors; no host answers here.
-        Assert.Null(raised);
-        Assert.Equal("dark", SavedTheme().Theme);
+        ElectronHost.Send("theme dark");
+        Assert.True(SpinWait.SpinUntil(() => raised == "dark", 10000));
+        ElectronHost.Send("theme light");
+        Assert.True(SpinWait.SpinUntil(() => raised == "light", 10000));
+    }
+
+    [Fact]
+    public void CheckUpdateShowsTheLatestVersionTextOrTheUpdaterWhoseDownloadReachesTheHost()
+    {
+        using var context = new AppTestContext();
+        var page = RenderTab(context, 0);
+        var latest = TranslateService.GetTranslate("settingsGeneralCheckUpdateLastedLabel");
+
+        File.WriteAllText(ElectronHost.UpdateFeed, "{\"version\": \"2.0\"}");
+        page.Find(".settings-check-update-container button").Click();
+        page.WaitForAssertion(() => Assert.Contains(latest, page.Find(".settings-check-update-container").TextContent), Answered);
+        Assert.Empty(page.FindAll(".modal"));
+
+        File.WriteAllText(ElectronHost.UpdateFeed, "{\"version\": \"2.1\"}");
+        page.Find(".settings-check-update-container button").Click();
+        page.WaitForAssertion(() => Assert.Contains("2.1", page.Find(".modal").TextContent), Answered);
+        page.Find(".modal .blue").Click();
+        ElectronHost.WaitFor("[autoUpdater.downloadUpdate] version 2.1");
+    }
+
+    [Fact]
+    public void AboutLinksReachShellOpenExternal()
+    {
+        using var context = new AppTestContext();
+        var page = RenderTab(context, 2);
+
+        page.Find("#website").Click();
+
+        ElectronHost.WaitFor("[shell.openExternal] https://www.productsite.example/");
     }
 
     [Fact]
