@@ -15,7 +15,7 @@ namespace Jalveren.Tests;
 public static class ElectronHost
 {
     /// <summary>The update feed the host offers: a JSON file with `version`, written by the tests.</summary>
-    public static readonly string UpdateFeed = Path.Combine(Path.GetTempPath(), "jalveren-feed-" + Guid.NewGuid().ToString("N") + ".json");
+    public static readonly string UpdateFeed = Path.Combine(TestData.DataHome, "feed.json");
 
     private static readonly List<string> Printed = new();
     private static Process host;
