@@ -36,6 +36,7 @@ public class DuplicatesTests
         page.FindAll("button").Single(button => button.TextContent == TranslateService.GetTranslate("duplicatesFind")).Click();
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".columnContainer").Count), TimeSpan.FromSeconds(10));
+        TestData.Settle(page);
         var rows = page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column").Select(c => c.TextContent).ToList());
         Assert.Equal(new[] { "2|2.9 KB", "2|1000 B" }, rows.Select(row => row[1] + "|" + row[2]));
         Assert.Equal(title, navigation.DuplicatesList);

@@ -72,7 +72,8 @@ public static class ElectronHost
     public static void ThemeAnswered(AppTestContext context)
     {
         context.Get<ThemeService>();
-        ((Xunit.Sdk.AsyncTestSyncContext)SynchronizationContext.Current).WaitForCompletionAsync().Wait();
+        Assert.True(((Xunit.Sdk.AsyncTestSyncContext)SynchronizationContext.Current).WaitForCompletionAsync().Wait(TimeSpan.FromSeconds(10)),
+            "The Electron host did not answer the system theme");
     }
 
     /// <summary>A command on the host's terminal (e.g. "theme dark").</summary>

@@ -23,7 +23,7 @@ public class SettingsPageTests
         // The check runs within that render: a click made before the render ends is queued, not done.
         page.InvokeAsync(() => { }).Wait();
         setup?.Invoke();
-        page.FindAll(".settings-menu li")[tab].Click();
+        page.FindAll(".settings-menu li")[tab].ClickAsync(new()).Wait();
         return page;
     }
 
