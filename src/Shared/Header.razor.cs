@@ -556,7 +556,7 @@ namespace Jalveren.Shared
         private void BlockChangeRouteEvent(bool block)
         {
             BlockChangeRoute = block;
-            StateHasChanged();
+            InvokeAsync(StateHasChanged);
         }
         #endregion
 
