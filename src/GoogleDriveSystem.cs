@@ -438,6 +438,9 @@ namespace Jalveren
 
 		public override bool CreateFolder(string path)
 		{
+			// The listing is loaded first, so the new folder joins it instead of starting a cache
+			// that holds nothing else.
+			var data = GetData();
 			var pathArray = path.Split('/');
 
 			var fileMetadata = new Google.Apis.Drive.v3.Data.File { Name = pathArray[pathArray.Length - 1], MimeType = "application/vnd.google-apps.folder" };
@@ -445,10 +448,8 @@ namespace Jalveren
 			if (pathArray.Length > 1)
 			{
 				var parentPath = path.Replace("/" + pathArray[pathArray.Length - 1], "");
-				// Reads the cache directly and does not go through GetData, so it assumes the
-				// cache is already loaded. SingleOrDefault throws if two items share the parent
-				// path.
-				var parent = DriveData.SingleOrDefault(item => item.Description == parentPath);
+				// SingleOrDefault throws if two items share the parent path.
+				var parent = data.SingleOrDefault(item => item.Description == parentPath);
 				if (parent == null)
 				{
 					return false;
@@ -462,11 +463,6 @@ namespace Jalveren
 			if (string.IsNullOrEmpty(res.Id))
 			{
 				return false;
-			}
-
-			if (DriveData == null)
-			{
-				DriveData = new List<Google.Apis.Drive.v3.Data.File>();
 			}
 
 			// The new folder is added to the cache so that later creates can find it as a parent
@@ -511,7 +507,7 @@ namespace Jalveren
 				// Replace removes every occurrence of "/name", not only the last one. For example,
 				// "a/b/a/b" becomes "a" and not "a/b/a".
 				var pathParent = path.Replace("/" + pathArray[pathArray.Length - 1], "");
-				var parent = DriveData.SingleOrDefault(item => item.Description == pathParent);
+				var parent = GetData().SingleOrDefault(item => item.Description == pathParent);
 				if (parent == null)
 				{
 					return false;

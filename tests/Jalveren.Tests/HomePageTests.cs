@@ -143,7 +143,7 @@ public class HomePageTests
             Path = TestData.MakeFolder(("a.txt", 1))
         };
 
-        page.Find(".homeActions button:last-child").Click();
+        page.FindAll(".homeActions button").Last().Click();
         var modal = page.FindComponent<AddNetworkDriveModal>();
         // What the modal does once the share is mounted: save it, then tell the page.
         settings.Settings.NetworkDrivesData.Add(share);
@@ -151,13 +151,15 @@ public class HomePageTests
         await page.InvokeAsync(() => modal.Instance.OnClose.InvokeAsync());
 
         Assert.Empty(page.FindComponents<AddNetworkDriveModal>());
-        page.Find(".stateButtonEdit").ParentElement.Click();
+        // Cloud accounts other tests added have cards too.
+        IElement Card() => page.FindAll(".storageItem").SingleOrDefault(card => card.TextContent.Contains(share.Name));
+        Card().QuerySelector(".stateButtonEdit").ParentElement.Click();
         Assert.Equal(share.NetworkDriveAddress, page.Find("#ScanListModalValue").GetAttribute("value"));
 
-        page.Find(".stateButtonTrash").ParentElement.Click();
+        Card().QuerySelector(".stateButtonTrash").ParentElement.Click();
 
         Assert.DoesNotContain(share, settings.Settings.NetworkDrivesData);
-        Assert.Empty(page.FindAll(".stateButtonTrash"));
+        Assert.Null(Card());
     }
 
     [Fact]

@@ -45,6 +45,10 @@ namespace Jalveren.Pages.Home
         private bool IsScanning { get; set; }
         private bool IsNetworkDriveModalOpen { get; set; }
         private DriveInfoData EditableDrive { get; set; }
+        /// <summary>
+        /// The type of cloud account being added; null while none is.
+        /// </summary>
+        private NetworkDriveDataType? CloudAccountType { get; set; }
         private TableOptions<TableWrapperData> Options { get; set; }
         private TableSort Sort { get; set; }
         private readonly CancellationTokenSource Cancellation = new CancellationTokenSource();

@@ -1,0 +1,82 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using Jalveren.Pages.Home;
+
+namespace Jalveren.Tests;
+
+/// <summary>
+/// The providers' stand-in (stubs/cloud-host) for the test run, its store in the run's data folder.
+/// HTTPS_PROXY and SSL_CERT_FILE point the program's HTTPS calls at it, as the README's start does;
+/// they are set before any call is made, since .NET reads both once (SSL_CERT_FILE through OpenSSL,
+/// which reads the process's own environment). Consent pages opened with xdg-open reach
+/// consent.sh, which answers them as SignIn asks.
+/// </summary>
+public static class CloudHost
+{
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    public static readonly string Store = Path.Combine(TestData.DataHome, "cloud");
+
+    private static Process host;
+
+    [ModuleInitializer]
+    public static void Start()
+    {
+        var main = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/cloud-host/main.js"));
+        host = Process.Start(new ProcessStartInfo("node", main)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            Environment = { ["JALVEREN_CLOUD_ROOT"] = Store }
+        });
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => host.Kill(true);
+        var line = host.StandardOutput.ReadLine()
+            ?? throw new InvalidOperationException("The cloud stand-in ended: " + host.StandardError.ReadToEnd());
+        var started = Regex.Match(line, @"proxy (\S+) CA (\S+)");
+        Environment.SetEnvironmentVariable("HTTPS_PROXY", started.Groups[1].Value);
+        Environment.SetEnvironmentVariable("SSL_CERT_FILE", started.Groups[2].Value);
+        setenv("SSL_CERT_FILE", started.Groups[2].Value, 1);
+        Environment.SetEnvironmentVariable("BROWSER", Path.Combine(AppContext.BaseDirectory, "consent.sh"));
+        host.StandardOutput.ReadToEndAsync();
+        host.StandardError.ReadToEndAsync();
+    }
+
+    /// <summary>A new account of the provider: its folder in the store, holding the given files.</summary>
+    public static string Account(string provider, string name, params (string Path, string Text)[] files)
+    {
+        var folder = Path.Combine(Store, provider, name);
+        Directory.CreateDirectory(folder);
+        foreach (var (path, text) in files)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, path)));
+            File.WriteAllText(Path.Combine(folder, path), text);
+        }
+        return folder;
+    }
+
+    /// <summary>How the next consent page is answered: "allow" as the account, or "deny".</summary>
+    public static void SignIn(string consent, string account = "")
+    {
+        Environment.SetEnvironmentVariable("JALVEREN_TEST_CONSENT", consent);
+        Environment.SetEnvironmentVariable("JALVEREN_TEST_ACCOUNT", account);
+    }
+
+    /// <summary>
+    /// Adds a Google account (Drive, Gmail or Photos) with the home page's "Add cloud account", its
+    /// consent allowed as the account, and returns the page once the card named name shows.
+    /// </summary>
+    public static IRenderedComponent<Home> AddGoogleAccount(AppTestContext context, NetworkDriveDataType type, string account, string name)
+    {
+        SignIn("allow", account);
+        var page = context.Render<Home>();
+        page.Find(".homeActions select").Change(type.ToString());
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".storageItem"), card => card.TextContent.Contains(name)), TimeSpan.FromSeconds(20));
+        // A new account's token folder is named by the second (e.g. google-drive-1700000000): the
+        // next one must be added in a later second, or it would find this one's token.
+        Thread.Sleep(1000);
+        return page;
+    }
+}
