@@ -101,7 +101,7 @@ function create(account, meta, data) {
     const parentDir = parent === null ? null : common.inside(driveDir(account), parent);
     const full = parentDir && meta.name && common.inside(parentDir, meta.name);
     if (!full || !fs.existsSync(parentDir) && parent !== '') return null;
-    fs.mkdirSync(parent === '' ? driveDir(account) : parentDir, { recursive: true });
+    fs.mkdirSync(parentDir, { recursive: true });
     if (meta.mimeType === FOLDER) fs.mkdirSync(full, { recursive: true });
     else fs.writeFileSync(full, data || Buffer.alloc(0));
     return resource(account, path.relative(driveDir(account), full).split(path.sep).join('/'));
