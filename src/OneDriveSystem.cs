@@ -327,6 +327,7 @@ namespace Jalveren
                         {
                             currentData = currentData[currentPath].Children.ToList();
                             level++;
+                            currentPath = 0;
                         }
                     }
                     else
@@ -545,6 +546,9 @@ namespace Jalveren
         public override bool CreateFolder(string path)
         {
             DriveItem createdFolder = null;
+            // The listing is loaded first, so the new folder joins it instead of starting a cache
+            // that holds nothing else.
+            GetData().Wait();
 
             var pathData = path.Split("/");
 
@@ -594,11 +598,6 @@ namespace Jalveren
             if (createdFolder == null || string.IsNullOrEmpty(createdFolder.Id))
             {
                 return false;
-            }
-
-            if (DriveData == null)
-            {
-                DriveData = new List<DriveItem>();
             }
 
             // The new folder is appended to the cache so a later CreateFile or CreateFolder can

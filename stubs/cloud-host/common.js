@@ -138,6 +138,6 @@ function moveTo(full, base, trashBase) {
 }
 
 module.exports = {
-    root, stateDir, issue, read, bearer, accountDir, accounts, consentPage, body, form, json, html, redirect,
+    root, stateDir, issue, read, bearer, accountDir, accounts, consentPage, escape, body, form, json, html, redirect,
     sendFile, walk, inside, moveTo,
 };

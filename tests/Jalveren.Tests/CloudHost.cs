@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using AngleSharp.Dom;
 using Jalveren.Pages.Home;
 
 namespace Jalveren.Tests;
@@ -19,6 +20,9 @@ public static class CloudHost
     private static extern int setenv(string name, string value, int overwrite);
 
     public static readonly string Store = Path.Combine(TestData.DataHome, "cloud");
+
+    /// <summary>How long a sign-in, a scan or a card may take.</summary>
+    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     private static Process host;
 
@@ -65,6 +69,29 @@ public static class CloudHost
     }
 
     /// <summary>
+    /// Answers the device login page that the page's OneDrive modal shows the code of and opened
+    /// outside: visits it with the code, then consents "allow" as the account, or "deny".
+    /// </summary>
+    public static void DeviceLogin(IRenderedComponent<Home> page, string consent, string account = "")
+    {
+        page.WaitForAssertion(() => Assert.NotEmpty(page.Find(".userCode").TextContent), Wait);
+        var address = page.Find(".userCode").NextElementSibling.TextContent;
+        Assert.EndsWith(address, ElectronHost.WaitFor("[shell.openExternal] " + address));
+        using var browser = new HttpClient();
+        browser.GetStringAsync($"{address}?otc={page.Find(".userCode").TextContent}&account={Uri.EscapeDataString(account)}&consent={consent}").Wait();
+    }
+
+    /// <summary>Adds a OneDrive account with the home page's "Add cloud account", its device code approved as the account.</summary>
+    public static IRenderedComponent<Home> AddOneDriveAccount(AppTestContext context, string account)
+    {
+        var page = context.Render<Home>();
+        page.Find(".homeActions select").Change(nameof(NetworkDriveDataType.OneDrive));
+        DeviceLogin(page, "allow", account);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".storageItem"), card => card.TextContent.Contains("onedrive:" + account)), Wait);
+        return page;
+    }
+
+    /// <summary>
     /// Adds a Google account (Drive, Gmail or Photos) with the home page's "Add cloud account", its
     /// consent allowed as the account, and returns the page once the card named name shows.
     /// </summary>
@@ -73,10 +100,56 @@ public static class CloudHost
         SignIn("allow", account);
         var page = context.Render<Home>();
         page.Find(".homeActions select").Change(type.ToString());
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".storageItem"), card => card.TextContent.Contains(name)), TimeSpan.FromSeconds(20));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".storageItem"), card => card.TextContent.Contains(name)), Wait);
         // A new account's token folder is named by the second (e.g. google-drive-1700000000): the
         // next one must be added in a later second, or it would find this one's token.
         Thread.Sleep(1000);
         return page;
+    }
+
+    public static IElement Card(IRenderedComponent<Home> page, string name) =>
+        page.FindAll(".storageItem").Single(card => card.TextContent.Contains(name));
+
+    public static List<string> RowNames(IRenderedComponent<Home> page) =>
+        page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column")[1].TextContent.Trim()).ToList();
+
+    /// <summary>Scans the page's card named name, and waits for its rows and for the page to settle.</summary>
+    public static void Scan(IRenderedComponent<Home> page, string name)
+    {
+        Card(page, name).QuerySelector(".buttonDef").Click();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".columnContainer")), Wait);
+        TestData.Settle(page);
+    }
+
+    /// <summary>
+    /// A new run of the services: the saved account's card shows the bytes it uses, with no new
+    /// sign-in, and its trash button removes it.
+    /// </summary>
+    public static void RestartedAndRemoved(string name, long used)
+    {
+        using var restarted = new AppTestContext();
+        var home = restarted.Render<Home>();
+        Assert.Equal(used, restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).TotalBusySize);
+
+        Card(home, name).QuerySelector(".stateButtonTrash").ParentElement.Click();
+
+        Assert.DoesNotContain(restarted.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == name);
+        Assert.DoesNotContain(name, home.Markup);
+    }
+
+    /// <summary>
+    /// Backs a new local folder holding the files up to the card named name, then the card up to
+    /// that folder, and returns the folder the card's backup went to.
+    /// </summary>
+    public static string BackedUpBothWays(AppTestContext context, string name, params (string Path, int Size)[] files)
+    {
+        var local = TestData.MakeFolder(files);
+        context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
+        var backup = context.Get<BackupService>();
+
+        backup.CreateBackup(Path.GetFileName(local), name, local, null, CancellationToken.None);
+        backup.CreateBackup(name, Path.GetFileName(local), null, local, CancellationToken.None);
+
+        return Directory.GetDirectories(local, "backup-" + name.Replace(":", "") + "-*").Single();
     }
 }

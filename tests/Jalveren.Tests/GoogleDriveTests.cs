@@ -1,7 +1,7 @@
-using AngleSharp.Dom;
 using Jalveren.Pages.Home;
 using Jalveren.Pages.Trash;
 using LargeFilesPage = Jalveren.Pages.LargeFiles.LargeFiles;
+using static Jalveren.Tests.CloudHost;
 
 namespace Jalveren.Tests;
 
@@ -12,22 +12,12 @@ namespace Jalveren.Tests;
 /// </summary>
 public class GoogleDriveTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
-
-    private static IElement Card(IRenderedComponent<Home> page, string name) =>
-        page.FindAll(".storageItem").Single(card => card.TextContent.Contains(name));
-
-    private static List<string> RowNames(IRenderedComponent<Home> page) =>
-        page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column")[1].TextContent.Trim()).ToList();
-
     /// <summary>Adds the account holding the files (paths under its drive) and scans its card.</summary>
     private static (IRenderedComponent<Home>, string) Scanned(AppTestContext context, string account, params (string, string)[] files)
     {
         CloudHost.Account("google", account, files.Select(file => ("drive/" + file.Item1, file.Item2)).ToArray());
         var page = CloudHost.AddGoogleAccount(context, NetworkDriveDataType.GoogleDrive, account, "gdrive:" + account);
-        Card(page, "gdrive:" + account).QuerySelector(".buttonDef").Click();
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".columnContainer")), Wait);
-        TestData.Settle(page);
+        Scan(page, "gdrive:" + account);
         return (page, "gdrive:" + account);
     }
 
@@ -49,14 +39,7 @@ public class GoogleDriveTests
         // A new run of the services reads the saved account, and its stored token is used: a
         // consent page would be refused.
         CloudHost.SignIn("deny");
-        using var restarted = new AppTestContext();
-        var home = restarted.Render<Home>();
-        Assert.Equal(2048, restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == "gdrive:card@example.com").TotalBusySize);
-
-        Card(home, "gdrive:card@example.com").QuerySelector(".stateButtonTrash").ParentElement.Click();
-
-        Assert.DoesNotContain(restarted.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == "gdrive:card@example.com");
-        Assert.DoesNotContain("gdrive:card@example.com", home.Markup);
+        RestartedAndRemoved("gdrive:card@example.com", 2048);
     }
 
     [Fact]
@@ -147,14 +130,9 @@ public class GoogleDriveTests
         using var context = new AppTestContext();
         var account = CloudHost.Account("google", "backup@example.com", ("drive/top.txt", "top"), ("drive/Docs/deep/a.bin", "bytes of a"));
         CloudHost.AddGoogleAccount(context, NetworkDriveDataType.GoogleDrive, "backup@example.com", "gdrive:backup@example.com");
-        var local = TestData.MakeFolder(("one.txt", 3), ("sub/two.txt", 5));
-        context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
-        var backup = context.Get<BackupService>();
 
-        backup.CreateBackup(Path.GetFileName(local), "gdrive:backup@example.com", local, null, CancellationToken.None);
-        backup.CreateBackup("gdrive:backup@example.com", Path.GetFileName(local), null, local, CancellationToken.None);
+        var fromAccount = CloudHost.BackedUpBothWays(context, "gdrive:backup@example.com", ("one.txt", 3), ("sub/two.txt", 5));
 
-        var fromAccount = Directory.GetDirectories(local, "backup-gdrivebackup@example.com-*").Single();
         Assert.Equal("top", File.ReadAllText(Path.Combine(fromAccount, "top.txt")));
         Assert.Equal("bytes of a", File.ReadAllText(Path.Combine(fromAccount, "Docs", "deep", "a.bin")));
         var toAccount = Directory.GetDirectories(Path.Combine(account, "drive"), "backup-*").Single();
