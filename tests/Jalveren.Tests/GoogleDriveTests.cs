@@ -33,7 +33,7 @@ public class GoogleDriveTests
             var saved = context.Get<SettingsService>().Settings.NetworkDrivesData.Single(drive => drive.Name == "gdrive:card@example.com");
             Assert.Equal(NetworkDriveDataType.GoogleDrive, saved.Type);
             Assert.StartsWith("google-drive-", saved.Folder);
-            Assert.Empty(page.FindAll(".addGoogleDriveModal"));
+            page.WaitForAssertion(() => Assert.Empty(page.FindAll(".addGoogleDriveModal")));
         }
 
         // A new run of the services reads the saved account, and its stored token is used: a

@@ -33,7 +33,7 @@ public class OneDriveTests
             Assert.Contains("5 GB", Card(page, "onedrive:card@example.com").TextContent);
             var saved = context.Get<SettingsService>().Settings.NetworkDrivesData.Single(drive => drive.Name == "onedrive:card@example.com");
             Assert.Equal(NetworkDriveDataType.OneDrive, saved.Type);
-            Assert.Empty(page.FindAll(".userCode"));
+            page.WaitForAssertion(() => Assert.Empty(page.FindAll(".userCode")));
         }
 
         // The next day: the cached access token has expired, and the refresh token kept in the
