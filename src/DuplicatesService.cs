@@ -359,7 +359,8 @@ namespace Jalveren
                                     // 1% of the file, or the whole file when 1% is 128 bytes or
                                     // less. For example, a 1,000,000-byte file uses 10,000-byte
                                     // samples at offsets 0, 495,000 and 990,000, read into the
-                                    // buffer at those same offsets.
+                                    // buffer at those same offsets; the stream is moved to each
+                                    // sample before it is read.
                                     var fileSegmentSize = fileStream.Length / 100 > 128
                                         ? (int) fileStream.Length / 100
                                         : (int) fileStream.Length;
@@ -370,12 +371,14 @@ namespace Jalveren
 
                                     if (fileStream.Length - fileSegmentSize > 0)
                                     {
+                                        fileStream.Seek(fileStream.Length - fileSegmentSize, SeekOrigin.Begin);
                                         fileStream.Read(hashBytes, (int) fileStream.Length - fileSegmentSize,
                                             fileSegmentSize);
                                     }
 
                                     if ((fileStream.Length / 2) - (fileSegmentSize / 2) > 0)
                                     {
+                                        fileStream.Seek(fileStream.Length / 2 - fileSegmentSize / 2, SeekOrigin.Begin);
                                         fileStream.Read(hashBytes, (int) fileStream.Length / 2 - fileSegmentSize / 2,
                                             fileSegmentSize);
                                     }

@@ -93,4 +93,27 @@ public class DuplicatesTests
         Assert.Equal(2, duplicates.GetDuplicates(title, false, CancellationToken.None).Single().Value.Count);
         Assert.Equal(3, duplicates.GetDuplicates(title, true, CancellationToken.None).Single().Value.Count);
     }
+
+    [Fact]
+    public void FilesOfOneSizeThatDifferInTheMiddleOrTheLastByteAreNoDuplicates()
+    {
+        var duplicates = NewService();
+        var folder = TestData.MakeFolder();
+        var bytes = new byte[1_000_000];
+        new Random(16).NextBytes(bytes);
+        var same = new[] { Path.Combine(folder, "a1.bin"), Path.Combine(folder, "a2.bin") };
+        Array.ForEach(same, path => File.WriteAllBytes(path, bytes));
+        foreach (var at in new[] { 500_000, 999_999 })
+        {
+            var changed = (byte[])bytes.Clone();
+            changed[at] ^= 0xFF;
+            File.WriteAllBytes(Path.Combine(folder, $"changed{at}.bin"), changed);
+        }
+        var title = "list " + Guid.NewGuid();
+        duplicates.AddToList(title, folder);
+
+        var group = duplicates.GetDuplicates(title, false, CancellationToken.None).Values.Single();
+
+        Assert.Equal(same, group.Select(item => item.Path).Order());
+    }
 }
