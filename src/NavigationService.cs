@@ -69,6 +69,11 @@ namespace Jalveren
 
     public string LargeFileActiveDiskName { get; set; } = "";
 
+    /// <summary>
+    /// The ScannedDataDrives key of the large files shown (LargeFileActiveDiskName is its name).
+    /// </summary>
+    public string LargeFileActiveDiskKey { get; set; } = "";
+
     public List<ScanningState> HistoryScannedDirectoryUnits { get; set; } = new();
 
     public string DuplicatesList { get; set; }

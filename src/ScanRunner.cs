@@ -34,17 +34,23 @@ namespace Jalveren
         }
 
         /// <summary>
+        /// The key of a result in ScannedDataDrives: the drive's path, marked for a folder, so that a
+        /// folder scanned at a drive's own path keeps a result of its own.
+        /// </summary>
+        public static string Key(DriveInfoData drive, bool isFolder) => (isFolder ? "folder:" : "") + drive.Path;
+
+        /// <summary>
         /// Scans the drive (ScanningService.TotalScanningProcessPercent is its progress) and keeps
-        /// the result in ScannedDataDrives under the drive's path. StartScanning does most of its
-        /// work before its first await, hence the Task.Run in Run.
+        /// the result in ScannedDataDrives under its Key. StartScanning does most of its work before
+        /// its first await, hence the Task.Run in Run.
         /// </summary>
         public static async Task<ScannedData> ScanDrive(ScanningService scanningService, NavigationService navigationService,
-            DriveInfoData drive, Action onProgress, CancellationToken ct = default)
+            DriveInfoData drive, bool isFolder, Action onProgress, CancellationToken ct = default)
         {
             var scannedData = await Run(navigationService, () => scanningService.StartScanning(drive, ct), onProgress);
             if (scannedData != null)
             {
-                scanningService.ScannedDataDrives[drive.Path] = scannedData;
+                scanningService.ScannedDataDrives[Key(drive, isFolder)] = scannedData;
             }
 
             return scannedData;

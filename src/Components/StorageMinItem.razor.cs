@@ -136,10 +136,9 @@ namespace Jalveren.Components
             builder.AddMarkupContent(79, "\r\n        ");
             builder.OpenElement(80, "div");
             builder.AddAttribute(81, "class", "storageActionsContainer");
-            // The eye button appears only when results exist for the drive path, while rescan is
-            // always offered. Results are looked up by the drive path even when the entry is a
-            // folder.
-            if (ScanningService.ScannedDataDrives.ContainsKey(driveData.Path))
+            // The eye button appears only when a result is kept for the entry (a folder's apart
+            // from a drive's at the same path), while rescan is always offered.
+            if (ScanningService.ScannedDataDrives.ContainsKey(ScanRunner.Key(driveData, RecentlyScannedData.IsFolder)))
             {
                 builder.OpenElement(82, "div");
                 builder.AddAttribute(83, "style", "margin-right: 8px");

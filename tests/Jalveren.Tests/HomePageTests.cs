@@ -109,6 +109,29 @@ public class HomePageTests
     }
 
     [Fact]
+    public async Task AFolderAtADrivesOwnPathKeepsAResultOfItsOwn()
+    {
+        using var context = new AppTestContext();
+        var folder = MakeTree();
+        var page = ScanAsDrive(context, folder);
+        var navigation = context.Get<NavigationService>();
+        File.WriteAllBytes(Path.Combine(folder, "new.bin"), new byte[500]);
+        await page.InvokeAsync(navigation.GoToHomeRoute);
+
+        await page.InvokeAsync(() => DirectoryButtonInput.ReturnDirectoryButtonPathAsync(new[] { folder }));
+
+        // The folder is scanned, not shown the drive's older result.
+        page.WaitForAssertion(() => Assert.Equal(new[] { "new.bin", "song.mp3", "docs" }, RowNames(page)), ScanTime);
+        TestData.Settle(page);
+        await page.InvokeAsync(navigation.GoToHomeRoute);
+        page.Find(".storageItem .buttonGray").Click();
+
+        // The drive card shows the drive's result, measured against the drive.
+        page.WaitForAssertion(() => Assert.Equal(new[] { "song.mp3", "docs" }, RowNames(page)));
+        Assert.Equal(10_000, navigation.ScannedData.DriveInfoData.TotalSize);
+    }
+
+    [Fact]
     public void TheBookmarkButtonOfARecentCardTogglesItsBookmark()
     {
         using var context = new AppTestContext();

@@ -1,3 +1,4 @@
+using Jalveren.Components;
 using LargeFilesPage = Jalveren.Pages.LargeFiles.LargeFiles;
 
 namespace Jalveren.Tests;
@@ -35,5 +36,28 @@ public class LargeFilesPageTests
         navigation.SetLargeFileActiveDiskName("");
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".columnContainer")));
         Assert.NotNull(page.FindAll(".storageItem").Single(card => card.TextContent.Contains(drive.Name)).QuerySelector(".buttonGray"));
+    }
+
+    [Fact]
+    public async Task TwoScannedFoldersOfOneNameShowTheirOwnFiles()
+    {
+        using var context = new AppTestContext();
+        var root = TestData.MakeFolder(("a/docs/one.txt", 10), ("b/docs/two.txt", 20));
+        var navigation = context.Get<NavigationService>();
+        // As the pages do before a folder's scan: its progress is counted in folder mode.
+        navigation.IsFolderMode = true;
+        foreach (var name in new[] { "a", "b" })
+        {
+            await ScanRunner.ScanDrive(context.Get<ScanningService>(), navigation, TestData.FolderDrive(Path.Combine(root, name, "docs")), true, () => { });
+        }
+        var page = context.Render<LargeFilesPage>();
+
+        foreach (var (name, file) in new[] { ("a", "one.txt"), ("b", "two.txt") })
+        {
+            page.FindComponents<StorageMinItem>().Single(card => card.Instance.RecentlyScannedData.Path == Path.Combine(root, name, "docs")).Find(".roundButtonEye").Click();
+            page.WaitForAssertion(() => Assert.Equal(file, page.Find(".columnContainer").QuerySelectorAll(".column")[1].TextContent));
+            // What Header's first crumb does.
+            await page.InvokeAsync(() => navigation.SetLargeFileActiveDiskName(""));
+        }
     }
 }

@@ -92,12 +92,12 @@ namespace Jalveren.Pages.Home
         private async Task Scan(DriveInfoData drive, bool isFolder)
         {
             NavigationService.IsFolderMode = isFolder || drive.TotalSize == 0;
-            if (!ScanningService.ScannedDataDrives.TryGetValue(drive.Path, out var scanned))
+            if (!ScanningService.ScannedDataDrives.TryGetValue(ScanRunner.Key(drive, isFolder), out var scanned))
             {
                 IsScanning = true;
                 try
                 {
-                    scanned = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, StateHasChanged, Cancellation.Token);
+                    scanned = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, isFolder, StateHasChanged, Cancellation.Token);
                 }
                 catch (OperationCanceledException)
                 {
@@ -121,7 +121,7 @@ namespace Jalveren.Pages.Home
 
         private Task ReScan(DriveInfoData drive, bool isFolder)
         {
-            ScanningService.ScannedDataDrives.Remove(drive.Path);
+            ScanningService.ScannedDataDrives.Remove(ScanRunner.Key(drive, isFolder));
             return Scan(drive, isFolder);
         }
 

@@ -11,8 +11,9 @@ namespace Jalveren.Pages.LargeFiles
 {
     /// <summary>
     /// The drives and scanned folders to choose from, then the chosen one's largest files, largest
-    /// first. The choice is NavigationService.LargeFileActiveDiskName, which Header's first crumb
-    /// sets back to "" (raising RouteChange).
+    /// first. The choice is NavigationService.LargeFileActiveDiskKey, shown while its
+    /// LargeFileActiveDiskName is set; Header's first crumb sets the name back to "" (raising
+    /// RouteChange).
     /// </summary>
     [Route("/largeFiles")]
     public partial class LargeFiles : IDisposable
@@ -33,7 +34,7 @@ namespace Jalveren.Pages.LargeFiles
         private bool IsScanning;
 
         /// <summary>
-        /// The scanned drive or folder shown, found by LargeFileActiveDiskName; null shows the
+        /// The scanned drive or folder shown, found by LargeFileActiveDiskKey; null shows the
         /// choice.
         /// </summary>
         private ScannedData ActiveData;
@@ -47,9 +48,9 @@ namespace Jalveren.Pages.LargeFiles
         /// <summary>
         /// Scanned results that are no drive's: the folders scanned in folder mode.
         /// </summary>
-        private List<DriveInfoData> ScannedFolders => ScanningService.ScannedDataDrives.Values
-            .Select(scannedData => scannedData.DriveInfoData)
-            .ExceptBy(Drives.Select(drive => drive.Path), folder => folder.Path)
+        private List<DriveInfoData> ScannedFolders => ScanningService.ScannedDataDrives
+            .Where(pair => pair.Key == ScanRunner.Key(pair.Value.DriveInfoData, true))
+            .Select(pair => pair.Value.DriveInfoData)
             .ToList();
 
         protected override void OnInitialized()
@@ -85,8 +86,9 @@ namespace Jalveren.Pages.LargeFiles
 
         private void ShowActiveDrive()
         {
-            var activeData = ScanningService.ScannedDataDrives.Values
-                .FirstOrDefault(scannedData => scannedData.DriveInfoData.Name == NavigationService.LargeFileActiveDiskName);
+            var activeData = NavigationService.LargeFileActiveDiskName == ""
+                ? null
+                : ScanningService.ScannedDataDrives.GetValueOrDefault(NavigationService.LargeFileActiveDiskKey);
             if (activeData == ActiveData)
             {
                 return;
@@ -107,12 +109,13 @@ namespace Jalveren.Pages.LargeFiles
         /// </summary>
         private async Task OpenDrive(DriveInfoData drive, bool isFolder)
         {
-            if (!ScanningService.ScannedDataDrives.ContainsKey(drive.Path))
+            if (!ScanningService.ScannedDataDrives.ContainsKey(ScanRunner.Key(drive, isFolder)))
             {
                 await ScanDrive(drive, isFolder);
                 return;
             }
 
+            NavigationService.LargeFileActiveDiskKey = ScanRunner.Key(drive, isFolder);
             NavigationService.SetLargeFileActiveDiskName(drive.Name);
         }
 
@@ -121,10 +124,11 @@ namespace Jalveren.Pages.LargeFiles
             // A folder has no TotalBusySize, so its progress is counted in folder mode.
             NavigationService.IsFolderMode = isFolder;
             IsScanning = true;
-            var scannedData = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, StateHasChanged);
+            var scannedData = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, isFolder, StateHasChanged);
             IsScanning = false;
             if (scannedData != null)
             {
+                NavigationService.LargeFileActiveDiskKey = ScanRunner.Key(drive, isFolder);
                 NavigationService.SetLargeFileActiveDiskName(drive.Name);
             }
         }
