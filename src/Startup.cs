@@ -51,15 +51,22 @@ namespace Jalveren
             }
         }
 
+        /// <summary>
+        /// The window opens blank and loads the app's page only once the app holds it: Header's
+        /// first render takes it from BrowserWindows, which ElectronNET.API fills when the host's
+        /// BrowserWindowCreated answer arrives, and the host answers after it has started loading
+        /// the URL a window is created with.
+        /// </summary>
         private static async Task CreateWindow()
         {
-            await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
+            var window = await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
             {
                 Width = 1280,
                 Height = 800,
                 Frame = false,
                 Title = "Jalveren"
-            });
+            }, "about:blank");
+            window.LoadURL("http://localhost:" + BridgeSettings.WebPort);
         }
     }
 }

@@ -197,10 +197,16 @@ async function createWindow(options, url) {
         if (!await browserStarted) return;
         Object.assign(win, await browser.open(width, height, pageShim));
     }
-    // The app learns of the window before its page asks for the first render (Header takes it).
+    // As Electron's host does: the window starts loading its URL, then the app is answered. The
+    // app holds the window only once it has taken that answer in.
+    load(win, url);
     emit('BrowserWindowCreated', win.id);
-    if (browser && win.sessionId) await browser.navigate(win.sessionId, url);
     if (options.fullscreen) actions.setFullScreen(win, true);
+}
+
+// Starts loading a page in the window without waiting for it, as Electron's loadURL does.
+function load(win, url) {
+    if (browser && win.sessionId) browser.navigate(win.sessionId, url).catch((err) => log(err.message));
 }
 
 function windowClosed(win) {
@@ -384,6 +390,10 @@ const bridge = {
     autoUpdaterDownloadUpdate: (guid) => downloadUpdate(guid),
 
     createBrowserWindow: (options, url) => createWindow(options || {}, url || `http://localhost:${webPort}`),
+    browserWindowLoadURL: onWindow((win, url) => {
+        print(`[BrowserWindow ${win.id}] loads ${url}`);
+        load(win, url);
+    }),
     browserWindowClose: onWindow(actions.close),
     browserWindowDestroy: onWindow(actions.close),
     browserWindowMaximize: onWindow(actions.maximize),
