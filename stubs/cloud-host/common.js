@@ -42,6 +42,12 @@ function bearer(req, provider) {
     return claims && fs.existsSync(accountDir(provider, claims.a)) ? claims.a : null;
 }
 
+const types = { '.txt': 'text/plain', '.pdf': 'application/pdf', '.jpg': 'image/jpeg', '.jpeg': 'image/jpeg', '.png': 'image/png',
+    '.gif': 'image/gif', '.heic': 'image/heic', '.mp3': 'audio/mpeg', '.mp4': 'video/mp4', '.mov': 'video/quicktime',
+    '.zip': 'application/zip', '.json': 'application/json' };
+/** A file's MIME type by its extension. */
+const mimeType = (name) => types[path.extname(name).toLowerCase()] || 'application/octet-stream';
+
 const accountDir = (provider, account) => path.join(root, provider, account);
 
 /** The accounts of a provider: the folders under <root>/<provider>. */
@@ -114,6 +120,13 @@ function sendFile(req, res, file, type = 'application/octet-stream') {
     fs.createReadStream(file, { start, end }).pipe(res);
 }
 
+/** One page of a list: pageSize items (fallback when not given, at most max) from the offset a pageToken names. */
+function page(items, pageSize, pageToken, fallback, max) {
+    const size = Math.min(Number(pageSize) || fallback, max);
+    const start = Number(pageToken || 0);
+    return { items: items.slice(start, start + size), next: start + size < items.length ? String(start + size) : undefined };
+}
+
 /** Every file under dir, as paths relative to it with '/' separators, folders before their contents. */
 function walk(dir, prefix = '') {
     if (!fs.existsSync(dir)) return [];
@@ -138,6 +151,6 @@ function moveTo(full, base, trashBase) {
 }
 
 module.exports = {
-    root, stateDir, issue, read, bearer, accountDir, accounts, consentPage, body, form, json, html, redirect,
-    sendFile, walk, inside, moveTo,
+    root, stateDir, issue, read, bearer, mimeType, accountDir, accounts, consentPage, body, form, json, html, redirect,
+    sendFile, page, walk, inside, moveTo,
 };

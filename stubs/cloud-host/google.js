@@ -12,9 +12,7 @@ const common = require('./common');
 const FOLDER = 'application/vnd.google-apps.folder';
 const ROOT = 'i';
 const QUOTA = 15 * 1024 ** 3;
-const types = { '.txt': 'text/plain', '.pdf': 'application/pdf', '.jpg': 'image/jpeg', '.jpeg': 'image/jpeg', '.png': 'image/png',
-    '.mp3': 'audio/mpeg', '.mp4': 'video/mp4', '.zip': 'application/zip', '.json': 'application/json' };
-const mimeType = (name) => types[path.extname(name).toLowerCase()] || 'application/octet-stream';
+const { mimeType } = common;
 
 const usedCodes = new Set();
 const uploads = new Map();
@@ -63,6 +61,13 @@ async function token(req, res) {
         scope: claims.s,
         token_type: 'Bearer',
     });
+}
+
+/** The Google account an API call's access token names; null, after answering 401, when none. */
+function caller(req, res) {
+    const account = common.bearer(req, 'google');
+    if (!account) common.json(res, 401, { error: { code: 401, message: 'Request had invalid authentication credentials.' } });
+    return account;
 }
 
 // ---- Drive v3 ---------------------------------------------------------------------------------
@@ -148,10 +153,8 @@ async function drive(req, res, url, account) {
     }
     if (parts.length === 1 && req.method === 'GET') {
         const items = common.walk(driveDir(account)).map((e) => resource(account, e.rel));
-        const size = Math.min(Number(url.searchParams.get('pageSize') || 100), 1000);
-        const start = Number(url.searchParams.get('pageToken') || 0);
-        const next = start + size < items.length ? String(start + size) : undefined;
-        return common.json(res, 200, { kind: 'drive#fileList', nextPageToken: next, files: items.slice(start, start + size) });
+        const { items: files, next } = common.page(items, url.searchParams.get('pageSize'), url.searchParams.get('pageToken'), 100, 1000);
+        return common.json(res, 200, { kind: 'drive#fileList', nextPageToken: next, files });
     }
     if (parts.length === 1 && req.method === 'POST') {
         const item = create(account, JSON.parse((await common.body(req)).toString() || '{}'));
@@ -183,10 +186,10 @@ module.exports = {
         if (host === 'accounts.google.com' && /^\/o\/oauth2(\/v2)?\/auth$/.test(url.pathname)) return authorize(req, res, url);
         if (req.method === 'POST' && /^\/(token|o\/oauth2\/token|oauth2\/v4\/token)$/.test(url.pathname)) return token(req, res);
         if (host === 'www.googleapis.com' && /^\/(upload\/)?drive\/v3\//.test(url.pathname)) {
-            const account = common.bearer(req, 'google');
-            if (!account) return common.json(res, 401, { error: { code: 401, message: 'Request had invalid authentication credentials.' } });
-            return drive(req, res, url, account);
+            const account = caller(req, res);
+            return account && drive(req, res, url, account);
         }
         return false;
     },
+    caller,
 };

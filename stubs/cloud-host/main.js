@@ -1,11 +1,11 @@
 // Stand-in for the cloud providers' servers and sign-in services, written for Jalveren: Google
-// (OAuth, Drive v3), and the others as their modules are listed below. They cannot be reached
-// from here, so the app keeps its real endpoints and is run with HTTPS_PROXY pointing at this
-// program and SSL_CERT_FILE at its CA certificate. It answers CONNECT, ends TLS with a
-// certificate for the asked host signed by its own CA (made at the first start with openssl),
-// and routes each request by host. Every account is a folder on disk (common.js):
-// <root>/<provider>/<account>/...; listings, sizes, downloads, deletes and uploads are real reads
-// and writes there.
+// (OAuth, Drive v3, Gmail v1, Photos Library v1), and the others as their modules are listed
+// below. They cannot be reached from here, so the app keeps its real endpoints and is run with
+// HTTPS_PROXY pointing at this program and SSL_CERT_FILE at its CA certificate. It answers
+// CONNECT, ends TLS with a certificate for the asked host signed by its own CA (made at the first
+// start with openssl), and routes each request by host. Every account is a folder on disk
+// (common.js): <root>/<provider>/<account>/...; listings, sizes, downloads, deletes and uploads
+// are real reads and writes there.
 //
 //   node stubs/cloud-host/main.js
 //
@@ -21,7 +21,7 @@ const path = require('path');
 const { execFileSync } = require('child_process');
 const common = require('./common');
 
-const providers = [require('./google')];
+const providers = [require('./google'), require('./gmail'), require('./photos')];
 
 // ---- the CA and a certificate per host --------------------------------------------------------
 
