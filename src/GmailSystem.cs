@@ -241,7 +241,7 @@ namespace Jalveren {
 
         var driveRoot = driveSystem.Folder;
 
-        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
+        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
           driveRoot = $"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}/Jalveren/{driveSystem.Folder}";
         } else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) {
           driveRoot = $"{Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)}/Library/Application Support/Jalveren/{driveSystem.Folder}";
@@ -366,7 +366,7 @@ namespace Jalveren {
 
       var driveRoot = "";
 
-      if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
+      if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
         driveRoot = $"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}/Jalveren/{Folder}";
       } else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) {
         driveRoot = $"{Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)}/Library/Application Support/Jalveren/{Folder}";

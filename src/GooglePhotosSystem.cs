@@ -222,7 +222,7 @@ namespace Jalveren
 				system.Folder = folder ?? "gphotos-" + (long)DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 
 				var storageFolder = system.Folder;
-				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
 				{
 					storageFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/Jalveren/" + system.Folder;
 				}
