@@ -1,9 +1,9 @@
 // Stand-in for the cloud providers' servers and sign-in services, written for Jalveren: Google
-// (OAuth, Drive v3), and the others as their modules are listed below. They cannot be reached
-// from here, so the app keeps its real endpoints and is run with HTTPS_PROXY pointing at this
-// program and SSL_CERT_FILE at its CA certificate. It answers CONNECT, ends TLS with a
-// certificate for the asked host signed by its own CA (made at the first start with openssl),
-// and routes each request by host. Every account is a folder on disk (common.js):
+// (OAuth, Drive v3), Dropbox (OAuth, API v2) and Amazon S3, a module each (listed below). They
+// cannot be reached from here, so the app keeps its real endpoints and is run with HTTPS_PROXY
+// pointing at this program and SSL_CERT_FILE at its CA certificate. It answers CONNECT, ends TLS
+// with a certificate for the asked host signed by its own CA (made at the first start with
+// openssl), and routes each request by host. Every account is a folder on disk (common.js):
 // <root>/<provider>/<account>/...; listings, sizes, downloads, deletes and uploads are real reads
 // and writes there.
 //
@@ -11,7 +11,8 @@
 //
 // Settings (environment): JALVEREN_CLOUD_ROOT (the store, default
 // $XDG_DATA_HOME/jalveren-cloud), JALVEREN_CLOUD_PORT (the proxy's port on 127.0.0.1, default a
-// free one). The first line printed names the proxy and the CA certificate.
+// free one), JALVEREN_S3_KEYS (the S3 key pairs taken, see s3.js). The first line printed names
+// the proxy and the CA certificate.
 'use strict';
 
 const fs = require('fs');
@@ -21,7 +22,7 @@ const path = require('path');
 const { execFileSync } = require('child_process');
 const common = require('./common');
 
-const providers = [require('./google')];
+const providers = [require('./google'), require('./dropbox'), require('./s3')];
 
 // ---- the CA and a certificate per host --------------------------------------------------------
 
