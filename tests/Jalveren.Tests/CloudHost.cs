@@ -20,6 +20,10 @@ public static class CloudHost
 
     public static readonly string Store = Path.Combine(TestData.DataHome, "cloud");
 
+    /// <summary>The S3 access keys the stand-in takes (an account each, for the tests that need one), all with this secret.</summary>
+    public static readonly string[] S3Keys = { "AKIACARD", "AKIASCAN", "AKIALARGE", "AKIADUPES", "AKIATRASH", "AKIABACKUP", "AKIAPAGED", "AKIAREFUSED" };
+    public const string S3Secret = "wJalrXUtnFEMI/K7MDENG+bPxRfiCYJALVEREN";
+
     private static Process host;
 
     [ModuleInitializer]
@@ -30,7 +34,7 @@ public static class CloudHost
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Environment = { ["JALVEREN_CLOUD_ROOT"] = Store }
+            Environment = { ["JALVEREN_CLOUD_ROOT"] = Store, ["JALVEREN_S3_KEYS"] = string.Join(",", S3Keys.Select(key => key + ":" + S3Secret)) }
         });
         AppDomain.CurrentDomain.ProcessExit += (_, _) => host.Kill(true);
         var line = host.StandardOutput.ReadLine()
@@ -79,4 +83,33 @@ public static class CloudHost
         Thread.Sleep(1000);
         return page;
     }
+
+    /// <summary>
+    /// Adds a Dropbox or S3 account with the home page's "Add cloud account": for Dropbox the code
+    /// shown by the authorize page the program opened outside, allowed as the account; for S3 the
+    /// account's access key with S3Secret. secret, when given, is entered instead of that code or
+    /// secret. Returns the page and the modal's error line (null when the card shows).
+    /// </summary>
+    public static (IRenderedComponent<Home> Page, string Error) AddAccount(AppTestContext context, string provider, string account, string secret = null)
+    {
+        var page = context.Render<Home>();
+        page.Find(".homeActions select").Change((provider == "dropbox" ? NetworkDriveDataType.Dropbox : NetworkDriveDataType.Amazon).ToString());
+        if (provider == "dropbox")
+        {
+            var opened = ElectronHost.WaitFor("[shell.openExternal] https://www.dropbox.com/oauth2/authorize?").Split(' ')[1];
+            var shown = Http.GetStringAsync(opened + "&consent=allow&account=" + Uri.EscapeDataString(account)).Result;
+            page.Find("#DropboxCode").Input(secret ?? Regex.Match(shown, "value=\"([^\"]+)\"").Groups[1].Value);
+        }
+        else
+        {
+            page.Find("#AccessKey").Input(account);
+            page.Find("#SecretKey").Input(secret ?? S3Secret);
+        }
+        page.Find(".addNetworkDriveModalFooter .buttonDef").Click();
+        var name = (provider == "dropbox" ? "dropbox:" : "amazon:") + account;
+        page.WaitForAssertion(() => Assert.True(page.FindAll(".errorLabel").Any() || page.FindAll(".storageItem").Any(card => card.TextContent.Contains(name))), TimeSpan.FromSeconds(20));
+        return (page, page.FindAll(".errorLabel").SingleOrDefault()?.TextContent);
+    }
+
+    private static readonly HttpClient Http = new();
 }

@@ -1,0 +1,191 @@
+using AngleSharp.Dom;
+using Jalveren.Pages.Home;
+using Jalveren.Pages.Trash;
+using LargeFilesPage = Jalveren.Pages.LargeFiles.LargeFiles;
+
+namespace Jalveren.Tests;
+
+/// <summary>
+/// A Dropbox and an Amazon S3 account through each job that takes a drive, added with the home
+/// page against the providers' stand-in. A Dropbox account's files are its folder there; an S3
+/// account's folders are its buckets, so every test's files sit in a top folder ("box"), which is
+/// a folder of the Dropbox account and a bucket of the S3 one. Every test has an account of its own.
+/// </summary>
+public class DropboxAndS3Tests
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    public static TheoryData<string> Providers => new() { "dropbox", "s3" };
+
+    /// <summary>The account of the job: an email for Dropbox, an access key the stand-in takes for S3.</summary>
+    private static string Account(string provider, string job) => provider == "dropbox" ? job + "@example.com" : "AKIA" + job.ToUpperInvariant();
+
+    private static string CardName(string provider, string account) => (provider == "dropbox" ? "dropbox:" : "amazon:") + account;
+
+    /// <summary>Makes the job's account holding the files, adds it and returns the page and its card's name.</summary>
+    private static (IRenderedComponent<Home> Page, string Name, string Folder) Added(AppTestContext context, string provider, string job, params (string, string)[] files)
+    {
+        var account = Account(provider, job);
+        var folder = CloudHost.Account(provider, account, files);
+        var (page, error) = CloudHost.AddAccount(context, provider, account);
+        Assert.Null(error);
+        return (page, CardName(provider, account), folder);
+    }
+
+    private static IElement Card(IRenderedComponent<Home> page, string name) =>
+        page.FindAll(".storageItem").Single(card => card.TextContent.Contains(name));
+
+    private static List<string> RowNames(IRenderedComponent<Home> page) =>
+        page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column")[1].TextContent.Trim()).ToList();
+
+    private static void Scan(IRenderedComponent<Home> page, string name)
+    {
+        Card(page, name).QuerySelector(".buttonDef").Click();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".columnContainer")), Wait);
+        TestData.Settle(page);
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void AnAccountIsAddedKeptAcrossARestartAndRemoved(string provider)
+    {
+        var name = "";
+        using (var context = new AppTestContext())
+        {
+            (_, name, _) = Added(context, provider, "card", ("box/a.bin", "abc"));
+            var saved = context.Get<SettingsService>().Settings.NetworkDrivesData.Single(drive => drive.Name == name);
+            Assert.Equal(provider == "dropbox" ? NetworkDriveDataType.Dropbox : NetworkDriveDataType.Amazon, saved.Type);
+            Assert.True(provider == "dropbox" ? saved.AuthToken != null : saved.Login == "AKIACARD" && saved.Password == CloudHost.S3Secret);
+        }
+
+        using var restarted = new AppTestContext();
+        var home = restarted.Render<Home>();
+        Assert.NotNull(restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem);
+
+        Card(home, name).QuerySelector(".stateButtonTrash").ParentElement.Click();
+
+        Assert.DoesNotContain(restarted.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == name);
+        Assert.DoesNotContain(name, home.Markup);
+    }
+
+    [Theory]
+    [InlineData("dropbox", "not-a-code")]
+    [InlineData("s3", "wrong/secret")]
+    [InlineData("s3", null)]
+    public void AWrongCodeOrKeyAddsNothingAndSaysSo(string provider, string secret)
+    {
+        using var context = new AppTestContext();
+        var before = context.Get<SettingsService>().Settings.NetworkDrivesData.Count;
+        // With no secret given the key is one the stand-in does not know.
+        var account = secret == null ? "AKIAUNKNOWN" : Account(provider, "refused");
+        CloudHost.Account(provider, account);
+
+        var (page, error) = CloudHost.AddAccount(context, provider, account, secret);
+
+        Assert.Contains("Could not sign in", error);
+        Assert.NotEmpty(page.FindAll(".addNetworkDriveModal"));
+        Assert.Equal(before, context.Get<SettingsService>().Settings.NetworkDrivesData.Count);
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void TheScanShowsTheFoldersAndFilesWithTheirSizes(string provider)
+    {
+        using var context = new AppTestContext();
+        var (page, name, _) = Added(context, provider, "scan", ("box/song.mp3", new string('s', 300)), ("box/Docs/report.pdf", new string('r', 50)), ("box/Docs/deep/notes.xyz", new string('n', 25)));
+        Scan(page, name);
+
+        Assert.Equal(new[] { "box" }, RowNames(page));
+        Assert.Contains("375 B", page.FindAll(".columnContainer")[0].TextContent);
+        Assert.Equal(50, context.Get<ScanningService>().ScannedDataDrives[name].TypesInfoData[FileTypesCategory.Documents].Size);
+        page.FindAll(".columnContainer")[0].Click();
+        Assert.Equal(new[] { "song.mp3", "Docs" }, RowNames(page));
+        page.FindAll(".columnContainer")[1].Click();
+        Assert.Equal(new[] { "report.pdf", "deep" }, RowNames(page));
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void LargeFilesListsTheAccountsFilesLargestFirst(string provider)
+    {
+        using var context = new AppTestContext();
+        var (_, name, _) = Added(context, provider, "large", ("box/small.txt", "12"), ("box/Docs/big.pdf", new string('b', 5000)), ("box/Docs/mid.mp3", new string('m', 700)));
+
+        var page = context.Render<LargeFilesPage>();
+        page.FindAll(".storageItem").Single(card => card.TextContent.Contains(name)).QuerySelector("button").Click();
+
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".columnContainer").Count), Wait);
+        Assert.Equal(new[] { "big.pdf", "mid.mp3", "small.txt" }, page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column")[1].TextContent));
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void DuplicatesAreFoundInTheAccountByItsChecksums(string provider)
+    {
+        using var context = new AppTestContext();
+        var (_, name, _) = Added(context, provider, "dupes", ("box/a.txt", "same"), ("box/Docs/b.txt", "same"), ("box/c.txt", "diff"));
+        var duplicates = context.Get<DuplicatesService>();
+        duplicates.AddToList(provider + " dupes", name);
+
+        var groups = duplicates.GetDuplicates(provider + " dupes", true, CancellationToken.None);
+
+        Assert.Equal(new[] { "/box/a.txt", "/box/Docs/b.txt" }, groups.Single().Value.Select(item => item.Path).Order());
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void AFileMovedToTheTrashAndRemovedForGoodLeavesTheAccount(string provider)
+    {
+        using var context = new AppTestContext();
+        var (page, name, folder) = Added(context, provider, "trash", ("box/keep.txt", "keep"), ("box/gone.txt", "gone!"));
+        Scan(page, name);
+        page.FindAll(".columnContainer")[0].Click();
+
+        page.FindAll(".columnContainer").Single(row => row.TextContent.Contains("gone.txt")).QuerySelectorAll("li")[1].Click();
+        var trash = context.Render<Trash>();
+        trash.FindAll(".columnContainer").Single(row => row.TextContent.Contains("gone.txt")).QuerySelectorAll("li")[1].Click();
+
+        SpinWait.SpinUntil(() => !File.Exists(Path.Combine(folder, "box", "gone.txt")), Wait);
+        Assert.False(File.Exists(Path.Combine(folder, "box", "gone.txt")));
+        Assert.True(File.Exists(Path.Combine(folder, "box", "keep.txt")));
+        if (provider == "dropbox")
+        {
+            // Dropbox keeps what was deleted: the stand-in moves it out of the account.
+            Assert.Equal("gone!", File.ReadAllText(Path.Combine(CloudHost.Store, "deleted", "dropbox", Account(provider, "trash"), "box", "gone.txt")));
+        }
+    }
+
+    [Theory]
+    [MemberData(nameof(Providers))]
+    public void TheAccountIsBackedUpToALocalFolderAndALocalFolderToIt(string provider)
+    {
+        using var context = new AppTestContext();
+        var (_, name, folder) = Added(context, provider, "backup", ("box/top.txt", "top"), ("box/Docs/deep/a.bin", "bytes of a"));
+        // Into S3 the backup's folder is a new bucket named after the folder, so the name is short
+        // enough for a bucket's.
+        var local = Path.Combine(TestData.MakeFolder(("Photos/one.txt", 3), ("Photos/sub/two.txt", 5)), "Photos");
+        context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
+        var backup = context.Get<BackupService>();
+
+        backup.CreateBackup(Path.GetFileName(local), name, local, null, CancellationToken.None);
+        backup.CreateBackup(name, Path.GetFileName(local), null, local, CancellationToken.None);
+
+        var fromAccount = Directory.GetDirectories(local, "backup-*").Single();
+        Assert.Equal("top", File.ReadAllText(Path.Combine(fromAccount, "box", "top.txt")));
+        Assert.Equal("bytes of a", File.ReadAllText(Path.Combine(fromAccount, "box", "Docs", "deep", "a.bin")));
+        var toAccount = Directory.GetDirectories(folder, "backup-*").Single();
+        Assert.Equal(new byte[3], File.ReadAllBytes(Path.Combine(toAccount, "one.txt")));
+        Assert.Equal(new byte[5], File.ReadAllBytes(Path.Combine(toAccount, "sub", "two.txt")));
+    }
+
+    [Fact]
+    public void AnS3BucketOfMoreThanOnePageOfKeysIsListedWhole()
+    {
+        CloudHost.Account("s3", "AKIAPAGED", Enumerable.Range(0, 1001).Select(i => ($"box/f{i:D4}.txt", "x")).ToArray());
+
+        var files = AmazonSystem.Initialize("AKIAPAGED", CloudHost.S3Secret).GetFiles("/box");
+
+        Assert.Equal(1001, files.Count);
+        Assert.Equal("/box/f1000.txt", files[^1].File.FullName);
+    }
+}
