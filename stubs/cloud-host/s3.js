@@ -58,7 +58,9 @@ function authenticate(req, res) {
     const query = rawQuery.split('&').filter(Boolean).map((part) => /^([^=]*)=?(.*)$/s.exec(part).slice(1)
         .map((text) => uriEncode(decodeURIComponent(text)))).sort(([a, x], [b, y]) => (a < b ? -1 : a > b ? 1 : x < y ? -1 : x > y ? 1 : 0));
     const headers = signedHeaders.split(';').map((name) => `${name}:${String(req.headers[name] ?? '').trim().replace(/\s+/g, ' ')}\n`).join('');
-    const canonical = [req.method, rawPath, query.map(([k, v]) => `${k}=${v}`).join('&'), headers, signedHeaders, req.headers['x-amz-content-sha256'] || EMPTY].join('\n');
+    // As S3 does: the path decoded, then each segment encoded once.
+    const uri = rawPath.split('/').map((segment) => uriEncode(decodeURIComponent(segment))).join('/');
+    const canonical = [req.method, uri, query.map(([k, v]) => `${k}=${v}`).join('&'), headers, signedHeaders, req.headers['x-amz-content-sha256'] || EMPTY].join('\n');
     const scope = `${day}/${region}/s3/aws4_request`;
     const signingKey = hmac(hmac(hmac(hmac('AWS4' + keys.get(accessKey), day), region), 's3'), 'aws4_request');
     const sign = (kind, previous, ...hashes) => hmac(signingKey, [kind, req.headers['x-amz-date'], scope, ...(previous ? [previous] : []), ...hashes].join('\n')).toString('hex');

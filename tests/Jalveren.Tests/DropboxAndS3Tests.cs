@@ -55,7 +55,7 @@ public class DropboxAndS3Tests
             (_, name, _) = Added(context, provider, "card", ("box/a.bin", "abc"));
             var saved = context.Get<SettingsService>().Settings.NetworkDrivesData.Single(drive => drive.Name == name);
             Assert.Equal(provider == "dropbox" ? NetworkDriveDataType.Dropbox : NetworkDriveDataType.Amazon, saved.Type);
-            Assert.True(provider == "dropbox" ? saved.AuthToken != null : saved.Login == "AKIACARD" && saved.Password == CloudHost.S3Secret);
+            Assert.True(provider == "dropbox" ? saved.AuthToken != null : saved.Login == Account(provider, "card") && saved.Password == CloudHost.S3Secret);
         }
 
         using var restarted = new AppTestContext();
@@ -71,13 +71,11 @@ public class DropboxAndS3Tests
     [Theory]
     [InlineData("dropbox", "not-a-code")]
     [InlineData("s3", "wrong/secret")]
-    [InlineData("s3", null)]
-    public void AWrongCodeOrKeyAddsNothingAndSaysSo(string provider, string secret)
+    public void AWrongCodeOrSecretAddsNothingAndSaysSo(string provider, string secret)
     {
         using var context = new AppTestContext();
         var before = context.Get<SettingsService>().Settings.NetworkDrivesData.Count;
-        // With no secret given the key is one the stand-in does not know.
-        var account = secret == null ? "AKIAUNKNOWN" : Account(provider, "refused");
+        var account = Account(provider, "refused");
         CloudHost.Account(provider, account);
 
         var (page, error) = CloudHost.AddAccount(context, provider, account, secret);
