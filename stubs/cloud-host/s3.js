@@ -11,7 +11,6 @@
 
 const fs = require('fs');
 const path = require('path');
-const zlib = require('zlib');
 const crypto = require('crypto');
 const common = require('./common');
 
@@ -20,6 +19,12 @@ const NS = 'http://s3.amazonaws.com/doc/2006-03-01/';
 const EMPTY = crypto.createHash('sha256').digest('hex');
 const keys = new Map((process.env.JALVEREN_S3_KEYS || '').split(',').filter(Boolean).map((pair) => pair.split(/:(.*)/s).slice(0, 2)));
 
+// CRC-32 (the checksum the SDK sends), computed here: zlib.crc32 needs Node 20.15.
+const CRC_TABLE = Array.from({ length: 256 }, (_, n) => {
+    for (let k = 0; k < 8; k++) n = n & 1 ? 0xedb88320 ^ (n >>> 1) : n >>> 1;
+    return n >>> 0;
+});
+const crc32 = (data) => (data.reduce((crc, byte) => CRC_TABLE[(crc ^ byte) & 0xff] ^ (crc >>> 8), 0xffffffff) ^ 0xffffffff) >>> 0;
 const sha256 = (data) => crypto.createHash('sha256').update(data).digest('hex');
 const hmac = (key, text) => crypto.createHmac('sha256', key).update(text).digest();
 const md5 = (data) => `"${crypto.createHash('md5').update(data).digest('hex')}"`;
@@ -117,7 +122,7 @@ async function payload(req, res, auth) {
     const crc = trailer['x-amz-checksum-crc32'] || req.headers['x-amz-checksum-crc32'];
     if (crc) {
         const computed = Buffer.alloc(4);
-        computed.writeUInt32BE(zlib.crc32(data));
+        computed.writeUInt32BE(crc32(data));
         if (computed.toString('base64') !== crc) return fail(res, 400, 'BadDigest', 'The CRC32 you specified did not match the calculated checksum.'), null;
     }
     return data;
