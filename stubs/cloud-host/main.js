@@ -1,17 +1,18 @@
 // Stand-in for the cloud providers' servers and sign-in services, written for Jalveren: the
 // modules in `providers` below (Google: OAuth, Drive v3, Gmail v1, Photos Library v1; Microsoft:
-// identity platform, Graph's OneDrive). They cannot be reached from here, so the app keeps its
-// real endpoints and is run with HTTPS_PROXY pointing at this program and SSL_CERT_FILE at its CA
-// certificate. It answers CONNECT, ends TLS with a certificate for the asked host signed by its
-// own CA (made at the first start with openssl), and routes each request by host. Every account
-// is a folder on disk (common.js): <root>/<provider>/<account>/...; listings, sizes, downloads,
-// deletes and uploads are real reads and writes there.
+// identity platform, Graph's OneDrive; Dropbox: OAuth, API v2; Amazon S3). They cannot be reached
+// from here, so the app keeps its real endpoints and is run with HTTPS_PROXY pointing at this
+// program and SSL_CERT_FILE at its CA certificate. It answers CONNECT, ends TLS with a certificate
+// for the asked host signed by its own CA (made at the first start with openssl), and routes each
+// request by host. Every account is a folder on disk (common.js): <root>/<provider>/<account>/...;
+// listings, sizes, downloads, deletes and uploads are real reads and writes there.
 //
 //   node stubs/cloud-host/main.js
 //
 // Settings (environment): JALVEREN_CLOUD_ROOT (the store, default
 // $XDG_DATA_HOME/jalveren-cloud), JALVEREN_CLOUD_PORT (the proxy's port on 127.0.0.1, default a
-// free one). The first line printed names the proxy and the CA certificate.
+// free one), JALVEREN_S3_KEYS (the S3 key pairs taken, see s3.js). The first line printed names
+// the proxy and the CA certificate.
 'use strict';
 
 const fs = require('fs');
@@ -21,7 +22,7 @@ const path = require('path');
 const { execFileSync } = require('child_process');
 const common = require('./common');
 
-const providers = [require('./google'), require('./gmail'), require('./photos'), require('./microsoft')];
+const providers = [require('./google'), require('./gmail'), require('./photos'), require('./microsoft'), require('./dropbox'), require('./s3')];
 
 // ---- the CA and a certificate per host --------------------------------------------------------
 
