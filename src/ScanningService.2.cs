@@ -708,7 +708,7 @@ namespace Jalveren
                     typeData.Size += scannedDirectoryUnit.FilesSize;
                 }
 
-                if(!NavigationService.IsFolderMode && ActiveDrive.TotalBusySize > 0)
+                if(!NavigationService.IsFolderMode)
                 {
                     TotalScanningProcessSize += scannedDirectoryUnit.FilesSize;
                     TotalScanningProcessPercent = Convert.ToInt32((double)TotalScanningProcessSize / (double)ActiveDrive.TotalBusySize * 100);

@@ -1,7 +1,7 @@
-using AngleSharp.Dom;
 using Jalveren.Pages.Home;
 using Jalveren.Pages.Trash;
 using LargeFilesPage = Jalveren.Pages.LargeFiles.LargeFiles;
+using static Jalveren.Tests.CloudHost;
 
 namespace Jalveren.Tests;
 
@@ -13,8 +13,6 @@ namespace Jalveren.Tests;
 /// </summary>
 public class DropboxAndS3Tests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
-
     public static TheoryData<string> Providers => new() { "dropbox", "s3" };
 
     /// <summary>The account of the job: an email for Dropbox, an access key the stand-in takes for S3.</summary>
@@ -32,19 +30,6 @@ public class DropboxAndS3Tests
         return (page, CardName(provider, account), folder);
     }
 
-    private static IElement Card(IRenderedComponent<Home> page, string name) =>
-        page.FindAll(".storageItem").Single(card => card.TextContent.Contains(name));
-
-    private static List<string> RowNames(IRenderedComponent<Home> page) =>
-        page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column")[1].TextContent.Trim()).ToList();
-
-    private static void Scan(IRenderedComponent<Home> page, string name)
-    {
-        Card(page, name).QuerySelector(".buttonDef").Click();
-        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".columnContainer")), Wait);
-        TestData.Settle(page);
-    }
-
     [Theory]
     [MemberData(nameof(Providers))]
     public void AnAccountIsAddedKeptAcrossARestartAndRemoved(string provider)
@@ -58,14 +43,8 @@ public class DropboxAndS3Tests
             Assert.True(provider == "dropbox" ? saved.AuthToken != null : saved.Login == Account(provider, "card") && saved.Password == CloudHost.S3Secret);
         }
 
-        using var restarted = new AppTestContext();
-        var home = restarted.Render<Home>();
-        Assert.NotNull(restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem);
-
-        Card(home, name).QuerySelector(".stateButtonTrash").ParentElement.Click();
-
-        Assert.DoesNotContain(restarted.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == name);
-        Assert.DoesNotContain(name, home.Markup);
+        // Neither type has a used size on its card.
+        RestartedAndRemoved(name, 0);
     }
 
     [Theory]

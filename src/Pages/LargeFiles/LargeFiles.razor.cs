@@ -121,8 +121,9 @@ namespace Jalveren.Pages.LargeFiles
 
         private async Task ScanDrive(DriveInfoData drive, bool isFolder)
         {
-            // A folder has no TotalBusySize, so its progress is counted in folder mode.
-            NavigationService.IsFolderMode = isFolder;
+            // A folder, like a drive without a size (a network share, some cloud accounts), has no
+            // TotalBusySize, so its progress is counted in folder mode, as the home page does.
+            NavigationService.IsFolderMode = isFolder || drive.TotalSize == 0;
             IsScanning = true;
             var scannedData = await ScanRunner.ScanDrive(ScanningService, NavigationService, drive, isFolder, StateHasChanged);
             IsScanning = false;
