@@ -127,6 +127,13 @@ function page(items, pageSize, pageToken, fallback, max) {
     return { items: items.slice(start, start + size), next: start + size < items.length ? String(start + size) : undefined };
 }
 
+/**
+ * An item's id from its path in a drive (base64url-encoded behind an "i"; the drive's root is
+ * "i"), and the path back from an id ("root" included), or null for an id that is none.
+ */
+const idOf = (rel) => 'i' + Buffer.from(rel).toString('base64url');
+const relOf = (id) => (id === 'root' ? '' : /^i[\w-]*$/.test(id) ? Buffer.from(id.slice(1), 'base64url').toString() : null);
+
 /** Every file under dir, as paths relative to it with '/' separators, folders before their contents. */
 function walk(dir, prefix = '') {
     if (!fs.existsSync(dir)) return [];
@@ -152,5 +159,5 @@ function moveTo(full, base, trashBase) {
 
 module.exports = {
     root, stateDir, issue, read, bearer, mimeType, accountDir, accounts, consentPage, escape, body, form, json, html,
-    redirect, sendFile, page, walk, inside, moveTo,
+    redirect, sendFile, page, idOf, relOf, walk, inside, moveTo,
 };

@@ -10,7 +10,6 @@ const crypto = require('crypto');
 const common = require('./common');
 
 const FOLDER = 'application/vnd.google-apps.folder';
-const ROOT = 'i';
 const QUOTA = 15 * 1024 ** 3;
 const { mimeType } = common;
 
@@ -73,8 +72,7 @@ function caller(req, res) {
 // ---- Drive v3 ---------------------------------------------------------------------------------
 
 const driveDir = (account) => path.join(common.accountDir('google', account), 'drive');
-const idOf = (rel) => (rel === '' ? ROOT : 'i' + Buffer.from(rel).toString('base64url'));
-const relOf = (id) => (id === ROOT || id === 'root' ? '' : /^i[\w-]+$/.test(id) ? Buffer.from(id.slice(1), 'base64url').toString() : null);
+const { idOf, relOf } = common;
 
 /** The Drive file resource of a path in the drive (null when nothing is there). */
 function resource(account, rel) {
@@ -102,7 +100,7 @@ function usage(account) {
 
 /** Writes a new item from its metadata (name, parents) and returns its resource. */
 function create(account, meta, data) {
-    const parent = relOf((meta.parents || [ROOT])[0]);
+    const parent = relOf((meta.parents || ['root'])[0]);
     const parentDir = parent === null ? null : common.inside(driveDir(account), parent);
     const full = parentDir && meta.name && common.inside(parentDir, meta.name);
     if (!full || !fs.existsSync(parentDir) && parent !== '') return null;

@@ -12,7 +12,6 @@ const crypto = require('crypto');
 const common = require('./common');
 
 const RECYCLE = '.recycle';
-const ROOT = 'i';
 const QUOTA = 5 * 1024 ** 3;
 const PAGE = 200;
 // The tenant of personal Microsoft accounts, which the "consumers" authority signs in.
@@ -116,8 +115,7 @@ async function token(req, res) {
 
 const driveDir = (account) => common.accountDir('onedrive', account);
 const driveId = (account) => crypto.createHash('sha1').update(account).digest('hex').slice(0, 16).toUpperCase();
-const idOf = (rel) => (rel === '' ? ROOT : 'i' + Buffer.from(rel).toString('base64url'));
-const relOf = (id) => (id === ROOT ? '' : /^i[\w-]+$/.test(id) ? Buffer.from(id.slice(1), 'base64url').toString() : null);
+const { idOf, relOf } = common;
 const listed = (rel) => rel.split('/')[0] !== RECYCLE;
 const size = (full) => common.walk(full).filter((e) => !e.dir).reduce((sum, e) => sum + fs.statSync(path.join(full, e.rel)).size, 0);
 
