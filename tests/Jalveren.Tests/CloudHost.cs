@@ -142,11 +142,13 @@ public static class CloudHost
 
     /// <summary>
     /// Backs a new local folder holding the files up to the card named name, then the card up to
-    /// that folder, and returns the folder the card's backup went to.
+    /// that folder, and returns the folder the card's backup went to. The local folder is named
+    /// "Photos": into S3 the backup's folder is a new bucket named after it, and a bucket's name is
+    /// short.
     /// </summary>
     public static string BackedUpBothWays(AppTestContext context, string name, params (string Path, int Size)[] files)
     {
-        var local = TestData.MakeFolder(files);
+        var local = Path.Combine(TestData.MakeFolder(files.Select(file => ("Photos/" + file.Path, file.Size)).ToArray()), "Photos");
         context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
         var backup = context.Get<BackupService>();
 

@@ -138,16 +138,8 @@ public class DropboxAndS3Tests
     {
         using var context = new AppTestContext();
         var (_, name, folder) = Added(context, provider, "backup", ("box/top.txt", "top"), ("box/Docs/deep/a.bin", "bytes of a"));
-        // Into S3 the backup's folder is a new bucket named after the folder, so the name is short
-        // enough for a bucket's.
-        var local = Path.Combine(TestData.MakeFolder(("Photos/one.txt", 3), ("Photos/sub/two.txt", 5)), "Photos");
-        context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
-        var backup = context.Get<BackupService>();
+        var fromAccount = BackedUpBothWays(context, name, ("one.txt", 3), ("sub/two.txt", 5));
 
-        backup.CreateBackup(Path.GetFileName(local), name, local, null, CancellationToken.None);
-        backup.CreateBackup(name, Path.GetFileName(local), null, local, CancellationToken.None);
-
-        var fromAccount = Directory.GetDirectories(local, "backup-*").Single();
         Assert.Equal("top", File.ReadAllText(Path.Combine(fromAccount, "box", "top.txt")));
         Assert.Equal("bytes of a", File.ReadAllText(Path.Combine(fromAccount, "box", "Docs", "deep", "a.bin")));
         var toAccount = Directory.GetDirectories(folder, "backup-*").Single();
