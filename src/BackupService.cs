@@ -141,14 +141,14 @@ namespace Jalveren
 
             if (toDrive.NetworkDriveInfo is {Type: NetworkDriveDataType.NetworkDrive})
             {
-                dirName = toDrive.NetworkDriveInfo.NetworkDriveAddress + "/" + dirName;
+                dirName = toDrive.Path + "/" + dirName;
             }
 
             var preparedData = this.PrepareBackupData(fromDrive.DriveSystem, toDrive.DriveSystem, dirName,
                 !string.IsNullOrEmpty(fromPath)
                     ? fromPath
                     : fromDrive.NetworkDriveInfo is {Type: NetworkDriveDataType.NetworkDrive}
-                        ? fromDrive.NetworkDriveInfo.NetworkDriveAddress
+                        ? fromDrive.Path
                         : "", true);
 
             // For these cloud sources the scan handler may not report, so progress jumps straight

@@ -153,36 +153,39 @@ public class HomePageTests
     }
 
     [Fact]
-    public async Task NetworkDrivesAreAddedEditedAndRemovedFromThePage()
+    public async Task ANetworkShareIsAddedThroughItsServersShareListScannedKeptAcrossARestartEditedAndRemoved()
     {
-        using var context = new AppTestContext();
-        var settings = context.Get<SettingsService>();
-        var page = context.Render<Home>();
-        var share = new NetworkDriveData
+        SambaShare.With(("added/song.mp3", 300), ("added/docs/report.pdf", 50));
+        var name = "//127.0.0.1/" + SambaShare.Name;
+        using (var context = new AppTestContext())
         {
-            Type = NetworkDriveDataType.NetworkDrive,
-            NetworkDriveAddress = "//127.0.0.1/jalveren-test",
-            Name = "//127.0.0.1/jalveren-test",
-            Path = TestData.MakeFolder(("a.txt", 1))
-        };
+            var page = context.Render<Home>();
 
-        page.FindAll(".homeActions button").Last().Click();
-        var modal = page.FindComponent<AddNetworkDriveModal>();
-        // What the modal does once the share is mounted: save it, then tell the page.
-        settings.Settings.NetworkDrivesData.Add(share);
-        await page.InvokeAsync(() => modal.Instance.OnAddDrive.InvokeAsync(share));
-        await page.InvokeAsync(() => modal.Instance.OnClose.InvokeAsync());
+            // No share in the address: the modal lists the server's shares to choose from.
+            SambaShare.Submit(page, "//127.0.0.1");
+            page.FindAll(".addDriveModalBody li").Single(share => share.TextContent == SambaShare.Name).Click();
 
-        Assert.Empty(page.FindComponents<AddNetworkDriveModal>());
-        // Cloud accounts other tests added have cards too.
-        IElement Card() => page.FindAll(".storageItem").SingleOrDefault(card => card.TextContent.Contains(share.Name));
-        Card().QuerySelector(".stateButtonEdit").ParentElement.Click();
-        Assert.Equal(share.NetworkDriveAddress, page.Find("#ScanListModalValue").GetAttribute("value"));
+            Assert.Empty(page.FindComponents<AddNetworkDriveModal>());
+            Assert.Contains(context.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == name);
+            SambaShare.Card(page, name).QuerySelector(".buttonDef").Click();
+            page.WaitForAssertion(() => Assert.Contains("350 B", page.FindAll(".columnContainer").Single(row => row.TextContent.Contains("added")).TextContent), ScanTime);
+            TestData.Settle(page);
+        }
 
-        Card().QuerySelector(".stateButtonTrash").ParentElement.Click();
+        using var restarted = new AppTestContext();
+        var home = restarted.Render<Home>();
+        SambaShare.Card(home, name).QuerySelector(".buttonDef").Click();
+        home.WaitForAssertion(() => Assert.Contains("added", RowNames(home)), ScanTime);
+        TestData.Settle(home);
+        await home.InvokeAsync(restarted.Get<NavigationService>().GoToHomeRoute);
 
-        Assert.DoesNotContain(share, settings.Settings.NetworkDrivesData);
-        Assert.Null(Card());
+        SambaShare.Card(home, name).QuerySelector(".stateButtonEdit").ParentElement.Click();
+        Assert.Equal(name, home.Find("#ScanListModalValue").GetAttribute("value"));
+        home.Find(".addNetworkDriveModalHeaderClose").Click();
+        SambaShare.Card(home, name).QuerySelector(".stateButtonTrash").ParentElement.Click();
+
+        Assert.DoesNotContain(restarted.Get<SettingsService>().Settings.NetworkDrivesData, drive => drive.Name == name);
+        Assert.Null(SambaShare.Card(home, name));
     }
 
     [Fact]

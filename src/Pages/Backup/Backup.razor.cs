@@ -36,7 +36,7 @@ namespace Jalveren.Pages.Backup
         /// <summary>
         /// CreateBackup reads and writes local drives through the paths it is given, so a local drive
         /// starts at its own path; for other drives no path means the account's root or the share's
-        /// address.
+        /// folder (its address on Windows, where it is mounted on macOS and Linux).
         /// </summary>
         private static string DrivePath(DriveInfoData drive) => drive.NetworkDriveInfo == null ? drive.Path : null;
 
