@@ -15,7 +15,7 @@ public class BackupTests
         return new BackupService(scanning);
     }
 
-    private static IEnumerable<string> Tree(string root) => Directory
+    internal static IEnumerable<string> Tree(string root) => Directory
         .GetFileSystemEntries(root, "*", SearchOption.AllDirectories)
         .Select(p => Path.GetRelativePath(root, p) + (File.Exists(p) ? ":" + Convert.ToHexString(File.ReadAllBytes(p)) : "/"))
         .Order();

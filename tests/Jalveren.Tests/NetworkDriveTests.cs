@@ -66,6 +66,7 @@ public class NetworkDriveTests
         var share = Path.Combine(SambaShare.Folder, "backup");
         var local = Path.Combine(TestData.MakeFolder(("Photos/a.jpg", 40), ("Photos/trip/b.jpg", 60)), "Photos");
         context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
+        var photos = BackupTests.Tree(local).ToList();
         var backup = context.Get<BackupService>();
 
         backup.CreateBackup("Photos", name, local, null, CancellationToken.None);
@@ -73,14 +74,10 @@ public class NetworkDriveTests
 
         // Written through the mount, the files reach the share once rclone has written them back.
         var intoShare = Directory.GetDirectories(share, "backup-Photos-*").Single();
-        var photos = new[] { "a.jpg:40", "trip/b.jpg:60" };
-        SpinWait.SpinUntil(() => Files(intoShare).SequenceEqual(photos), Wait);
-        Assert.Equal(photos, Files(intoShare));
+        SpinWait.SpinUntil(() => BackupTests.Tree(intoShare).SequenceEqual(photos), Wait);
+        Assert.Equal(photos, BackupTests.Tree(intoShare));
         // The share's own files, and the backup just made into it.
         var fromShare = Directory.GetDirectories(local, "backup-127.0.0.1" + SambaShare.Name + "backup-*").Single();
-        Assert.Equal(new[] { Path.GetFileName(intoShare) + "/a.jpg:40", Path.GetFileName(intoShare) + "/trip/b.jpg:60", "music/song.mp3:300", "notes.txt:20" }, Files(fromShare));
+        Assert.Equal(BackupTests.Tree(share), BackupTests.Tree(fromShare));
     }
-
-    private static IEnumerable<string> Files(string root) => Directory.GetFiles(root, "*", SearchOption.AllDirectories)
-        .Select(file => Path.GetRelativePath(root, file) + ":" + new FileInfo(file).Length).Order();
 }
