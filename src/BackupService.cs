@@ -139,7 +139,7 @@ namespace Jalveren
                           from.Replace("\\", "").Replace(":", "").Replace("/", "") + "-" +
                           new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
 
-            if (toDrive.NetworkDriveInfo is {Type: NetworkDriveDataType.NetworkDrive})
+            if (toDrive.NetworkDriveInfo is {Type: NetworkDriveDataType.NetworkDrive} && string.IsNullOrEmpty(toPath))
             {
                 dirName = toDrive.Path + "/" + dirName;
             }

@@ -80,4 +80,21 @@ public class NetworkDriveTests
         var fromShare = Directory.GetDirectories(local, "backup-127.0.0.1" + SambaShare.Name + "backup-*").Single();
         Assert.Equal(BackupTests.Tree(share), BackupTests.Tree(fromShare));
     }
+
+    [Fact]
+    public void AFolderIsBackedUpIntoAChosenFolderOfTheShare()
+    {
+        using var context = new AppTestContext();
+        var (_, name) = Added(context, "chosen", ("Docs/old.txt", 10));
+        var local = Path.Combine(TestData.MakeFolder(("Photos/a.jpg", 40)), "Photos");
+        context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
+        var mounted = context.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).Path;
+
+        // The folder dialog gives the chosen folder as a full path under the mount.
+        context.Get<BackupService>().CreateBackup("Photos", name, local, mounted + "/Docs", CancellationToken.None);
+
+        var intoDocs = Directory.GetDirectories(Path.Combine(SambaShare.Folder, "chosen", "Docs"), "backup-Photos-*").Single();
+        SpinWait.SpinUntil(() => BackupTests.Tree(intoDocs).SequenceEqual(BackupTests.Tree(local)), Wait);
+        Assert.Equal(BackupTests.Tree(local), BackupTests.Tree(intoDocs));
+    }
 }
