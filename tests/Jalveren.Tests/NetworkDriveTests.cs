@@ -89,12 +89,13 @@ public class NetworkDriveTests
         var local = Path.Combine(TestData.MakeFolder(("Photos/a.jpg", 40)), "Photos");
         context.Get<ScanningService>().GetDrives().Add(TestData.FolderDrive(local));
         var mounted = context.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).Path;
+        var photos = BackupTests.Tree(local).ToList();
 
         // The folder dialog gives the chosen folder as a full path under the mount.
         context.Get<BackupService>().CreateBackup("Photos", name, local, mounted + "/Docs", CancellationToken.None);
 
         var intoDocs = Directory.GetDirectories(Path.Combine(SambaShare.Folder, "chosen", "Docs"), "backup-Photos-*").Single();
-        SpinWait.SpinUntil(() => BackupTests.Tree(intoDocs).SequenceEqual(BackupTests.Tree(local)), Wait);
-        Assert.Equal(BackupTests.Tree(local), BackupTests.Tree(intoDocs));
+        SpinWait.SpinUntil(() => BackupTests.Tree(intoDocs).SequenceEqual(photos), Wait);
+        Assert.Equal(photos, BackupTests.Tree(intoDocs));
     }
 }
