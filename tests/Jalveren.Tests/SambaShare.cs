@@ -44,15 +44,11 @@ public static class SambaShare
         Run("smbpasswd", $"{Password}\n{Password}\n", "-c", config, "-s", "-a", User);
         // Started as root through pkexec, as on a desktop, so it holds none of the test run's descriptors.
         Process.Start("pkexec", new[] { "smbd", "-s", config, "--foreground" });
-        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
-        {
-            foreach (var mount in File.ReadAllLines("/proc/mounts").Select(line => line.Split(' ')).Where(mount => mount[0].Contains(":" + Name)))
-            {
-                Run("fusermount3", "", "-u", mount[1]);
-            }
-            // smbd and the RPC helpers it starts on its own.
-            Run("pkill", "", "-f", config);
-        };
+        // Once the run's process has ended, the share's mounts go down, and smbd and the RPC helpers
+        // it starts on its own stop. (A handler at exit was cut off halfway: the test host is killed
+        // soon after the run, and the mounts and smbd it left made the next run's share fail.)
+        Process.Start("pkexec", new[] { "setsid", "sh", "-c", $"exec >/dev/null 2>&1; while kill -0 {Environment.ProcessId}; do sleep 1; done; " +
+            $"grep ':{Name}' /proc/mounts | cut -d' ' -f2 | xargs -rn1 fusermount3 -u; pkill -f {config}" });
         // Ready once it lists the share.
         for (var tries = 0; !Run("smbclient", "", "-L", "//127.0.0.1", "--user", User + "%" + Password).Contains(Name) && tries < 100; tries++)
         {
