@@ -29,6 +29,8 @@ namespace Jalveren
 
         public double ScanProgress { get; set; }
 
+        private object progressLocker = new object();
+
         public bool AddList(string title)
         {
             if (ScanList.ContainsKey(title)) return false;
@@ -205,7 +207,7 @@ namespace Jalveren
 
             if (directories.Count == 0)
             {
-                ScanProgress += percent;
+                lock (progressLocker) ScanProgress += percent;
             }
 
             if (async)
@@ -238,7 +240,7 @@ namespace Jalveren
                         {
                             try
                             {
-                                response.Add(item.Key, item.Value);
+                                response[item.Key] = response.TryGetValue(item.Key, out var group) ? group.Concat(item.Value).ToList() : item.Value;
                             }
                             catch (Exception e)
                             {
@@ -346,7 +348,7 @@ namespace Jalveren
                                 }
                                 else
                                 {
-                                    FileStream fileStream = File.OpenRead(file.Path);
+                                    using FileStream fileStream = File.OpenRead(file.Path);
 
                                     if (fileStream.Length == 0)
                                     {
@@ -358,35 +360,33 @@ namespace Jalveren
                                     // Hashes only three samples: the start, middle and end, each
                                     // 1% of the file, or the whole file when 1% is 128 bytes or
                                     // less. For example, a 1,000,000-byte file uses 10,000-byte
-                                    // samples at offsets 0, 495,000 and 990,000, read into the
-                                    // buffer at those same offsets; the stream is moved to each
-                                    // sample before it is read.
+                                    // samples at offsets 0, 495,000 and 990,000, read one after
+                                    // another into a buffer of three samples; the stream is moved
+                                    // to each sample before it is read.
                                     var fileSegmentSize = fileStream.Length / 100 > 128
-                                        ? (int) fileStream.Length / 100
+                                        ? (int) (fileStream.Length / 100)
                                         : (int) fileStream.Length;
 
-                                    var hashBytes = new byte[fileStream.Length + fileSegmentSize];
+                                    var hashBytes = new byte[3 * fileSegmentSize];
 
                                     fileStream.Read(hashBytes, 0, fileSegmentSize);
 
                                     if (fileStream.Length - fileSegmentSize > 0)
                                     {
                                         fileStream.Seek(fileStream.Length - fileSegmentSize, SeekOrigin.Begin);
-                                        fileStream.Read(hashBytes, (int) fileStream.Length - fileSegmentSize,
-                                            fileSegmentSize);
+                                        fileStream.Read(hashBytes, fileSegmentSize, fileSegmentSize);
                                     }
 
                                     if ((fileStream.Length / 2) - (fileSegmentSize / 2) > 0)
                                     {
                                         fileStream.Seek(fileStream.Length / 2 - fileSegmentSize / 2, SeekOrigin.Begin);
-                                        fileStream.Read(hashBytes, (int) fileStream.Length / 2 - fileSegmentSize / 2,
-                                            fileSegmentSize);
+                                        fileStream.Read(hashBytes, 2 * fileSegmentSize, fileSegmentSize);
                                     }
 
                                     fileStream.Close();
                                     fileStream.Dispose();
 
-                                    // The whole buffer is hashed, including parts that were never
+                                    // The whole buffer is hashed, including samples that were never
                                     // read and stay zero. This is consistent for files of the same
                                     // length, and only same-length files are compared.
                                     ulong int64Hash = xxHash64.ComputeHash(hashBytes, hashBytes.Length);
@@ -419,7 +419,7 @@ namespace Jalveren
                         localHashDuplicates.Clear();
                         // Hashing shares the second half of this location's share evenly among its
                         // size groups.
-                        this.ScanProgress += 100d / scanList.Count / 2d / sizeDuplicates.Count;
+                        lock (progressLocker) this.ScanProgress += 100d / scanList.Count / 2d / sizeDuplicates.Count;
                     });
                 
                 // With no size groups, Parallel.For never runs, so the second half is added here.
@@ -446,7 +446,7 @@ namespace Jalveren
                     {
                         try
                         {
-                            response.Add(item.Key, item.Value);
+                            response[item.Key] = response.TryGetValue(item.Key, out var group) ? group.Concat(item.Value).ToList() : item.Value;
                         }
                         catch (Exception e)
                         {

@@ -116,4 +116,44 @@ public class DuplicatesTests
 
         Assert.Equal(same, group.Select(item => item.Path).Order());
     }
+
+    [Fact]
+    public void CopiesOfTwoGigabytesAndMoreAreOneGroup()
+    {
+        var duplicates = NewService();
+        var folder = TestData.MakeFolder();
+        // Sparse: the files take no room on disk.
+        var copies = new[] { Path.Combine(folder, "video1.mkv"), Path.Combine(folder, "video2.mkv") };
+        foreach (var copy in copies)
+        {
+            using var file = File.Create(copy);
+            file.SetLength(2_500_000_000);
+        }
+        var title = "list " + Guid.NewGuid();
+        duplicates.AddToList(title, folder);
+
+        var group = duplicates.GetDuplicates(title, false, CancellationToken.None).Values.Single();
+
+        Assert.Equal(copies, group.Select(item => item.Path).Order());
+    }
+
+    [Fact]
+    public void CopiesInTwoLocationsOfAListAreOneGroupFoundAndServedFromTheCache()
+    {
+        var duplicates = NewService();
+        var title = "list " + Guid.NewGuid();
+        var copies = new List<string>();
+        foreach (var folder in new[] { TestData.MakeFolder(), TestData.MakeFolder() })
+        {
+            copies.Add(Write(folder, "a1.bin", 1, 700));
+            copies.Add(Write(folder, "a2.bin", 1, 700));
+            duplicates.AddToList(title, folder);
+        }
+
+        foreach (var _ in new[] { "found", "cached" })
+        {
+            var group = duplicates.GetDuplicates(title, false, CancellationToken.None).Values.Single();
+            Assert.Equal(copies.Order(), group.Select(item => item.Path).Order());
+        }
+    }
 }
