@@ -10,7 +10,9 @@ namespace Jalveren
   }
 
   /// <summary>
-  /// Static, so every component shares one notification list.
+  /// Static, so every component shares one notification list. The list is never changed in place:
+  /// each add or removal sets a new one under a lock, so a render can go through the list it took
+  /// while a timer thread removes an item.
   /// </summary>
   public static class NotificationService
   {
@@ -18,6 +20,8 @@ namespace Jalveren
     public static List<Notification> Notifications { get; set; }
 
     public static event UpdateNotificationsDelegate OnUpdateNotifications;
+
+    private static object locker = new object();
 
     static NotificationService()
     {
@@ -32,7 +36,7 @@ namespace Jalveren
         Text = text
       };
 
-      Notifications.Add(notification);
+      lock (locker) Notifications = new List<Notification>(Notifications) { notification };
       OnUpdateNotifications?.Invoke();
 
       // Each notification removes itself after 5 seconds; AutoReset false makes the timer fire
@@ -42,7 +46,7 @@ namespace Jalveren
       timer.Elapsed += (sender, args) =>
       {
         // Runs on a timer thread, so listeners must marshal back to the UI themselves.
-        Notifications.Remove(notification);
+        lock (locker) Notifications = Notifications.FindAll(item => item != notification);
         OnUpdateNotifications?.Invoke();
         timer.Dispose();
       };

@@ -32,4 +32,24 @@ public class CoreTypesTests
         var set = new HashSet<TableWrapperData>(new[] { row, new TableWrapperData { Drive = "/", Path = "/a/b.txt" } }, comparer);
         Assert.Single(set);
     }
+
+    [Fact]
+    public void NotificationsAddedFromSeveralThreadsAllShowAndLeaveWhileTheListIsRead()
+    {
+        var text = "notification " + Guid.NewGuid();
+        Parallel.For(0, 500, _ => NotificationService.Add(NotificationTypes.Warning, text));
+        Assert.Equal(500, NotificationService.Notifications.Count(notification => notification.Text == text));
+
+        // What App's render does, while the timers take them out after five seconds.
+        var shown = 1;
+        for (var end = DateTime.Now.AddSeconds(20); shown > 0 && DateTime.Now < end; )
+        {
+            shown = 0;
+            foreach (var notification in NotificationService.Notifications)
+            {
+                shown += notification.Text == text ? 1 : 0;
+            }
+        }
+        Assert.Equal(0, shown);
+    }
 }
