@@ -19,6 +19,12 @@ namespace Jalveren
         private ImportantService ImportantService { get; set; }
         private TrashService TrashService { get; set; }
 
+        /// <summary>
+        /// True when path is below folder: "/a/bc/x" is not in "/a/b".
+        /// </summary>
+        private static bool IsInFolder(string path, string folder) =>
+            path.StartsWith(folder + "/") || path.StartsWith(folder + "\\");
+
         public bool IsTrashModalOpen { get; set; }
         public List<ModalButtonData> TrashModalButtons { get; set; }
         public List<TableWrapper.TableWrapperData> TrashModalItems { get; set; }
@@ -35,8 +41,8 @@ namespace Jalveren
         public List<ModalButtonData> GooglePhotosTrashModalButtons { get; set; }
         public List<TableWrapper.TableWrapperData> GooglePhotosTrashModalItems { get; set; }
         /// <summary>
-        /// Start of the next batch of ten photo links to open. It is reset to 0 only when the last
-        /// batch has been opened.
+        /// Start of the next batch of ten photo links to open. It is reset to 0 when the last batch
+        /// has been opened, and when new photos open the modal.
         /// </summary>
         public int GooglePhotosTrashModalIndex { get; set; }
 
@@ -390,13 +396,11 @@ namespace Jalveren
                                     return;
                                 }
 
-                                // This is a plain substring test on Path. It also matches the
-                                // folder itself and any path that merely contains the folder's
-                                // path text.
+                                // It also matches the folder itself.
                                 List<ImportantItem> importantData = (
                                     from importantItem in ImportantService.ImportantData
                                     select importantItem).ToList().FindAll(
-                                        importantItem => importantItem.Path.Contains(item.Path)
+                                        importantItem => importantItem.Path == item.Path || IsInFolder(importantItem.Path, item.Path)
                                 );
 
                                 foreach (ImportantItem importantItem in importantData)
@@ -458,7 +462,7 @@ namespace Jalveren
             // The item's own path is excluded, so a folder marked important itself triggers only
             // the important modal, not the folder modal.
             if (item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
-                return importantItem.Path != item.Path && importantItem.Path.Contains(item.Path);
+                return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
             }))
             {
                 TrashFolderModalItems = new List<TableWrapper.TableWrapperData>();
@@ -479,6 +483,7 @@ namespace Jalveren
             {
                 GooglePhotosTrashModalItems = new List<TableWrapper.TableWrapperData>();
                 GooglePhotosTrashModalItems.Add(item);
+                GooglePhotosTrashModalIndex = 0;
 
                 IsGooglePhotosTrashModalOpen = true;
             }
@@ -568,7 +573,7 @@ namespace Jalveren
             List<TableWrapper.TableWrapperData> folderModalItems = items.Except(
                 items.FindAll(item => {
                     return item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
-                        return importantItem.Path != item.Path && importantItem.Path.Contains(item.Path);
+                        return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
                     });
                 }),
                 new TableWrapper.TableWrapperDataComparer()
@@ -608,6 +613,7 @@ namespace Jalveren
             {
                 GooglePhotosTrashModalItems = new List<TableWrapper.TableWrapperData>();
                 GooglePhotosTrashModalItems.AddRange(removeGooglePhotosData);
+                GooglePhotosTrashModalIndex = 0;
 
                 IsGooglePhotosTrashModalOpen = true;
             }
@@ -673,7 +679,7 @@ namespace Jalveren
                 IsTrashModalOpen = true;
             }
             if (item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
-                return importantItem.Path != item.Path && importantItem.Path.Contains(item.Path);
+                return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
             }))
             {
                 TrashFolderModalItems = new List<TableWrapper.TableWrapperData>();
@@ -757,7 +763,7 @@ namespace Jalveren
             List<TableWrapper.TableWrapperData> folderModalItems = items.Except(
                 items.FindAll(item => {
                     return item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
-                        return importantItem.Path != item.Path && importantItem.Path.Contains(item.Path);
+                        return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
                     });
                 }),
                 new TableWrapper.TableWrapperDataComparer()

@@ -147,6 +147,25 @@ public class ImportantTrashTests
     }
 
     [Fact]
+    public void APhotosModalClosedHalfwayOpensTheNextPhotosFromTheFirst()
+    {
+        using var context = new AppTestContext();
+        var photos = Enumerable.Range(0, 12).Select(_ => NewRow()).ToList();
+        photos.ForEach(row => (row.Drive, row.Link) = ("gphotos:tests", "https://photos.google.com/lr/photo/" + Guid.NewGuid().ToString("N")));
+        var helper = NewHelper(context, TrashHelperType.Add);
+
+        helper.OnAddToTrashRange(photos.GetRange(0, 11));
+        helper.GooglePhotosTrashModalButtons[0].OnClick();
+        ElectronHost.WaitFor("[shell.openExternal] " + photos[9].Link);
+        // Closed before the eleventh, as TrashHelperModals closes it.
+        helper.IsGooglePhotosTrashModalOpen = false;
+
+        helper.OnAddToTrash(photos[11]);
+        helper.GooglePhotosTrashModalButtons[0].OnClick();
+        ElectronHost.WaitFor("[shell.openExternal] " + photos[11].Link);
+    }
+
+    [Fact]
     public void SkipImportantTrashesOnlyTheOtherCheckedRows()
     {
         using var context = new AppTestContext();
