@@ -43,9 +43,9 @@ namespace Jalveren
         private BookmarksData BookmarksData { get; set; }
 
         /// <summary>
-        /// Entries whose path is no longer an existing folder are dropped on load, and the cleaned
-        /// data is saved back at once. Entries for files or cloud paths are dropped too, because
-        /// only Directory.Exists is checked.
+        /// Folder entries whose path is no longer an existing folder are dropped on load, and the
+        /// cleaned data is saved back at once. Drive entries (local, network or cloud) are kept; the
+        /// home page shows those whose drive is listed.
         /// </summary>
         public BookmarksService()
         {
@@ -54,7 +54,7 @@ namespace Jalveren
 
             for (var i = 0; i < BookmarksData.Bookmarks.Count; i++)
             {
-                if (!Directory.Exists(BookmarksData.Bookmarks[i].Path))
+                if (BookmarksData.Bookmarks[i].IsFolder && !Directory.Exists(BookmarksData.Bookmarks[i].Path))
                 {
                     BookmarksData.Bookmarks.RemoveAt(i);
                     // Step back after RemoveAt so the item that moved into this index is not
@@ -65,7 +65,7 @@ namespace Jalveren
             
             for (var i = 0; i < BookmarksData.RecentlyScanned.Count; i++)
             {
-                if (!Directory.Exists(BookmarksData.RecentlyScanned[i].Path))
+                if (BookmarksData.RecentlyScanned[i].IsFolder && !Directory.Exists(BookmarksData.RecentlyScanned[i].Path))
                 {
                     BookmarksData.RecentlyScanned.RemoveAt(i);
                     i--;

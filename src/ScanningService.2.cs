@@ -459,10 +459,11 @@ namespace Jalveren
 
             DriveSystem driveSystem = driveInfo.DriveSystem;
 
-            driveSystem.OnUpdateScanProgress += (double percent) =>
+            Action<double> onUpdateScanProgress = (double percent) =>
             {
                 this.TotalScanningProcessPercent = (int)percent;
             };
+            driveSystem.OnUpdateScanProgress += onUpdateScanProgress;
 
             var scannedData = new ScannedData
             {
@@ -578,6 +579,7 @@ namespace Jalveren
                 GC.Collect();
             }
 
+            driveSystem.OnUpdateScanProgress -= onUpdateScanProgress;
             return scannedData;
         }
 
@@ -593,14 +595,6 @@ namespace Jalveren
         private Tuple<long, Dictionary<FileTypesCategory, FileTypeSegmentInfo>> CalcSizeReq(ScannedDirectoryUnit scannedDirectoryUnit)
         {
             scannedDirectoryUnit.TotalSize += scannedDirectoryUnit.FilesSize;
-
-            if (scannedDirectoryUnit.IsOSXApp)
-            {
-                scannedDirectoryUnit.TypesInfoData.TryGetValue(FileTypesCategory.Applications, out var typeData);
-
-                typeData.CountFiles += 1;
-                typeData.Size += scannedDirectoryUnit.FilesSize;
-            }
 
             for (int i = 0; i < scannedDirectoryUnit.Directories.Count; i++)
             {
@@ -923,7 +917,7 @@ namespace Jalveren
                     }
                     else
                     {
-                        RunProcess("pkexec", "mount", "-t", "cifs", "-o", networkDriveData.NetworkDriveAddress, networkDriveData.Path);
+                        RunProcess("pkexec", "mount", "-t", "cifs", "-o", "guest", networkDriveData.NetworkDriveAddress, networkDriveData.Path);
                     }
 
                     networkPath = new DirectoryInfo(networkDriveData.Path);

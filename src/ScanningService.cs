@@ -45,17 +45,16 @@ namespace Jalveren
     {
       try
       {
-        if (Files.Count < FilesCount)
+        // One lock for the count check, the change and the cached smallest size, so threads adding
+        // at once neither pass the limit nor compare with a stale size.
+        lock (locker)
         {
-          lock (locker)
+          if (Files.Count < FilesCount)
           {
             Files.Add(fileUnit);
             Files = Files.OrderBy(x => x.File.Length).ToList();
           }
-        }
-        else
-        {
-          lock (locker)
+          else
           {
             // A new file only gets in if bigger than the current smallest; it replaces Files[0]
             // and the list is re-sorted.
@@ -66,11 +65,11 @@ namespace Jalveren
               Files = Files.OrderBy(x => x.File.Length).ToList();
             }
           }
-        }
 
-        // Cached so the next call can compare without searching; on the first file it becomes that
-        // file's length.
-        SmallestSize = Files[0].File.Length;
+          // Cached so the next call can compare without searching; on the first file it becomes
+          // that file's length.
+          SmallestSize = Files[0].File.Length;
+        }
       }
       catch (Exception e)
       {
