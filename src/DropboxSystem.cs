@@ -45,8 +45,14 @@ namespace Jalveren {
         false,
         false, false, true, null, null, null, true, null, null);
       var data = Client.Files.EndListFolder(task);
+      var entries = new System.Collections.Generic.List<Metadata>(data.Entries);
+      while (data.HasMore) {
+        task = Client.Files.BeginListFolderContinue(data.Cursor, null, null);
+        data = Client.Files.EndListFolderContinue(task);
+        entries.AddRange(data.Entries);
+      }
 
-      foreach (var entry in data.Entries) {
+      foreach (var entry in entries) {
         try {
           if (!entry.IsFolder)
             continue;
@@ -71,14 +77,19 @@ namespace Jalveren {
     public override System.Collections.Generic.List<ScannedFileUnit> GetFiles(string path) {
       var response = new System.Collections.Generic.List<ScannedFileUnit>();
 
-      // Unlike GetDirectories, the drive name is not stripped here, so only the exact root or a
-      // bare Dropbox path lists correctly.
-      var task = Client.Files.BeginListFolder(path == DriveName ? "" : path, false,
+      // As in GetDirectories, the drive name is stripped before the call.
+      var task = Client.Files.BeginListFolder(path == DriveName ? "" : path.Replace(DriveName, ""), false,
         false,
         false, false, true, null, null, null, true, null, null);
       var data = Client.Files.EndListFolder(task);
+      var entries = new System.Collections.Generic.List<Metadata>(data.Entries);
+      while (data.HasMore) {
+        task = Client.Files.BeginListFolderContinue(data.Cursor, null, null);
+        data = Client.Files.EndListFolderContinue(task);
+        entries.AddRange(data.Entries);
+      }
 
-      foreach (var entry in data.Entries) {
+      foreach (var entry in entries) {
         try {
           if (!entry.IsFile)
             continue;
@@ -93,7 +104,7 @@ namespace Jalveren {
               Name = entry.Name, FullName = entry.PathDisplay, Extension = extension, Length = (long) entry.AsFile.Size,
               Attributes = FileAttributes.Normal, LastWriteTime = entry.AsFile.ServerModified,
               ExternalId = entry.AsFile.Id, Checksum = entry.AsFile.ContentHash,
-              Link = $"https://www.dropbox.com/home{(path == DriveName ? "" : path)}?preview={entry.Name}"
+              Link = $"https://www.dropbox.com/home{(path == DriveName ? "" : path.Replace(DriveName, ""))}?preview={entry.Name}"
             }
           });
         }
@@ -137,7 +148,7 @@ namespace Jalveren {
 
     public override byte[] GetFile(ScannedFileUnit file) {
       var task = Client.Files.BeginDownload(file.File.FullName);
-      var response = Client.Files.EndDownload(task);
+      using var response = Client.Files.EndDownload(task);
 
       // Blocks on the async read; the whole file is held in memory.
       return response.GetContentAsByteArrayAsync().Result;

@@ -1,6 +1,6 @@
 // Stand-in for the Dropbox.Api NuGet package (not available here), written from Jalveren's calls in
-// src/DropboxSystem.cs. It makes real HTTP calls to Dropbox API v2 (files/list_folder,
-// files/delete_v2, files/create_folder_v2, files/download, files/upload).
+// src/DropboxSystem.cs. It makes real HTTP calls to Dropbox API v2 (files/list_folder and
+// files/list_folder/continue, files/delete_v2, files/create_folder_v2, files/download, files/upload).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,8 @@ namespace Dropbox.Api.Files {
     }
 
     /// <summary>files/list_folder: one call, so one page of entries (the API's own page size unless
-    /// <paramref name="limit"/> is given). <paramref name="sharedLinkUrl"/> lists a shared link's
+    /// <paramref name="limit"/> is given); while the result HasMore, BeginListFolderContinue with its
+    /// Cursor gives the next. <paramref name="sharedLinkUrl"/> lists a shared link's
     /// folder; <paramref name="includePropertyGroupTemplateIds"/> asks for those property groups.</summary>
     public IAsyncResult BeginListFolder(string path, bool recursive, bool includeMediaInfo, bool includeDeleted,
       bool includeHasExplicitSharedMembers, bool includeMountedFolders, uint? limit, string sharedLinkUrl,
@@ -43,10 +44,20 @@ namespace Dropbox.Api.Files {
           [".tag"] = "filter_some", ["filter_some"] = new JArray(includePropertyGroupTemplateIds.ToArray<object>())
         };
 
-      return AsyncPattern.Begin(ListFolderAsync(arg), callback, callbackState);
+      return AsyncPattern.Begin(ListFolderAsync("files/list_folder", arg), callback, callbackState);
     }
 
     public ListFolderResult EndListFolder(IAsyncResult asyncResult) {
+      return AsyncPattern.End<ListFolderResult>(asyncResult);
+    }
+
+    /// <summary>files/list_folder/continue: the page after the one whose Cursor is given.</summary>
+    public IAsyncResult BeginListFolderContinue(string cursor, AsyncCallback callback, object callbackState = null) {
+      return AsyncPattern.Begin(ListFolderAsync("files/list_folder/continue", new JObject { ["cursor"] = cursor }),
+        callback, callbackState);
+    }
+
+    public ListFolderResult EndListFolderContinue(IAsyncResult asyncResult) {
       return AsyncPattern.End<ListFolderResult>(asyncResult);
     }
 
@@ -106,11 +117,11 @@ namespace Dropbox.Api.Files {
       return AsyncPattern.End<FileMetadata>(asyncResult);
     }
 
-    private async Task<ListFolderResult> ListFolderAsync(JObject arg) {
-      var json = await transport.RpcAsync("files/list_folder", arg).ConfigureAwait(false);
+    private async Task<ListFolderResult> ListFolderAsync(string route, JObject arg) {
+      var json = await transport.RpcAsync(route, arg).ConfigureAwait(false);
       var entries = ((JArray) json["entries"] ?? new JArray())
         .Select(entry => Metadata.FromJson((JObject) entry, null)).ToList();
-      return new ListFolderResult(entries);
+      return new ListFolderResult(entries, (string) json["cursor"], (bool?) json["has_more"] ?? false);
     }
 
     private async Task<DeleteResult> DeleteV2Async(string path) {
@@ -135,12 +146,16 @@ namespace Dropbox.Api.Files {
     }
   }
 
-  /// <summary>files/list_folder's answer.</summary>
+  /// <summary>files/list_folder's (and /continue's) answer: a page of entries, and whether more follow.</summary>
   public class ListFolderResult {
     public IList<Metadata> Entries { get; }
+    public string Cursor { get; }
+    public bool HasMore { get; }
 
-    internal ListFolderResult(IList<Metadata> entries) {
+    internal ListFolderResult(IList<Metadata> entries, string cursor, bool hasMore) {
       Entries = entries;
+      Cursor = cursor;
+      HasMore = hasMore;
     }
   }
 

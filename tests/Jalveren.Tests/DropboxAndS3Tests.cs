@@ -147,6 +147,24 @@ public class DropboxAndS3Tests
         Assert.Equal(new byte[5], File.ReadAllBytes(Path.Combine(toAccount, "sub", "two.txt")));
     }
 
+    /// <summary>
+    /// A Dropbox folder of more entries than the API's page (2000) is scanned whole: the folder "zz"
+    /// and the last file come on the second page. A folder's path may start with the drive's name.
+    /// </summary>
+    [Fact]
+    public void ADropboxFolderOfMoreThanOnePageIsScannedWhole()
+    {
+        using var context = new AppTestContext();
+        var files = Enumerable.Range(0, 2001).Select(i => ($"box/f{i:D4}.txt", "x")).Append(("box/zz/a.txt", "a")).ToArray();
+        var (page, name, _) = Added(context, "dropbox", "paged", files);
+        Scan(page, name);
+
+        Assert.Equal(2002, context.Get<ScanningService>().ScannedDataDrives[name].TypesInfoData[FileTypesCategory.Documents].Size);
+        var dropbox = context.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem;
+        Assert.Equal(2001, dropbox.GetFiles(name + "/box").Count);
+        Assert.Equal("/box/zz", dropbox.GetDirectories(name + "/box").Single().DirectoryInfo.FullName);
+    }
+
     [Fact]
     public void AnS3BucketOfMoreThanOnePageOfKeysIsListedWhole()
     {
