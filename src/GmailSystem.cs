@@ -37,7 +37,7 @@ namespace Jalveren {
     }
 
     /// <summary>
-    /// Copies every field except Checksum; GetData sets the checksum again when it refetches Data.
+    /// Copies every field; GetData sets Data and Checksum anew when it refetches Data.
     /// </summary>
     public GmailAttachment(GmailAttachment item) {
       Drive = item.Drive;
@@ -48,6 +48,7 @@ namespace Jalveren {
       Size = item.Size;
       MimeType = item.MimeType;
       Date = item.Date;
+      Checksum = item.Checksum;
     }
   }
 
@@ -216,8 +217,9 @@ namespace Jalveren {
         Console.WriteLine("Total catch.");
         SentrySdk.CaptureException(ex);
         Console.WriteLine(ex);
-        // On any failure the cache is an empty list, so callers never see null.
-        Data = new System.Collections.Generic.List<GmailAttachment>();
+        // On any failure callers get an empty list, and nothing is kept: the next call lists again.
+        Data = null;
+        return new System.Collections.Generic.List<GmailAttachment>();
       }
 
       return Data;
@@ -232,7 +234,7 @@ namespace Jalveren {
 
         var scopes = new[] {GmailService.Scope.GmailModify};
 
-        var fileStream = new FileStream("./wwwroot/credentials.json",
+        using var fileStream = new FileStream("./wwwroot/credentials.json",
           FileMode.Open, FileAccess.Read);
 
         // Without a folder, a new one is named from the current Unix time in seconds, e.g.
@@ -291,7 +293,7 @@ namespace Jalveren {
           response.Add(new ScannedFileUnit {
             File = new FileInfoData {
               Name = attachment.Name, FullName = attachment.Name,
-              Extension = $".{attachment.Name.Split('.')[1]}", Length = attachment.Size,
+              Extension = Path.GetExtension(attachment.Name), Length = attachment.Size,
               Attributes = FileAttributes.Normal,
               LastWriteTime = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(attachment.Date),
               ExternalId = $"{attachment.MessageId}|{attachment.AttachmentId}",

@@ -56,6 +56,7 @@ public class GmailPhotosTests
     public void AnAccountIsAddedKeptAcrossARestartAndRemoved(NetworkDriveDataType type, string folder)
     {
         var name = Name(type, type + "-card@example.com");
+        string checksum;
         using (var context = new AppTestContext())
         {
             var page = Added(context, type, type + "-card@example.com", ("m1/a.jpg", "a"));
@@ -63,13 +64,17 @@ public class GmailPhotosTests
             Assert.Equal(type, saved.Type);
             Assert.StartsWith(folder, saved.Folder);
             Assert.Empty(page.FindAll(".addGoogleDriveModal"));
+            checksum = context.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem.GetFiles(name).Single().File.Checksum;
+            Assert.NotNull(checksum);
         }
 
-        // The stored token is used: a consent page would be refused.
+        // The stored token is used: a consent page would be refused. The listing saved by the
+        // first run is reused with its checksums.
         CloudHost.SignIn("deny");
         using var restarted = new AppTestContext();
         var home = restarted.Render<Home>();
-        Assert.Equal("a.jpg", restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem.GetFiles(name).Single().File.Name);
+        var file = restarted.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == name).DriveSystem.GetFiles(name).Single().File;
+        Assert.Equal(("a.jpg", checksum), (file.Name, file.Checksum));
 
         Card(home, name).QuerySelector(".stateButtonTrash").ParentElement.Click();
 
@@ -77,18 +82,21 @@ public class GmailPhotosTests
         Assert.DoesNotContain(name, home.Markup);
     }
 
-    /// <summary>Equal names of two messages or photos are told apart: a later one is "a(2).jpg".</summary>
+    /// <summary>
+    /// Equal names of two messages or photos are told apart: a later one is "a(2).jpg". A name's
+    /// type is the text after its last dot; a name without a dot is listed too.
+    /// </summary>
     [Theory]
     [InlineData(NetworkDriveDataType.Gmail)]
     [InlineData(NetworkDriveDataType.GooglePhotos)]
     public void TheScanShowsTheAttachmentsOrPhotosWithTheirSizes(NetworkDriveDataType type)
     {
         using var context = new AppTestContext();
-        var page = Scanned(context, type, type + "-scan@example.com", ("m1/a.jpg", new string('a', 50)), ("m2/a.jpg", new string('c', 300)), ("m2/b.png", "seven.."));
+        var page = Scanned(context, type, type + "-scan@example.com", ("m1/a.jpg", new string('a', 50)), ("m2/a.jpg", new string('c', 300)), ("m2/b.png", "seven.."), ("m3/shot.v2.png", "xx"), ("m3/README", "r"));
 
-        Assert.Equal(new[] { "300 B", "50 B", "7 B" }, Column(page, 2));
-        Assert.Equal(new[] { "a(2).jpg", "a.jpg", "b.png" }, Column(page, 1).Order(StringComparer.Ordinal));
-        Assert.Equal(357, context.Get<ScanningService>().ScannedDataDrives[Name(type, type + "-scan@example.com")].TypesInfoData[FileTypesCategory.Images].Size);
+        Assert.Equal(new[] { "300 B", "50 B", "7 B", "2 B", "1 B" }, Column(page, 2));
+        Assert.Equal(new[] { "README", "a(2).jpg", "a.jpg", "b.png", "shot.v2.png" }, Column(page, 1).Order(StringComparer.Ordinal));
+        Assert.Equal(359, context.Get<ScanningService>().ScannedDataDrives[Name(type, type + "-scan@example.com")].TypesInfoData[FileTypesCategory.Images].Size);
     }
 
     [Theory]
