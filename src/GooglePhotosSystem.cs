@@ -35,7 +35,8 @@ namespace Jalveren
 		/// <summary>
 		/// Lists every media item, reuses cached checksums and sizes, hashes the rest by
 		/// downloading them, then makes names unique and saves the result. The first result is
-		/// cached in Data, so later calls never refetch. Any exception leaves an empty list.
+		/// cached in Data, so later calls never refetch. Any exception returns an empty list and
+		/// keeps nothing, so the next call lists again.
 		/// </summary>
 		private List<GooglePhotosMediaItem> GetData()
 		{
@@ -98,7 +99,7 @@ namespace Jalveren
                 {
                     try
                     {
-						scanIndex++;
+						Interlocked.Increment(ref scanIndex);
 
                         // Only items with no cached checksum are downloaded; cached ones just
                         // report progress.
@@ -108,8 +109,11 @@ namespace Jalveren
                             // "=w4000-h3000-no?authuser=0", asking for the image at its stored
                             // dimensions.
                             var url = mediaItems[i].Data + "=w" + mediaItems[i].Width + "-h" + mediaItems[i].Height + "-no?authuser=0";
-                            var client = new HttpClient();
-                            var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url));
+                            using var client = new HttpClient();
+                            using var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url));
+                            // An error answer (a refusal, a rate limit) throws here, so its body is
+                            // never taken for the photo's.
+                            response.EnsureSuccessStatusCode();
                             var bytes = response.Content.ReadAsByteArrayAsync().Result;
                             mediaItems[i].Checksum = xxHash64.ComputeHash(bytes) + "";
                             // Size comes from the Content-Length header and is 0 when the header
@@ -169,7 +173,8 @@ namespace Jalveren
 			{
 				SentrySdk.CaptureException(e);
 				Console.WriteLine(e);
-				Data = new List<GooglePhotosMediaItem>();
+				Data = null;
+				return new List<GooglePhotosMediaItem>();
 			}
 
 			return Data;
@@ -216,7 +221,7 @@ namespace Jalveren
 				var system = new GooglePhotosSystem();
 				string[] scopes = new string[] { PhotosLibraryService.Scope.PhotoslibraryReadonly, PhotosLibraryService.Scope.DrivePhotosReadonly };
 
-				var credentialsStream = new FileStream("./wwwroot/credentials.json", FileMode.Open, FileAccess.Read);
+				using var credentialsStream = new FileStream("./wwwroot/credentials.json", FileMode.Open, FileAccess.Read);
 				// Without a folder, a new one named from the current Unix seconds is used, e.g.
 				// "gphotos-1700000000", so each such call starts a fresh token store and cache.
 				system.Folder = folder ?? "gphotos-" + (long)DateTime.Now.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
@@ -303,6 +308,8 @@ namespace Jalveren
 				var item = data.SingleOrDefault(item => item?.Name != null && item.Name == path);
 				if (item == null) return;
 
+				// Removes run side by side: one at a time finds or creates the album.
+				lock (GooglePhotosService)
 				if (TrashAlbum == null)
                 {
 					var albums = GetAlbums();
@@ -338,8 +345,9 @@ namespace Jalveren
 				url = result.BaseUrl + "=dv";
 			}
 
-			var client = new HttpClient();
-			var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url));
+			using var client = new HttpClient();
+			using var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url));
+			response.EnsureSuccessStatusCode();
 			return response.Content.ReadAsByteArrayAsync().Result;
 		}
 
