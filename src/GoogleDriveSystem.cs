@@ -29,7 +29,7 @@ namespace Jalveren
 		public Google.Apis.Drive.v3.Data.About.StorageQuotaData StorageQuota { get; set; }
 		/// <summary>
 		/// Builds the cache on first call and afterwards returns it unchanged. If any step fails,
-		/// the cache becomes an empty list, so later calls return nothing and never retry.
+		/// an empty list is returned and nothing is kept, so the next call lists again.
 		/// </summary>
 		private List<Google.Apis.Drive.v3.Data.File> GetData()
 		{
@@ -138,9 +138,10 @@ namespace Jalveren
 					for (int j = i + 1; j < response.Count; j++)
 					{
 						// Items with the same path cannot be told apart by path lookups, so later
-						// ones are renamed. Only Name changes; Description keeps the shared path.
+						// ones are renamed, in Name and in the path Description ends with.
 						if (response[i].Description == response[j].Description)
 						{
+							var parentPath = response[j].Description.Remove(response[j].Description.Length - response[j].Name.Length);
 							var arrayFile = response[j].Name.Split('.');
 							// Only a name with exactly one dot gets its suffix before the
 							// extension. For example, the third "a.txt" becomes "a(3).txt", while
@@ -153,6 +154,7 @@ namespace Jalveren
 							{
 								response[j].Name += " (" + ++duplicatesIndex + ")";
 							}
+							response[j].Description = parentPath + response[j].Name;
 						}
 
 					}
@@ -165,9 +167,9 @@ namespace Jalveren
 			}
 			catch (Exception ex)
 			{
-				DriveData = new List<Google.Apis.Drive.v3.Data.File>();
 				Sentry.SentrySdk.CaptureException(ex);
 				Console.WriteLine(ex);
+				return new List<Google.Apis.Drive.v3.Data.File>();
 			}
 
 			return DriveData;
@@ -196,7 +198,7 @@ namespace Jalveren
 					DriveService.Scope.DrivePhotosReadonly,
 				};
 
-				FileStream credentialFiles = new FileStream("./wwwroot/credentials.json", FileMode.Open, FileAccess.Read);
+				using FileStream credentialFiles = new FileStream("./wwwroot/credentials.json", FileMode.Open, FileAccess.Read);
 
 				// A new account gets a unique folder named from Unix seconds, for example
 				// "google-drive-1600000000". Passing that name back later reuses the stored token.
@@ -447,9 +449,9 @@ namespace Jalveren
 			// A single-segment path is created without a parent, which places it in the root.
 			if (pathArray.Length > 1)
 			{
-				var parentPath = path.Replace("/" + pathArray[pathArray.Length - 1], "");
-				// SingleOrDefault throws if two items share the parent path.
-				var parent = data.SingleOrDefault(item => item.Description == parentPath);
+				var parentPath = path.Substring(0, path.LastIndexOf('/'));
+				// As in GetDirectories, the first item on the parent path is taken when several share it.
+				var parent = data.FirstOrDefault(item => item.Description == parentPath);
 				if (parent == null)
 				{
 					return false;
@@ -469,7 +471,7 @@ namespace Jalveren
 			// without a full rescan.
 			fileMetadata.Id = res.Id;
 			fileMetadata.Description = path;
-			DriveData.Add(fileMetadata);
+			data.Add(fileMetadata);
 
 			return true;
 		}
@@ -504,10 +506,9 @@ namespace Jalveren
 			var fileMetadata = new Google.Apis.Drive.v3.Data.File { Name = pathArray[pathArray.Length - 1] };
 			if (pathArray.Length > 1)
 			{
-				// Replace removes every occurrence of "/name", not only the last one. For example,
-				// "a/b/a/b" becomes "a" and not "a/b/a".
-				var pathParent = path.Replace("/" + pathArray[pathArray.Length - 1], "");
-				var parent = GetData().SingleOrDefault(item => item.Description == pathParent);
+				// Everything before the last slash: "a/b/a/b" gives "a/b/a".
+				var pathParent = path.Substring(0, path.LastIndexOf('/'));
+				var parent = GetData().FirstOrDefault(item => item.Description == pathParent);
 				if (parent == null)
 				{
 					return false;

@@ -131,12 +131,21 @@ public class GoogleDriveTests
         var account = CloudHost.Account("google", "backup@example.com", ("drive/top.txt", "top"), ("drive/Docs/deep/a.bin", "bytes of a"));
         CloudHost.AddGoogleAccount(context, NetworkDriveDataType.GoogleDrive, "backup@example.com", "gdrive:backup@example.com");
 
-        var fromAccount = CloudHost.BackedUpBothWays(context, "gdrive:backup@example.com", ("one.txt", 3), ("sub/two.txt", 5));
+        var fromAccount = CloudHost.BackedUpBothWays(context, "gdrive:backup@example.com", ("one.txt", 3), ("sub/two.txt", 5), ("sub/sub/sub", 4));
 
         Assert.Equal("top", File.ReadAllText(Path.Combine(fromAccount, "top.txt")));
         Assert.Equal("bytes of a", File.ReadAllText(Path.Combine(fromAccount, "Docs", "deep", "a.bin")));
         var toAccount = Directory.GetDirectories(Path.Combine(account, "drive"), "backup-*").Single();
         Assert.Equal(new byte[3], File.ReadAllBytes(Path.Combine(toAccount, "one.txt")));
         Assert.Equal(new byte[5], File.ReadAllBytes(Path.Combine(toAccount, "sub", "two.txt")));
+        // A folder and a file named as the folder above them go in their own places.
+        Assert.Equal(new byte[4], File.ReadAllBytes(Path.Combine(toAccount, "sub", "sub", "sub")));
+
+        // A folder made again (as a second backup within the same second makes it) shares its
+        // path with the first: a file still goes into it.
+        var drive = context.Get<ScanningService>().GetNetworkDrives().Single(item => item.Name == "gdrive:backup@example.com").DriveSystem;
+        Assert.True(drive.CreateFolder(Path.GetFileName(toAccount)));
+        Assert.True(drive.CreateFile(Path.GetFileName(toAccount) + "/again.txt", new byte[2]));
+        Assert.Equal(new byte[2], File.ReadAllBytes(Path.Combine(toAccount, "again.txt")));
     }
 }
