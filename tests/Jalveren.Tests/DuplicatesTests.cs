@@ -15,6 +15,21 @@ public class DuplicatesTests
     private static DuplicatesService NewService() =>
         new(new FileTypesService(), new ScanningService(new NavigationService(), new SettingsService(), new FileTypesService()));
 
+    /// <summary>
+    /// Adds a list on the page, the folder to it, and finds its duplicates: two groups.
+    /// </summary>
+    private static IRenderedComponent<Duplicates> FindTwoGroups(AppTestContext context, string title, string folder)
+    {
+        var page = context.Render<Duplicates>();
+        page.Find(".duplicates-list-title input").Input(title);
+        page.Find(".duplicates-list-title button").Click();
+        context.Get<DuplicatesService>().AddToList(title, folder);
+        page.FindAll("button").Single(button => button.TextContent == TranslateService.GetTranslate("duplicatesFind")).Click();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".columnContainer").Count), TimeSpan.FromSeconds(10));
+        TestData.Settle(page);
+        return page;
+    }
+
     [Fact]
     public void FindsTheTwoGroupsOfAListedFolderThroughThePage()
     {
@@ -29,14 +44,7 @@ public class DuplicatesTests
         var blocks = new List<bool>();
         navigation.RouteChangeBlock += blocks.Add;
 
-        var page = context.Render<Duplicates>();
-        page.Find(".duplicates-list-title input").Input(title);
-        page.Find(".duplicates-list-title button").Click();
-        context.Get<DuplicatesService>().AddToList(title, folder);
-        page.FindAll("button").Single(button => button.TextContent == TranslateService.GetTranslate("duplicatesFind")).Click();
-
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".columnContainer").Count), TimeSpan.FromSeconds(10));
-        TestData.Settle(page);
+        var page = FindTwoGroups(context, title, folder);
         var rows = page.FindAll(".columnContainer").Select(row => row.QuerySelectorAll(".column").Select(c => c.TextContent).ToList());
         Assert.Equal(new[] { "2|2.9 KB", "2|1000 B" }, rows.Select(row => row[1] + "|" + row[2]));
         Assert.Equal(title, navigation.DuplicatesList);
@@ -54,6 +62,31 @@ public class DuplicatesTests
         // What Header's first crumb does: back to the lists, where the result is now cached.
         navigation.GoToDuplicatesRoute();
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), button => button.TextContent == TranslateService.GetTranslate("duplicatesViewResult")));
+    }
+
+    [Fact]
+    public async Task OpeningAnotherGroupWhileScrolledDownShowsTheRowsAgainAtTheNextScroll()
+    {
+        using var context = new AppTestContext();
+        var folder = TestData.MakeFolder();
+        for (var i = 0; i < 30; i++)
+        {
+            Write(folder, $"a{i}.bin", 1, 100);
+        }
+        Write(folder, "b1.bin", 2, 50);
+        Write(folder, "b2.bin", 2, 50);
+        var page = FindTwoGroups(context, "list " + Guid.NewGuid(), folder);
+        var table = page.FindComponent<Jalveren.Components.Table.TableComponent<DuplicatesGroup>>().Instance;
+
+        // The 30 copies open, the list scrolls down to the second group, which opens instead.
+        page.Find(".columnArrow").Click();
+        await page.InvokeAsync(() => table.OnScroll(25 * 36));
+        page.Find(".columnArrow").Click();
+        // The list is now shorter than the window: the browser scrolls back to the top.
+        await page.InvokeAsync(() => table.OnScroll(0));
+
+        Assert.Equal(2, page.FindAll(".columnContainer").Count);
+        Assert.Equal(2, page.FindAll(".collapseContainer").Count);
     }
 
     [Fact]

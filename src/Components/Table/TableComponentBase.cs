@@ -14,7 +14,7 @@ namespace Jalveren.Components.Table
     /// Virtualised table that renders a window of at most 30 entries out of the data rows plus the
     /// copies of the one expanded row. Entries are assumed to be 36 px high.
     /// </summary>
-    public class TableComponentBase<T> : ComponentBase
+    public class TableComponentBase<T> : ComponentBase, IDisposable
     {
         [Inject] private IJSRuntime JsRuntime { get; set; }
 
@@ -60,6 +60,7 @@ namespace Jalveren.Components.Table
         /// Index into Options.Data of the expanded row, or -1 when no row is expanded.
         /// </summary>
         protected int CollapseIndex = -1;
+        private DotNetObjectReference<TableComponentBase<T>> component;
 
         private void FilterData()
         {
@@ -103,11 +104,12 @@ namespace Jalveren.Components.Table
                 {
                     // Search runs only on data rows inside the window, so ShowData can hold fewer
                     // than 30 entries. A row matches if any searchable column contains the text,
-                    // ignoring case. A row with no searchable column never matches.
+                    // ignoring case; a null value counts as empty. A row with no searchable column
+                    // never matches.
                     foreach (var rowOption in Options.TableRowOptions.Where(rowOption => rowOption.Search))
                     {
                         PropertyInfo property = filteredData[i].Item.GetType().GetProperty(rowOption.Field);
-                        string value = property.GetValue(filteredData[i].Item).ToString();
+                        string value = property.GetValue(filteredData[i].Item)?.ToString() ?? "";
 
                         if (value.ToLower().Contains(Search.ToLower()))
                         {
@@ -129,8 +131,14 @@ namespace Jalveren.Components.Table
 
         protected override void OnAfterRender(bool firstRender)
         {
-            var component = DotNetObjectReference.Create(this);
+            // One reference for the table's life, handed to the script after each render.
+            component ??= DotNetObjectReference.Create(this);
             JsRuntime.InvokeVoidAsync("Table.SetDotNetReference", component);
+        }
+
+        public void Dispose()
+        {
+            component?.Dispose();
         }
 
         protected override void OnParametersSet()
@@ -365,15 +373,17 @@ namespace Jalveren.Components.Table
             // Converts pixels to an entry index at 36 px per entry. For example, 1800 px gives 50.
             int newIndex = (int)(scrollTop / 36);
             
-            if (newIndex - 10 < 0)
-            {
-                newIndex = 0;
-            }
-
             // Clamps the index so it stays 10 entries before the end of rows plus expanded copies.
             if (newIndex + 10 > Options.Data.Count + (CollapseData?.Count ?? 0))
             {
                 newIndex = Options.Data.Count + (CollapseData?.Count ?? 0) - 10;
+            }
+
+            // After that clamp, so a list of fewer than 20 entries (a large group just closed)
+            // starts at the top rather than before it.
+            if (newIndex - 10 < 0)
+            {
+                newIndex = 0;
             }
             
             
