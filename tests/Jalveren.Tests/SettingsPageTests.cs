@@ -199,6 +199,12 @@ public class SettingsPageTests
         page.Find("#Documents").Input("zzc,");
         page.Find("#Documents").Input(".zzd");
         page.Find("#Documents").KeyDown(Key.Enter);
+        // A separator typed or pasted into the empty box is not kept with the text.
+        page.Find("#Documents").Input(" ");
+        page.Find("#Documents").Input(" zzf");
+        page.Find("#Documents").KeyDown(Key.Enter);
+        page.Find("#Documents").Input("zzg,");
+        page.Find("#Documents").KeyDown(Key.Enter);
         page.Find("#Documents").Input("zze");
         page.Find("#Documents").Blur();
         page.Find("#Documents").KeyDown(Key.Enter);
@@ -206,7 +212,7 @@ public class SettingsPageTests
         page.Find("#Images").KeyDown(Key.Enter);
 
         var documents = Extensions(FileTypesCategory.Documents);
-        Assert.Equal(new[] { ".zzc", ".zzd" }, documents.Skip(documents.Count - 2));
+        Assert.Equal(new[] { ".zzc", ".zzd", ".zzf", ".zzg" }, documents.Skip(documents.Count - 4));
         Assert.DoesNotContain(documents, e => e.Contains("zze"));
         Assert.DoesNotContain(".mp3", Extensions(FileTypesCategory.Images));
         page.FindAll(".settings-type > button")[3].Click();

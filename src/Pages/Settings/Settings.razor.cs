@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using ElectronNET.API;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -92,12 +94,12 @@ namespace Jalveren.Pages.Settings
         {
             // Input events carry the whole box text. A space or comma, or the Enter marker from
             // the key handler, commits the text buffered before it. The separator itself is not
-            // added.
+            // added: with nothing buffered, the box's first word is buffered without separators.
             if (e.Value.ToString() == "Enter" || e.Value.ToString().Contains(' ') || e.Value.ToString().Contains(','))
             {
                 if (FileTypes[category].Length == 0)
                 {
-                    FileTypes[category] = e.Value.ToString() == "Enter" ? "" : e.Value.ToString();
+                    FileTypes[category] = e.Value.ToString() == "Enter" ? "" : e.Value.ToString().Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? "";
                 }
                 else
                 {
