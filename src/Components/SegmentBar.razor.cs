@@ -166,15 +166,16 @@ namespace Jalveren.Components
 
         /// <summary>
         /// The parameter carries a category colour, not an index. isHovered is cleared because type
-        /// segments decide visibility from colorTypeSegmentHovered alone.
+        /// segments decide visibility from colorTypeSegmentHovered alone. The colour is stored
+        /// before the JS call, so a mouse-out while it runs is not undone when it returns.
         /// </summary>
         private async void OnHoverTypeSegment(string hoverSegmentColorIndex, string id, bool isOther = false)
         {
             if (IsActive)
             {
                 isHovered = false;
-                IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctions.segmentIsFits", id, isOther);
                 colorTypeSegmentHovered = hoverSegmentColorIndex;
+                IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctions.segmentIsFits", id, isOther);
                 StateHasChanged();
             }
         }
@@ -515,7 +516,7 @@ namespace Jalveren.Components
                         segmentBuilder.AddAttribute(94, "onmouseout", EventCallback.Factory.Create<MouseEventArgs>(this, () => { OnOutHover(); }));
                         segmentBuilder.AddEventStopPropagationAttribute(95, "onclick", IsActive);
                         segmentBuilder.AddAttribute(96, "class", "segment");
-                        segmentBuilder.AddAttribute(97, "style", String.Format("width: 100%; background-color: {0}; {1}", localColor, colorIndexHovered != -1 && localColor != colorTypeSegmentHovered
+                        segmentBuilder.AddAttribute(97, "style", String.Format("width: 100%; background-color: {0}; {1}", localColor, colorTypeSegmentHovered != "" && localColor != colorTypeSegmentHovered
                             ? "opacity: " + Helper.SegmentBarOpacity.ToString(CultureInfo.InvariantCulture) : "opacity: 1"));
                         segmentBuilder.AddAttribute(98, "id", id);
                         segmentBuilder.AddMarkupContent(99, "&nbsp");

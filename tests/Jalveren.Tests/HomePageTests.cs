@@ -90,6 +90,13 @@ public class HomePageTests
 
         await page.InvokeAsync(navigation.TakeStepForward);
         Assert.Equal(new[] { "report.pdf", "deep" }, RowNames(page));
+
+        // deep is drawn on docs' segment of the general bar; the mouse goes from docs onto it.
+        page.FindAll(".columnContainer").First(row => row.TextContent.Contains("deep")).Click();
+        page.Find("#generalBarSegment2").MouseOver();
+        page.Find("#generalBarSegment2").MouseOut();
+        page.Find("#generalBarSecondLevelSegment0").MouseOver();
+        page.WaitForAssertion(() => Assert.DoesNotContain("display: none", page.Find("#generalBarSecondLevelSegment0 ~ .dropDownComponent").GetAttribute("style")));
     }
 
     [Fact]

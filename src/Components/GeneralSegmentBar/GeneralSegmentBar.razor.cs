@@ -110,23 +110,25 @@ namespace Jalveren.Components.GeneralSegmentBar
         
         /// <summary>
         /// The JS call needs the element id, so it only works once the segment has been rendered.
-        /// StateHasChanged is called explicitly because the UI update happens after the await.
+        /// StateHasChanged is called explicitly because the side is set after the await. The index
+        /// is set before it, so a mouse-out while the call runs is not undone when it returns.
         /// </summary>
         private async void OnHover(int hoverSegmentColorIndex, String id, bool isOther = false)
         {
             isHovered = true;
-            IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctionsGeneralBar.segmentIsFits", id, isOther);
             colorIndexHovered = hoverSegmentColorIndex;
+            IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctionsGeneralBar.segmentIsFits", id, isOther);
             StateHasChanged();
         }
         /// <summary>
-        /// Unlike OnHover, this leaves isHovered as it is, because the first-level segment
-        /// underneath has already set it.
+        /// Sets isHovered as OnHover does: the nested segment sits beside the parent's segment, so
+        /// the parent's mouseout has just cleared it.
         /// </summary>
         private async void OnHoverSecondLevel(int hoverSegmentColorIndex, String id, bool isOther = false)
         {
-            IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctionsGeneralBar.segmentIsFits", id, isOther);
+            isHovered = true;
             colorIndexSecondLevelHovered = hoverSegmentColorIndex;
+            IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctionsGeneralBar.segmentIsFits", id, isOther);
             StateHasChanged();
         }
 
