@@ -191,11 +191,11 @@ namespace Jalveren.Components
         }
 
         /// <summary>
-        /// This runs once per instance and there is no OnParametersSet override, so a different
-        /// RecentlyScannedData passed to the same instance keeps the old sizes. For folders the
-        /// size strings stay null.
+        /// This runs whenever the parent supplies parameters, so a different RecentlyScannedData
+        /// passed to the same instance shows its own sizes. Folders show no sizes, so nothing is
+        /// computed for them.
         /// </summary>
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             if (RecentlyScannedData.IsFolder == false)
             {

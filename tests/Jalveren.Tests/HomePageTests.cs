@@ -139,6 +139,18 @@ public class HomePageTests
     }
 
     [Fact]
+    public void ARecentCardGivenAnotherDriveShowsThatDrivesSizes()
+    {
+        using var context = new AppTestContext();
+        RecentlyScannedData Recent(long total, long free) => new() { Path = "/", DriveInfoData = new DriveInfoData { Name = "/", Path = "/", TotalSize = total, TotalFreeSize = free } };
+        var card = context.Render<StorageMinItem>(parameters => parameters.Add(c => c.RecentlyScannedData, Recent(2048, 1024)));
+
+        card.Render(parameters => parameters.Add(c => c.RecentlyScannedData, Recent(4096, 3072)));
+
+        Assert.Equal("3 KB / 4 KB", card.Find(".storageSpaceInfoContainer .spaceInfoText").TextContent);
+    }
+
+    [Fact]
     public void TheBookmarkButtonOfARecentCardTogglesItsBookmark()
     {
         using var context = new AppTestContext();
