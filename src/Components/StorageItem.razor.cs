@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.Threading.Tasks;
 using Jalveren.Components.RoundButton;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -261,19 +262,17 @@ namespace Jalveren.Components
             PercentUsedDiskSpace = Math.Round(((double)usedDiskSpace / (double)Drive.TotalSize) * 100, 0);
         }
 
-        private void StartScan()
+        private async Task StartScan()
         {
-            // The returned task is not awaited, so this handler returns before the parent's
-            // callback finishes.
-            OnClickStartScanningCallback.InvokeAsync(Drive);
+            await OnClickStartScanningCallback.InvokeAsync(Drive);
         }
         
-        private void StartReScan()
+        private async Task StartReScan()
         {
-            OnClickStartReScanningCallback.InvokeAsync(Drive);
+            await OnClickStartReScanningCallback.InvokeAsync(Drive);
         }
 
-        private void OnClickBookmark()
+        private async Task OnClickBookmark()
         {
             // The bookmark entry is built from the drive path alone, which fills both Path and
             // Name.
@@ -282,17 +281,17 @@ namespace Jalveren.Components
                 Path = Drive.Path,
                 Name = Drive.Path
             };
-            OnClickBookmarkCallback.InvokeAsync(recentScan);
+            await OnClickBookmarkCallback.InvokeAsync(recentScan);
         }
         
-        private void OnRemoveDrive()
+        private async Task OnRemoveDrive()
         {
-            OnClickTrashCallback.InvokeAsync(Drive);
+            await OnClickTrashCallback.InvokeAsync(Drive);
         }
         
-        private void OnEditDrive()
+        private async Task OnEditDrive()
         {
-            OnClickEditCallback.InvokeAsync(Drive);
+            await OnClickEditCallback.InvokeAsync(Drive);
         }
         
     }

@@ -206,14 +206,14 @@ namespace Jalveren.Components
             }
         }
 
-        private void StartScan()
+        private async Task StartScan()
         {
-            OnClickStartScanningCallback.InvokeAsync(RecentlyScannedData); 
+            await OnClickStartScanningCallback.InvokeAsync(RecentlyScannedData); 
         }
         
-        private void StartReScan()
+        private async Task StartReScan()
         {
-            OnClickStartReScanningCallback.InvokeAsync(RecentlyScannedData);
+            await OnClickStartReScanningCallback.InvokeAsync(RecentlyScannedData);
         }
 
         /// <summary>
@@ -255,9 +255,9 @@ namespace Jalveren.Components
             }
         }
 
-        private void OnClickBookmark()
+        private async Task OnClickBookmark()
         {
-            OnClickBookmarkCallback.InvokeAsync(RecentlyScannedData);
+            await OnClickBookmarkCallback.InvokeAsync(RecentlyScannedData);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -81,10 +82,10 @@ namespace Jalveren.Components.DropdownMenu
         /// On Option Click.
         /// </summary>
         /// <param name="option">Option.</param>
-        private void OnOptionClick(DropdownMenuOption option)
+        private async Task OnOptionClick(DropdownMenuOption option)
         {
-            // Not awaited. The menu is closed right after, whatever the callback does.
-            OnSelect.InvokeAsync(option);
+            // The menu closes once the callback has succeeded; its failure reaches the renderer.
+            await OnSelect.InvokeAsync(option);
 
             IsOpen = false;
         }

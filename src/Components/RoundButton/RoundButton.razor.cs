@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Jalveren.Components.RoundButton
 {
@@ -65,9 +66,9 @@ namespace Jalveren.Components.RoundButton
         /// Wraps OnClick so the div handler takes mouse event args while the parent's callback
         /// receives none.
         /// </summary>
-        private void OnClickLocal()
+        private async Task OnClickLocal()
         {
-            OnClick.InvokeAsync(null);
+            await OnClick.InvokeAsync(null);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -74,11 +75,10 @@ namespace Jalveren.Components.StateButton
         /// Toggles only the local copy of IsActive. If the parent passes IsActive and re-renders,
         /// Blazor reassigns parameters and the parent's value replaces this one.
         /// </summary>
-        private void OnClick()
+        private async Task OnClick()
         {
             IsActive = !IsActive;
-            // Not awaited: the click handler returns before the parent's callback completes.
-            OnClickCallback.InvokeAsync(null);
+            await OnClickCallback.InvokeAsync(null);
         }
 
         /// <summary>
