@@ -63,8 +63,7 @@ namespace Jalveren.Components.DropdownMenu
         /// <param name="e">Event.</param>
         private async void OnOpenClick(MouseEventArgs e)
         {
-            // Returns window.outerHeight, which is the browser window's outer size and not the
-            // viewport.
+            // Returns window.innerHeight, the viewport that e.ClientY is measured in.
             int windowHeight = await JsRuntime.InvokeAsync<int>("GetWindowHeight");
 
             // 160 px is the room kept for the list. For example, with a height of 900 a click at Y

@@ -57,7 +57,7 @@ window.jsfunction = {
 };
 
 // DropdownMenu
-var GetWindowHeight = () => window.outerHeight;
+var GetWindowHeight = () => window.innerHeight;
 
 // TableComponent: the table calls SetDotNetReference after each render, so the reference and the
 // scroll handler always belong to the table on the page now.
