@@ -17,7 +17,7 @@ namespace Jalveren.Shared
     /// back and forward arrows, and the crumbs for the current page. It re-renders on window-state,
     /// navigation and language events.
     /// </summary>
-    public class Header : ComponentBase
+    public class Header : ComponentBase, IDisposable
     {
         #region Props
         /// <summary>
@@ -408,14 +408,34 @@ namespace Jalveren.Shared
             NavigationService.ScannedRouteChange += ChangeScannedRoute;
             browserWindow.OnResize += OnOnResize;
 
-            // Re-renders so the translated crumb labels are fetched again.
-            TranslateService.ChangeLanguageEvent += () =>
+            TranslateService.ChangeLanguageEvent += OnChangeLanguage;
+        }
+
+        /// <summary>
+        /// Re-renders so the translated crumb labels are fetched again.
+        /// </summary>
+        private void OnChangeLanguage()
+        {
+            InvokeAsync(() =>
             {
-                InvokeAsync(() =>
-                {
-                    StateHasChanged();
-                });
-            };
+                StateHasChanged();
+            });
+        }
+
+        /// <summary>
+        /// The services and the window outlive the header, so its handlers are removed with it.
+        /// </summary>
+        public void Dispose()
+        {
+            NavigationService.RouteChange -= ChangeRoute;
+            NavigationService.RouteChangeBlock -= BlockChangeRouteEvent;
+            browserWindow.OnUnmaximize -= OnUnmaximize;
+            browserWindow.OnMaximize -= OnMaximize;
+            browserWindow.OnEnterFullScreen -= OnEnterFullScreen;
+            browserWindow.OnLeaveFullScreen -= OnLeaveFullScreen;
+            NavigationService.ScannedRouteChange -= ChangeScannedRoute;
+            browserWindow.OnResize -= OnOnResize;
+            TranslateService.ChangeLanguageEvent -= OnChangeLanguage;
         }
 
         /// <summary>
@@ -472,9 +492,9 @@ namespace Jalveren.Shared
                 }
                 else if (!hiddenBreadcrumbMode && width < 250)
                 {
-                    StateHasChanged();
                     hiddenBreadcrumbMode = true;
                     countVisibleBreadcrumb = NavigationService.ScannedDirectoryUnits.Count;
+                    StateHasChanged();
                 }
                 else if (width > 250)
                 {

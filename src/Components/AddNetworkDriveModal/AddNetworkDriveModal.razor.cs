@@ -55,7 +55,7 @@ namespace Jalveren.Components.AddNetworkDriveModal
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                if (NetworkDriveAddress[0] != '\\' && NetworkDriveAddress[1] != '\\')
+                if (!NetworkDriveAddress.StartsWith("\\\\"))
                     NetworkDriveAddress = "\\\\" + NetworkDriveAddress;
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))

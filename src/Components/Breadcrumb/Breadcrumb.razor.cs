@@ -93,13 +93,13 @@ namespace Jalveren.Components.Breadcrumb
                 builder.AddAttribute(5, "viewBox", "0 0 8 20");
                 builder.AddAttribute(6, "fill", "none");
                 builder.AddAttribute(7, "xmlns", "http://www.w3.org/2000/svg");
-                // Every coloured edge defines a gradient with the same id "paint0_linear", so with
-                // several on a page the url reference can resolve to whichever definition the
-                // document finds first.
-                builder.AddMarkupContent(8, "<path d=\"" + path + "\" fill=\"url(#paint0_linear)\"></path>");
+                // Red edges define their gradient under an id of their own: the document resolves
+                // a url reference to the first definition with that id, which for the green id may
+                // be a green crumb's.
+                builder.AddMarkupContent(8, "<path d=\"" + path + "\" fill=\"url(#paint0_linear_red)\"></path>");
                 builder.OpenElement(9, "defs");
                 builder.OpenElement(10, "linearGradient");
-                builder.AddAttribute(11, "id", "paint0_linear");
+                builder.AddAttribute(11, "id", "paint0_linear_red");
                 builder.AddAttribute(12, "x1", gradientX);
                 builder.AddAttribute(13, "y1", "0");
                 builder.AddAttribute(14, "x2", gradientX);
