@@ -191,11 +191,11 @@ namespace Jalveren.Components
         }
 
         /// <summary>
-        /// This runs once per instance and there is no OnParametersSet override, so a different
-        /// RecentlyScannedData passed to the same instance keeps the old sizes. For folders the
-        /// size strings stay null.
+        /// This runs whenever the parent supplies parameters, so a different RecentlyScannedData
+        /// passed to the same instance shows its own sizes. Folders show no sizes, so nothing is
+        /// computed for them.
         /// </summary>
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             if (RecentlyScannedData.IsFolder == false)
             {
@@ -206,14 +206,14 @@ namespace Jalveren.Components
             }
         }
 
-        private void StartScan()
+        private async Task StartScan()
         {
-            OnClickStartScanningCallback.InvokeAsync(RecentlyScannedData); 
+            await OnClickStartScanningCallback.InvokeAsync(RecentlyScannedData); 
         }
         
-        private void StartReScan()
+        private async Task StartReScan()
         {
-            OnClickStartReScanningCallback.InvokeAsync(RecentlyScannedData);
+            await OnClickStartReScanningCallback.InvokeAsync(RecentlyScannedData);
         }
 
         /// <summary>
@@ -255,9 +255,9 @@ namespace Jalveren.Components
             }
         }
 
-        private void OnClickBookmark()
+        private async Task OnClickBookmark()
         {
-            OnClickBookmarkCallback.InvokeAsync(RecentlyScannedData);
+            await OnClickBookmarkCallback.InvokeAsync(RecentlyScannedData);
         }
     }
 }

@@ -90,6 +90,13 @@ public class HomePageTests
 
         await page.InvokeAsync(navigation.TakeStepForward);
         Assert.Equal(new[] { "report.pdf", "deep" }, RowNames(page));
+
+        // deep is drawn on docs' segment of the general bar; the mouse goes from docs onto it.
+        page.FindAll(".columnContainer").First(row => row.TextContent.Contains("deep")).Click();
+        page.Find("#generalBarSegment2").MouseOver();
+        page.Find("#generalBarSegment2").MouseOut();
+        page.Find("#generalBarSecondLevelSegment0").MouseOver();
+        page.WaitForAssertion(() => Assert.DoesNotContain("display: none", page.Find("#generalBarSecondLevelSegment0 ~ .dropDownComponent").GetAttribute("style")));
     }
 
     [Fact]
@@ -129,6 +136,18 @@ public class HomePageTests
         // The drive card shows the drive's result, measured against the drive.
         page.WaitForAssertion(() => Assert.Equal(new[] { "song.mp3", "docs" }, RowNames(page)));
         Assert.Equal(10_000, navigation.ScannedData.DriveInfoData.TotalSize);
+    }
+
+    [Fact]
+    public void ARecentCardGivenAnotherDriveShowsThatDrivesSizes()
+    {
+        using var context = new AppTestContext();
+        RecentlyScannedData Recent(long total, long free) => new() { Path = "/", DriveInfoData = new DriveInfoData { Name = "/", Path = "/", TotalSize = total, TotalFreeSize = free } };
+        var card = context.Render<StorageMinItem>(parameters => parameters.Add(c => c.RecentlyScannedData, Recent(2048, 1024)));
+
+        card.Render(parameters => parameters.Add(c => c.RecentlyScannedData, Recent(4096, 3072)));
+
+        Assert.Equal("3 KB / 4 KB", card.Find(".storageSpaceInfoContainer .spaceInfoText").TextContent);
     }
 
     [Fact]

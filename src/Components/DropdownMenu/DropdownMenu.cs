@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -62,8 +63,7 @@ namespace Jalveren.Components.DropdownMenu
         /// <param name="e">Event.</param>
         private async void OnOpenClick(MouseEventArgs e)
         {
-            // Returns window.outerHeight, which is the browser window's outer size and not the
-            // viewport.
+            // Returns window.innerHeight, the viewport that e.ClientY is measured in.
             int windowHeight = await JsRuntime.InvokeAsync<int>("GetWindowHeight");
 
             // 160 px is the room kept for the list. For example, with a height of 900 a click at Y
@@ -81,10 +81,10 @@ namespace Jalveren.Components.DropdownMenu
         /// On Option Click.
         /// </summary>
         /// <param name="option">Option.</param>
-        private void OnOptionClick(DropdownMenuOption option)
+        private async Task OnOptionClick(DropdownMenuOption option)
         {
-            // Not awaited. The menu is closed right after, whatever the callback does.
-            OnSelect.InvokeAsync(option);
+            // The menu closes once the callback has succeeded; its failure reaches the renderer.
+            await OnSelect.InvokeAsync(option);
 
             IsOpen = false;
         }
