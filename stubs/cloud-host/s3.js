@@ -5,7 +5,9 @@
 // pairs given in JALVEREN_S3_KEYS ("ACCESSKEY:SECRET", comma-separated); any other key or secret is
 // refused as S3 refuses it. An account is <root>/s3/<access key>, a bucket a folder in it; a key is
 // a file's path in its bucket, and a folder in a bucket is the folder key "name/" (the empty object
-// made for a folder). Every bucket is in eu-west-1. Buckets are addressed virtual-host style
+// made for a folder). A bucket made by hand is in eu-west-1; one made with create bucket is in the
+// location it was made with, which S3 reports as it was given (none, for us-east-1: empty; the
+// legacy "EU" for eu-west-1). Buckets are addressed virtual-host style
 // (<bucket>.s3.<region>.amazonaws.com) or path style (s3.<region>.amazonaws.com/<bucket>).
 'use strict';
 
@@ -15,6 +17,11 @@ const crypto = require('crypto');
 const common = require('./common');
 
 const REGION = 'eu-west-1';
+// The location constraint of each bucket made with create bucket, by "<access key>/<bucket>".
+const locationsFile = path.join(common.stateDir, 's3-locations.json');
+const locations = () => (fs.existsSync(locationsFile) ? JSON.parse(fs.readFileSync(locationsFile, 'utf8')) : {});
+const locationOf = (accessKey, bucket) => locations()[`${accessKey}/${bucket}`] ?? REGION;
+const regionOf = (location) => (location === '' ? 'us-east-1' : location === 'EU' ? 'eu-west-1' : location);
 const NS = 'http://s3.amazonaws.com/doc/2006-03-01/';
 const EMPTY = crypto.createHash('sha256').digest('hex');
 const keys = new Map((process.env.JALVEREN_S3_KEYS || '').split(',').filter(Boolean).map((pair) => pair.split(/:(.*)/s).slice(0, 2)));
@@ -139,7 +146,7 @@ function objects(dir) {
 function listBuckets(res, accessKey) {
     const dir = common.accountDir('s3', accessKey);
     const buckets = common.accounts(`s3/${accessKey}`).map((name) => `<Bucket><Name>${xmlEscape(name)}</Name>`
-        + `<CreationDate>${fs.statSync(path.join(dir, name)).birthtime.toISOString()}</CreationDate><BucketRegion>${REGION}</BucketRegion></Bucket>`);
+        + `<CreationDate>${fs.statSync(path.join(dir, name)).birthtime.toISOString()}</CreationDate><BucketRegion>${regionOf(locationOf(accessKey, name))}</BucketRegion></Bucket>`);
     const owner = sha256(accessKey);
     xml(res, 200, `<ListAllMyBucketsResult xmlns="${NS}"><Owner><ID>${owner}</ID><DisplayName>${owner.slice(0, 12)}</DisplayName></Owner>`
         + `<Buckets>${buckets.join('')}</Buckets></ListAllMyBucketsResult>`);
@@ -195,12 +202,14 @@ async function handle(req, res, url, host) {
         if (!/^[a-z0-9][a-z0-9.-]{1,61}[a-z0-9]$/.test(bucket)) return fail(res, 400, 'InvalidBucketName', 'The specified bucket is not valid.', `<BucketName>${xmlEscape(bucket)}</BucketName>`);
         if (fs.existsSync(dir)) return fail(res, 409, 'BucketAlreadyOwnedByYou', 'Your previous request to create the named bucket succeeded and you already own it.');
         fs.mkdirSync(dir, { recursive: true });
+        const constraint = /<LocationConstraint>([^<]*)<\/LocationConstraint>/.exec(body.toString());
+        fs.writeFileSync(locationsFile, JSON.stringify({ ...locations(), [`${auth.accessKey}/${bucket}`]: constraint ? constraint[1] : '' }));
         res.writeHead(200, { Location: `/${bucket}`, 'Content-Length': 0 });
         return res.end();
     }
     if (dir === null || dir === account || !fs.existsSync(dir)) return fail(res, 404, 'NoSuchBucket', 'The specified bucket does not exist', `<BucketName>${xmlEscape(bucket)}</BucketName>`);
     if (!key) {
-        if (req.method === 'GET' && url.searchParams.has('location')) return xml(res, 200, `<LocationConstraint xmlns="${NS}">${REGION}</LocationConstraint>`);
+        if (req.method === 'GET' && url.searchParams.has('location')) return xml(res, 200, `<LocationConstraint xmlns="${NS}">${xmlEscape(locationOf(auth.accessKey, bucket))}</LocationConstraint>`);
         if (req.method === 'GET' && url.searchParams.get('list-type') === '2') return listObjects(res, url, bucket, dir);
         if (req.method === 'POST' && url.searchParams.has('delete')) return deleteObjects(res, dir, body);
         return false;
