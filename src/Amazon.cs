@@ -24,7 +24,7 @@ public class AmazonSystem : DriveSystem {
 	private List<S3Object> Data { get; set; }
 	/// <summary>
 	/// Lists every object of every bucket once and caches the result; later calls return the cached
-	/// list, so changes made after the first call are not seen.
+	/// list until a removal or a new folder or file made here clears it.
 	/// </summary>
 	private List<S3Object> GetData() {
 		if (this.Data != null) {
@@ -88,7 +88,8 @@ public class AmazonSystem : DriveSystem {
 			var endpoint = drive.AmazonS3Client.GetBucketLocationAsync(itemBucket.BucketName).Result.Location.Value;
 			drive.Buckets.Add(new AmazonBucket {
 				Bucket = itemBucket,
-				Region = RegionEndpoint.GetBySystemName(endpoint)
+				// S3 reports the legacy locations "" for us-east-1 and "EU" for eu-west-1.
+				Region = RegionEndpoint.GetBySystemName(endpoint == "" ? "us-east-1" : endpoint == "EU" ? "eu-west-1" : endpoint)
 			});
 		}
 
@@ -108,17 +109,17 @@ public class AmazonSystem : DriveSystem {
 			// "b1/docs/" becomes "/b1/docs".
 			var newPath = key[key.Length - 1] == '/' ? "/" + dataItem.Key.Remove(dataItem.Key.Length - 1) : "/" + dataItem.Key;
 
-			var splitName = newPath.Split('.');
+			var splitName = newPath.Split('/').Last().Split('.');
 			var extension = splitName.Length >= 2 ? "." + splitName[splitName.Length - 1] : "";
 
-			if (newPath.Contains(path == this.DriveName ? "" : path)) {
+			if (newPath.StartsWith((path == this.DriveName ? "" : path) + "/")) {
 				// Direct children sit one level below the path: for "/b1" the split gives 2 parts,
 				// so children have 3 parts, as in "/b1/docs".
 				var fileLevel = (path == this.DriveName ? "" : path).Split("/").Length + 1;
 
-				// A folder here is a zero-size entry whose name has no dot; a dotted zero-size key
-				// is listed neither as folder nor as file.
-				if (fileLevel == newPath.Split("/").Length && dataItem.Size == 0 && string.IsNullOrEmpty(extension)) {
+				// A folder here is a bucket, or a zero-size entry whose name has no dot; a dotted
+				// zero-size key is listed neither as folder nor as file.
+				if (fileLevel == newPath.Split("/").Length && dataItem.Size == 0 && (string.IsNullOrEmpty(extension) || dataItem.Key == dataItem.BucketName)) {
 					directories.Add(new ScannedDirectoryUnit {
 						DirectoryInfo = new DirectoryInfoData {
 							Name = newPath.Split("/")[newPath.Split("/").Length - 1],
@@ -126,7 +127,7 @@ public class AmazonSystem : DriveSystem {
 							Attributes = FileAttributes.Normal,
 							LastWriteTime = dataItem.LastModified,
 							ExternalId = dataItem.ETag,
-							Link = "https://s3.console.aws.amazon.com/s3/buckets/" + dataItem.BucketName + "?prefix=" + dataItem.Key.Replace(dataItem.BucketName + "/", "")
+							Link = "https://s3.console.aws.amazon.com/s3/buckets/" + dataItem.BucketName + "?prefix=" + dataItem.Key.Substring(dataItem.Key.IndexOf('/') + 1)
 						}
 					});
 				}
@@ -145,10 +146,10 @@ public class AmazonSystem : DriveSystem {
 			var key = dataItem.Key;
 			var newPath = key[key.Length - 1] == '/' ? "/" + dataItem.Key.Remove(dataItem.Key.Length - 1) : "/" + dataItem.Key;
 
-			var splitName = newPath.Split('.');
+			var splitName = newPath.Split('/').Last().Split('.');
 			var extension = splitName.Length >= 2 ? "." + splitName[splitName.Length - 1] : "";
 
-			if (newPath.Contains(path == this.DriveName ? "" : path)) {
+			if (newPath.StartsWith((path == this.DriveName ? "" : path) + "/")) {
 				var fileLevel = (path == this.DriveName ? "" : path).Split("/").Length + 1;
 
 				// Files must have nonzero size and an extension, so empty files and dotless names
@@ -164,7 +165,7 @@ public class AmazonSystem : DriveSystem {
 							LastWriteTime = dataItem.LastModified,
 							ExternalId = dataItem.ETag,
 							Checksum = dataItem.ETag,
-							Link = "https://s3.console.aws.amazon.com/s3/object/" + dataItem.BucketName + "?prefix=" + dataItem.Key.Replace(dataItem.BucketName + "/", "")
+							Link = "https://s3.console.aws.amazon.com/s3/object/" + dataItem.BucketName + "?prefix=" + dataItem.Key.Substring(dataItem.Key.IndexOf('/') + 1)
 						}
 					});
 				}
@@ -180,27 +181,31 @@ public class AmazonSystem : DriveSystem {
 		List<S3Object> data = this.GetData();
 
 		// Drops the leading slash; names without a dot are treated as folders and get the trailing
-		// slash their key carries.
+		// slash their key carries, except a bucket, whose entry has none.
 		var itemPath = path.Remove(0, 1);
-		itemPath = itemPath.Contains('.') ? itemPath : itemPath + "/";
+		itemPath = itemPath.Split('/').Last().Contains('.') || !itemPath.Contains('/') ? itemPath : itemPath + "/";
 
 		var item = data.SingleOrDefault(a => a.Key == itemPath);
+		// An item no longer listed, e.g. removed with its folder just before, leaves nothing to delete.
+		if (item == null) {
+			return;
+		}
 		AmazonBucket itemBucket = this.Buckets.SingleOrDefault(itemBucket => itemBucket.Bucket.BucketName == item.BucketName);
 
 		var objects = new List<KeyVersion> {
 			new KeyVersion {
-				Key = item.Key.Replace(item.BucketName + "/", "")
+				Key = item.Key.Substring(item.Key.IndexOf('/') + 1)
 			}
 		};
 
-		// For a folder every cached key containing the folder key is deleted as well, so its
+		// For a folder every cached key that starts with the folder key is deleted as well, so its
 		// contents go with it.
 		if (item.Size == 0) {
-			List<S3Object> childData = data.FindAll(dataItem => dataItem.Key.Contains(item.Key));
+			List<S3Object> childData = data.FindAll(dataItem => dataItem.Key.StartsWith(item.Key));
 
 			foreach (S3Object childDataItem in childData) {
 				objects.Add(new KeyVersion {
-					Key = childDataItem.Key.Replace(item.BucketName + "/", "")
+					Key = childDataItem.Key.Substring(childDataItem.Key.IndexOf('/') + 1)
 				});
 			}
 		}
@@ -209,10 +214,12 @@ public class AmazonSystem : DriveSystem {
 		this.AmazonS3Client.DeleteObjectsAsync(new DeleteObjectsRequest {
 			BucketName = item.BucketName,
 			Objects = objects
-		});
+		}).Wait();
+		this.Data = null;
 	}
 
 	public override bool CreateFolder(string path) {
+		this.Data = null;
 		// A path without a slash names a new bucket, created in the region of the first known
 		// bucket and lower-cased.
 		var hasBucket = path.Contains("/");
@@ -233,7 +240,7 @@ public class AmazonSystem : DriveSystem {
 		var bucket = this.Buckets.SingleOrDefault(item => item.Bucket.BucketName == bucketName.ToLower());
 		this.AmazonS3Client = new AmazonS3Client(this.PublicKey, this.PrivateKey, bucket.Region);
 		// A folder inside a bucket is stored as an empty object whose key ends in a slash.
-		this.AmazonS3Client.PutObjectAsync(new PutObjectRequest { BucketName = bucket.Bucket.BucketName, Key = path.Replace(bucketName + "/", "") + "/" }).Wait();
+		this.AmazonS3Client.PutObjectAsync(new PutObjectRequest { BucketName = bucket.Bucket.BucketName, Key = path.Substring(bucketName.Length + 1) + "/" }).Wait();
 
 		return true;
 	}
@@ -246,7 +253,7 @@ public class AmazonSystem : DriveSystem {
 		var bucket = this.Buckets.SingleOrDefault(item => item.Bucket.BucketName == bucketName);
 
 		this.AmazonS3Client = new AmazonS3Client(this.PublicKey, this.PrivateKey, bucket.Region);
-		GetObjectResponse s3Object = this.AmazonS3Client.GetObjectAsync(bucket.Bucket.BucketName, path.Replace("/" + bucket.Bucket.BucketName + "/", "")).Result;
+		using GetObjectResponse s3Object = this.AmazonS3Client.GetObjectAsync(bucket.Bucket.BucketName, path.Substring(bucketName.Length + 2)).Result;
 		// The buffer is sized from the reported content length and filled one byte at a time.
 		var fileBytes = new byte[s3Object.ContentLength];
 
@@ -263,11 +270,12 @@ public class AmazonSystem : DriveSystem {
 		return fileBytes;
 	}
 	public override bool CreateFile(string path, byte[] data) {
+		this.Data = null;
 		var bucketName = path.Split("/")[0];
 		var bucket = this.Buckets.SingleOrDefault(item => item.Bucket.BucketName == bucketName.ToLower());
 
 		this.AmazonS3Client = new AmazonS3Client(this.PublicKey, this.PrivateKey, bucket.Region);
-		this.AmazonS3Client.PutObjectAsync(new PutObjectRequest { BucketName = bucket.Bucket.BucketName, Key = path.Replace(bucketName + "/", ""), InputStream = new MemoryStream(data)}).Wait();
+		this.AmazonS3Client.PutObjectAsync(new PutObjectRequest { BucketName = bucket.Bucket.BucketName, Key = path.Substring(bucketName.Length + 1), InputStream = new MemoryStream(data)}).Wait();
 
 		return true;
 	}

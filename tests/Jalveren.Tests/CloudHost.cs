@@ -24,7 +24,7 @@ public static class CloudHost
     /// <summary>How long a sign-in, a scan or a card may take.</summary>
     public static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
     /// <summary>The S3 access keys the stand-in takes (an account each, for the tests that need one), all with this secret.</summary>
-    public static readonly string[] S3Keys = { "AKIACARD", "AKIASCAN", "AKIALARGE", "AKIADUPES", "AKIATRASH", "AKIABACKUP", "AKIAPAGED", "AKIAREFUSED" };
+    public static readonly string[] S3Keys = { "AKIACARD", "AKIASCAN", "AKIALARGE", "AKIADUPES", "AKIATRASH", "AKIABACKUP", "AKIAPAGED", "AKIAREFUSED", "AKIAPATHS", "AKIAREGIONS" };
     public const string S3Secret = "wJalrXUtnFEMI/K7MDENG+bPxRfiCYJALVEREN";
 
     private static Process host;

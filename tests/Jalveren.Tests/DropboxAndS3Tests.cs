@@ -157,4 +157,47 @@ public class DropboxAndS3Tests
         Assert.Equal(1001, files.Count);
         Assert.Equal("/box/f1000.txt", files[^1].File.FullName);
     }
+
+    [Fact]
+    public void AnS3AccountListsReadsRemovesAndMakesItemsAtTheirOwnPaths()
+    {
+        var folder = CloudHost.Account("s3", "AKIAPATHS", ("box/doc/a.txt", "a"), ("box/docs/b.txt", "b"), ("boxes/c.txt", "c"), ("my.box/sub/d.txt", "d"), ("box/old/box/e.txt", "e"));
+        var s3 = AmazonSystem.Initialize("AKIAPATHS", CloudHost.S3Secret);
+        string[] Files(string path) => s3.GetFiles(path).Select(file => file.File.FullName).ToArray();
+
+        // A bucket or folder lists its own items only, not those of one whose name begins with its
+        // name, and a bucket's name may hold a dot.
+        Assert.Empty(Files("/box"));
+        Assert.Equal(new[] { "/box/doc/a.txt" }, Files("/box/doc"));
+        Assert.Equal(new[] { "/box", "/boxes", "/my.box" }, s3.GetDirectories("amazon:AKIAPATHS").Select(directory => directory.DirectoryInfo.FullName));
+        Assert.Equal(new[] { "/my.box/sub" }, s3.GetDirectories("/my.box").Select(directory => directory.DirectoryInfo.FullName));
+        Assert.Equal("e"u8.ToArray(), s3.GetFile(s3.GetFiles("/box/old/box").Single()));
+
+        // Removing is done when Remove returns, and the listing follows removals and new files.
+        s3.Remove("/box/old/box/e.txt");
+        Assert.False(File.Exists(Path.Combine(folder, "box", "old", "box", "e.txt")));
+        Assert.Empty(Files("/box/old/box"));
+        s3.Remove("/boxes");
+        Assert.False(File.Exists(Path.Combine(folder, "boxes", "c.txt")));
+        Assert.Empty(Files("/box/docs/box"));
+        Assert.True(s3.CreateFile("box/docs/box/f.txt", "f"u8.ToArray()));
+        Assert.Equal("f", File.ReadAllText(Path.Combine(folder, "box", "docs", "box", "f.txt")));
+        Assert.Equal(new[] { "/box/docs/box/f.txt" }, Files("/box/docs/box"));
+    }
+
+    [Fact]
+    public void AnS3BucketInUsEast1IsListed()
+    {
+        CloudHost.Account("s3", "AKIAREGIONS");
+        using (var client = new Amazon.S3.AmazonS3Client("AKIAREGIONS", CloudHost.S3Secret, Amazon.RegionEndpoint.USEast1))
+        {
+            // Made with no location, as us-east-1's buckets are: S3 reports their location empty.
+            client.PutBucketAsync("virginia").Wait();
+            client.PutObjectAsync(new Amazon.S3.Model.PutObjectRequest { BucketName = "virginia", Key = "a.txt", ContentBody = "a" }).Wait();
+        }
+
+        var files = AmazonSystem.Initialize("AKIAREGIONS", CloudHost.S3Secret).GetFiles("/virginia");
+
+        Assert.Equal(new[] { "/virginia/a.txt" }, files.Select(file => file.File.FullName));
+    }
 }
