@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Jalveren.OldCode;
@@ -166,9 +167,10 @@ namespace Jalveren
             if (AuthenticationResult.ExpiresOn.UtcDateTime < DateTime.UtcNow.AddMinutes(10))
             {
                 var accounts = await MsalClient.GetAccountsAsync();
-                var userAccount = accounts.FirstOrDefault(item => item.Username == DriveName?.Replace("onedrive:",""));
+                var userAccount = accounts.FirstOrDefault(item => item.Username == (DriveName?.Replace("onedrive:","") ?? UserAccount?.Username));
 
-                // If no cached account matches DriveName, the old token is kept unchanged.
+                // If no cached account matches DriveName (or, signed in by device code with no
+                // DriveName, the signed-in user), the old token is kept unchanged.
                 if (userAccount != null)
                 {
                     var result = MsalClient
@@ -260,7 +262,7 @@ namespace Jalveren
                             // that limit, subfolders are scanned inline on the current call.
                             if (this.ScanningThreads < 50)
                             {
-                                this.ScanningThreads++;
+                                Interlocked.Increment(ref this.ScanningThreads);
                                 var scanning = Task.Run(async () =>
                                 {
                                     await GetFolderItems(item);
@@ -274,14 +276,14 @@ namespace Jalveren
                         }
                         else
                         {
-                            this.ScanningSize += item.Size ?? 0;
+                            Interlocked.Add(ref this.ScanningSize, item.Size ?? 0);
                             OnUpdateScanProgress?.Invoke((this.ScanningSize /  (double)(Drive.Quota.Used ?? 1)) * 100);
                         }
                     }
                     // Blocks until this folder's background subfolder scans finish, then returns
                     // their slots to the shared counter.
                     Task.WaitAll(scanningTasks.ToArray());
-                    this.ScanningThreads -= scanningTasks.Count;
+                    Interlocked.Add(ref this.ScanningThreads, -scanningTasks.Count);
                 }
             }
             catch (Exception e)
@@ -459,7 +461,7 @@ namespace Jalveren
                            
                             Name = item.Name,
                             FullName = path + "/" +item.Name,
-                            Extension = "." + item.Name.Split('.').Last(),
+                            Extension = Path.GetExtension(item.Name),
                             Length = item.Size ?? 0,
                             Attributes = System.IO.FileAttributes.Normal,
                             LastWriteTime = item.LastModifiedDateTime?.UtcDateTime ?? default,
@@ -496,8 +498,8 @@ namespace Jalveren
                     var level = 1;
                     var currentData = data;
                     var currentPath = 0;
-                    // The loop is bounded by the list length. If a segment is not found, the files
-                    // of the deepest level reached are returned.
+                    // The loop is bounded by the list length. If a segment is not found, no files
+                    // are returned.
                     while (currentPath < currentData.Count)
                     {
                         if (currentData[currentPath].Folder != null && currentData[currentPath].Name == pathData[level])
@@ -514,7 +516,8 @@ namespace Jalveren
                         }
                         currentPath++;
                     }
-                    scannedData = GetFilesForFolder(currentData, path);
+                    if (level == pathData.Length)
+                        scannedData = GetFilesForFolder(currentData, path);
                 }
             }
             catch (Exception e)
@@ -535,7 +538,9 @@ namespace Jalveren
             {
 
                 var driveItem = GetDriveItemByPath(path);
-                await Client.Me.Drive.Items[driveItem.Id].Request().DeleteAsync();
+                // A path that is not found gives an item with no id, and nothing to delete.
+                if (driveItem.Id != null)
+                    await Client.Me.Drive.Items[driveItem.Id].Request().DeleteAsync();
             });
         }
         /// <summary>
@@ -567,7 +572,7 @@ namespace Jalveren
                 // Built to match Graph's parentReference.path. Example: "Docs/New" gives
                 // "/drive/root:/Docs", which equals "/drive/root:" + "/" + "Docs" for the Docs
                 // item.
-                var parentPath = "/drive/root:/" + path.Replace("/" + pathData[pathData.Length - 1], "");
+                var parentPath = "/drive/root:/" + string.Join("/", pathData[..^1]);
 
                 // Only the top-level DriveData list is searched, meaning root items plus folders
                 // added by this class. The path is URL-decoded before comparing. SingleOrDefault
@@ -616,7 +621,7 @@ namespace Jalveren
 
             // The whole file content is buffered in memory before being returned.
             var memoryStream = new MemoryStream();
-            var stream = Client.Me.Drive.Items[file.File.ExternalId].Content.Request(null).GetAsync().Result;
+            using var stream = Client.Me.Drive.Items[file.File.ExternalId].Content.Request(null).GetAsync().Result;
             stream.CopyTo(memoryStream);
             return memoryStream.ToArray();
         }
@@ -628,12 +633,13 @@ namespace Jalveren
         /// <returns></returns>
         public override bool CreateFile(string path, byte[] data)
         {
+            GetData().Wait();
             var pathData = path.Split("/");
             // This uses the same parent-path matching as CreateFolder, so the parent must be in
-            // the top-level cache.
-            var parentPath = "/drive/root:/" + path.Replace("/" + pathData[pathData.Length - 1], "");
+            // the top-level cache; a file with no folder goes in the root.
+            var parentPath = "/drive/root:/" + string.Join("/", pathData[..^1]);
 
-            var parentDriveItem = DriveData.SingleOrDefault(item => item.Folder != null && item.ParentReference != null &&
+            var parentDriveItem = pathData.Length == 1 ? new DriveItem { Id = "root" } : DriveData.SingleOrDefault(item => item.Folder != null && item.ParentReference != null &&
                                                                       parentPath.Equals(HttpUtility.UrlDecode(item.ParentReference.Path + "/" + item.Name)));
 
             if (parentDriveItem == null)

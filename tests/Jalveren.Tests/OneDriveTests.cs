@@ -146,4 +146,20 @@ public class OneDriveTests
         Assert.Equal(new byte[7_000_000], File.ReadAllBytes(Path.Combine(toAccount, "one.txt")));
         Assert.Equal(new byte[5], File.ReadAllBytes(Path.Combine(toAccount, "sub", "two.txt")));
     }
+
+    [Fact]
+    public void FilesAreMadeInAFolderBeforeAnyListingAndInTheRootAndAMissingFolderHasNone()
+    {
+        using var context = new AppTestContext();
+        var account = CloudHost.Account("onedrive", "paths@example.com", ("top.txt", "top"), ("Docs/a.txt", "a"));
+        CloudHost.AddOneDriveAccount(context, "paths@example.com");
+        var drive = context.Get<ScanningService>().GetNetworkDrives().Single(drive => drive.Name == "onedrive:paths@example.com").DriveSystem;
+
+        Assert.True(drive.CreateFile("Docs/new.txt", "new"u8.ToArray()));
+        Assert.True(drive.CreateFile("root.txt", "root"u8.ToArray()));
+
+        Assert.Equal("new", File.ReadAllText(Path.Combine(account, "Docs", "new.txt")));
+        Assert.Equal("root", File.ReadAllText(Path.Combine(account, "root.txt")));
+        Assert.Empty(drive.GetFiles("onedrive:paths@example.com/Nope"));
+    }
 }
