@@ -35,6 +35,18 @@ namespace Jalveren {
       return driveSystem;
     }
 
+    /// <summary>
+    /// The entries of a listing and of the pages after it: list_folder/continue while it has more.
+    /// </summary>
+    private System.Collections.Generic.List<Metadata> AllEntries(ListFolderResult data) {
+      var entries = new System.Collections.Generic.List<Metadata>(data.Entries);
+      while (data.HasMore) {
+        data = Client.Files.EndListFolderContinue(Client.Files.BeginListFolderContinue(data.Cursor, null, null));
+        entries.AddRange(data.Entries);
+      }
+      return entries;
+    }
+
     public override System.Collections.Generic.List<ScannedDirectoryUnit> GetDirectories(string path, bool isRootDirectory = false) {
       var response = new System.Collections.Generic.List<ScannedDirectoryUnit>();
 
@@ -45,14 +57,8 @@ namespace Jalveren {
         false,
         false, false, true, null, null, null, true, null, null);
       var data = Client.Files.EndListFolder(task);
-      var entries = new System.Collections.Generic.List<Metadata>(data.Entries);
-      while (data.HasMore) {
-        task = Client.Files.BeginListFolderContinue(data.Cursor, null, null);
-        data = Client.Files.EndListFolderContinue(task);
-        entries.AddRange(data.Entries);
-      }
 
-      foreach (var entry in entries) {
+      foreach (var entry in AllEntries(data)) {
         try {
           if (!entry.IsFolder)
             continue;
@@ -82,14 +88,8 @@ namespace Jalveren {
         false,
         false, false, true, null, null, null, true, null, null);
       var data = Client.Files.EndListFolder(task);
-      var entries = new System.Collections.Generic.List<Metadata>(data.Entries);
-      while (data.HasMore) {
-        task = Client.Files.BeginListFolderContinue(data.Cursor, null, null);
-        data = Client.Files.EndListFolderContinue(task);
-        entries.AddRange(data.Entries);
-      }
 
-      foreach (var entry in entries) {
+      foreach (var entry in AllEntries(data)) {
         try {
           if (!entry.IsFile)
             continue;
