@@ -129,12 +129,12 @@ namespace Jalveren
         /// </summary>
         public void AddBookmark(RecentlyScannedData bookmarkItem, bool inversionOfState = true)
         {
-            var repeatCount =
+            var repeatIndex =
                 BookmarksData.Bookmarks.FindIndex(x => x.Path == bookmarkItem.Path);
-            if (repeatCount != -1)
+            if (repeatIndex != -1)
             {
                 if (!inversionOfState) return;
-                BookmarksData.Bookmarks.RemoveAt(repeatCount);
+                BookmarksData.Bookmarks.RemoveAt(repeatIndex);
             }
             else
             {

@@ -175,10 +175,10 @@ namespace Jalveren
     /// </summary>
     public bool DeleteFileExtension(FileTypesCategory category, string fileExtension)
     {
-      var nowExtension = FileTypesData.TypeInfos[category].Remove(fileExtension);
+      var isRemoved = FileTypesData.TypeInfos[category].Remove(fileExtension);
       FileTypesDataRepository.Save(FileTypesData);
 
-      return nowExtension;
+      return isRemoved;
     }
 
     /// <summary>

@@ -128,7 +128,7 @@ namespace Jalveren
 
                             if (valuePair[0].Trim() == "Volume Name")
                             {
-                                volumeName = valuePair[1].Trim();;
+                                volumeName = valuePair[1].Trim();
                             }
                                 
                             if (valuePair[0].Trim() == "Mounted")
@@ -259,9 +259,7 @@ namespace Jalveren
                 }
 
                 
-                var driveInfos = fixedDriveInfo;
-
-                foreach (var driveInfoItem in driveInfos)
+                foreach (var driveInfoItem in fixedDriveInfo)
                 {
                     if (driveInfoItem.IsReady == false)
                     {
@@ -608,9 +606,7 @@ namespace Jalveren
                 }
             }
 
-            var resultFinal = new Tuple<long, Dictionary<FileTypesCategory, FileTypeSegmentInfo>>(scannedDirectoryUnit.TotalSize, scannedDirectoryUnit.TypesInfoData);
-
-            return resultFinal;
+            return new Tuple<long, Dictionary<FileTypesCategory, FileTypeSegmentInfo>>(scannedDirectoryUnit.TotalSize, scannedDirectoryUnit.TypesInfoData);
         }
 
         private async Task Scanning(DriveSystem driveSystem, ScannedDirectoryUnit scannedDirectoryUnit, ScannedData scannedData, CancellationToken ct, double folderPercent)
