@@ -36,7 +36,7 @@ namespace Jalveren
     public NavigationService()
     {
       ScannedDirectoryUnits = new List<Tuple<ScannedDirectoryUnit, int>>();
-      SownScannedDirectoryUnits = new List<Tuple<string, int>>();
+      ShownScannedDirectoryUnits = new List<Tuple<string, int>>();
     }
 
     private string BaseUrl { get; set; }
@@ -65,7 +65,7 @@ namespace Jalveren
     public DriveInfoData DriveInfo { get; set; }
     public List<Tuple<ScannedDirectoryUnit, int>> ScannedDirectoryUnits { get; set; }
     public event HistoryScannedStepHandler HistoryScannedStep;
-    public List<Tuple<string, int>> SownScannedDirectoryUnits { get; set; }
+    public List<Tuple<string, int>> ShownScannedDirectoryUnits { get; set; }
 
     public string LargeFileActiveDiskName { get; set; } = "";
 

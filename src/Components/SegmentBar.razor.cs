@@ -252,7 +252,7 @@ namespace Jalveren.Components
             var moreDropdownData = new MoreDropdownData();
             // Rebuilt on every render as (full path, colour index) for each directory segment
             // shown.
-            NavigationService.SownScannedDirectoryUnits = new List<Tuple<string, int>>();
+            NavigationService.ShownScannedDirectoryUnits = new List<Tuple<string, int>>();
             foreach (var scannedUnit in ScannedUnits)
             {
                 // Counts every unit, including those that end up in "more". Shown segments get ids
@@ -285,7 +285,7 @@ namespace Jalveren.Components
                         var percent = Math.Round((double)directoryUnit.TotalSize / TotalSize * 100, 2);
                         totalPercent += percent;
                         var id = "segment" + countShowSegments;
-                        NavigationService.SownScannedDirectoryUnits.Add(new Tuple<string, int>(directoryUnit.DirectoryInfo.FullName, activeColorIter));
+                        NavigationService.ShownScannedDirectoryUnits.Add(new Tuple<string, int>(directoryUnit.DirectoryInfo.FullName, activeColorIter));
 
                         // The colour check stops a repeat. OnHover redraws, and without the check
                         // this render would call it again.
@@ -333,7 +333,7 @@ namespace Jalveren.Components
                     else
                     {
                         // File segments get no click handler and are not added to
-                        // SownScannedDirectoryUnits.
+                        // ShownScannedDirectoryUnits.
                         fileUnit = scannedUnit as ScannedFileUnit;
                         var percent = Math.Round((double)fileUnit.File.Length / TotalSize * 100, 2);
                         totalPercent += percent;

@@ -185,7 +185,7 @@ namespace Jalveren.Pages.Home
         {
             if (row.Data != null)
             {
-                var segment = NavigationService.SownScannedDirectoryUnits.FirstOrDefault(s => s.Item1 == row.Path);
+                var segment = NavigationService.ShownScannedDirectoryUnits.FirstOrDefault(s => s.Item1 == row.Path);
                 OpenFolder(new Tuple<ScannedDirectoryUnit, int>(row.Data, segment?.Item2 ?? -10));
             }
         }
