@@ -389,8 +389,7 @@ namespace Jalveren
                                     // The whole buffer is hashed, including samples that were never
                                     // read and stay zero. This is consistent for files of the same
                                     // length, and only same-length files are compared.
-                                    ulong int64Hash = xxHash64.ComputeHash(hashBytes, hashBytes.Length);
-                                    var hash = int64Hash.ToString();
+                                    var hash = xxHash64.ComputeHash(hashBytes, hashBytes.Length).ToString();
 
                                     // The key starts with the size, so equal hashes from different
                                     // sizes never merge.

@@ -9,9 +9,9 @@ namespace Jalveren
 {
     /// <summary>
     /// Drives the confirmation modals for one direction, chosen by Type: moving items into the
-    /// trash (Add) or taking them back out (Remove). Each OnXxx entry point can open several modals
-    /// at once, and an item is acted on directly only when no modal is open for it; otherwise the
-    /// modal buttons finish the work.
+    /// trash (Add) or removing them from it for good (Remove). Each OnXxx entry point can open
+    /// several modals at once, and an item is acted on directly only when no modal is open for it;
+    /// otherwise the modal buttons finish the work.
     /// </summary>
     public class TrashHelper
     {
@@ -174,7 +174,7 @@ namespace Jalveren
                                 // attachments with MessageId "m1".
                                 GmailTrashModalAttachmentsItems = GmailTrashModalAttachmentsItems.FindAll(
                                     attachmentItem => GmailTrashModalAttachments.FirstOrDefault(
-                                        attachmentItemItem => attachmentItemItem.FileData.File.ExternalId.Split('|')[0] == attachmentItem.MessageId
+                                        mailItem => mailItem.FileData.File.ExternalId.Split('|')[0] == attachmentItem.MessageId
                                     ) != null
                                 );
 
@@ -284,7 +284,7 @@ namespace Jalveren
                         OnClick = () =>
                         {
                             // As in the Add branch, items pending in the folder or mail modal are
-                            // left for that modal. There is no photos modal when restoring.
+                            // left for that modal. There is no photos modal when removing for good.
                             var removeAll = TrashModalItems;
                             if (IsTrashFolderModalOpen)
                             {
@@ -301,8 +301,8 @@ namespace Jalveren
                                 ).ToList();
                             }
 
-                            // Restoring drops the important mark before removing from the trash,
-                            // so restored items lose their important status.
+                            // Removing for good drops the important mark before removing from the
+                            // trash, so removed items lose their important status.
                             ImportantService.RemoveRange(removeAll);
                             TrashService.RemoveRange(removeAll);
 
@@ -352,7 +352,7 @@ namespace Jalveren
                                 ).ToList();
                                 GmailTrashModalAttachmentsItems = GmailTrashModalAttachmentsItems.FindAll(
                                     attachmentItem => GmailTrashModalAttachments.FirstOrDefault(
-                                        attachmentItemItem => attachmentItemItem.FileData.File.ExternalId.Split('|')[0] == attachmentItem.MessageId
+                                        mailItem => mailItem.FileData.File.ExternalId.Split('|')[0] == attachmentItem.MessageId
                                     ) != null
                                 );
 
@@ -382,7 +382,7 @@ namespace Jalveren
                         Color = ModalButtonDataColor.RED,
                         OnClick = () =>
                         {
-                            // The folders are restored first. The important items found under them
+                            // The folders are removed first. The important items found under them
                             // are then collected again from ImportantService.ImportantData.
                             ImportantService.RemoveRange(TrashFolderModalItems);
                             TrashService.RemoveRange(TrashFolderModalItems);
@@ -397,9 +397,7 @@ namespace Jalveren
                                 }
 
                                 // It also matches the folder itself.
-                                List<ImportantItem> importantData = (
-                                    from importantItem in ImportantService.ImportantData
-                                    select importantItem).ToList().FindAll(
+                                List<ImportantItem> importantData = ImportantService.ImportantData.ToList().FindAll(
                                         importantItem => importantItem.Path == item.Path || IsInFolder(importantItem.Path, item.Path)
                                 );
 
@@ -549,18 +547,18 @@ namespace Jalveren
             ImportantService.ImportantData.ToList().ForEach(item => {
                 importantData.Add(new TableWrapper.TableWrapperData(item));
             });
-            // modalItems holds the rows that are not important. The difference with items is the
-            // important set shown in the trash modal.
-            List<TableWrapper.TableWrapperData> modalItems = items.Except(
+            // The difference between items and nonImportantItems is the important set shown in the
+            // trash modal.
+            List<TableWrapper.TableWrapperData> nonImportantItems = items.Except(
                 importantData,
                 new TableWrapper.TableWrapperDataComparer()
             ).ToList();
-            if (modalItems.Count != items.Count)
+            if (nonImportantItems.Count != items.Count)
             {
                 TrashModalItems = new List<TableWrapper.TableWrapperData>();
                 TrashModalItems.AddRange(
                     items.Except(
-                        modalItems,
+                        nonImportantItems,
                         new TableWrapper.TableWrapperDataComparer()
                     ).ToList()
                 );
@@ -568,9 +566,9 @@ namespace Jalveren
                 IsTrashModalOpen = true;
             }
 
-            // folderModalItems holds the rows that are not folders containing other important
-            // items. The rows that were taken out become the folder modal list.
-            List<TableWrapper.TableWrapperData> folderModalItems = items.Except(
+            // itemsHoldingNoImportant holds the rows that are not folders containing other
+            // important items. The rows that were taken out become the folder modal list.
+            List<TableWrapper.TableWrapperData> itemsHoldingNoImportant = items.Except(
                 items.FindAll(item => {
                     return item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
                         return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
@@ -578,12 +576,12 @@ namespace Jalveren
                 }),
                 new TableWrapper.TableWrapperDataComparer()
             ).ToList();
-            if (folderModalItems.Count != items.Count)
+            if (itemsHoldingNoImportant.Count != items.Count)
             {
                 TrashFolderModalItems = new List<TableWrapper.TableWrapperData>();
                 TrashFolderModalItems.AddRange(
                     items.Except(
-                        folderModalItems,
+                        itemsHoldingNoImportant,
                         new TableWrapper.TableWrapperDataComparer()
                     ).ToList()
                 );
@@ -621,10 +619,10 @@ namespace Jalveren
             // Trashed now: rows that pass both checks, minus all mail rows that have attachments
             // and all photos rows, which are left to their modals. If either list is empty,
             // nothing is trashed directly.
-            if (modalItems.Count > 0 && folderModalItems.Count > 0)
+            if (nonImportantItems.Count > 0 && itemsHoldingNoImportant.Count > 0)
             {
-                List<TableWrapper.TableWrapperData> addItemsToTrash = modalItems.Intersect(
-                    folderModalItems, new TableWrapper.TableWrapperDataComparer()
+                List<TableWrapper.TableWrapperData> addItemsToTrash = nonImportantItems.Intersect(
+                    itemsHoldingNoImportant, new TableWrapper.TableWrapperDataComparer()
                 ).Except(
                     gmailItems,
                     new TableWrapper.TableWrapperDataComparer()
@@ -650,8 +648,8 @@ namespace Jalveren
         }
 
         /// <summary>
-        /// The restore counterpart of OnAddToTrash. Photos are not checked, so photos rows are
-        /// restored directly.
+        /// The remove-for-good counterpart of OnAddToTrash. Photos are not checked, so photos rows
+        /// are removed directly.
         /// </summary>
         public void OnRemove(TableWrapper.TableWrapperData item)
         {
@@ -696,7 +694,7 @@ namespace Jalveren
             }
 
             // Leaves out the photos flag, unlike OnAddToTrash. A photos modal still open from an
-            // add does not block a restore.
+            // add does not block a removal.
             if (!IsTrashModalOpen && !IsTrashFolderModalOpen && !IsGmailTrashModalOpen)
             {
                 TrashService.Remove(item);
@@ -705,8 +703,8 @@ namespace Jalveren
             OnStateHasChanged?.Invoke();
         }
         /// <summary>
-        /// The batch restore. It mirrors OnAddToTrashRange without the photos check, so photos rows
-        /// can be restored directly.
+        /// The batch removal for good. It mirrors OnAddToTrashRange without the photos check, so
+        /// photos rows can be removed directly.
         /// </summary>
         public void OnRemoveRange(List<TableWrapper.TableWrapperData> items)
         {
@@ -743,16 +741,16 @@ namespace Jalveren
             ImportantService.ImportantData.ToList().ForEach(item => {
                 importantData.Add(new TableWrapper.TableWrapperData(item));
             });
-            List<TableWrapper.TableWrapperData> modalItems = items.Except(
+            List<TableWrapper.TableWrapperData> nonImportantItems = items.Except(
                 importantData,
                 new TableWrapper.TableWrapperDataComparer()
             ).ToList();
-            if (modalItems.Count != items.Count)
+            if (nonImportantItems.Count != items.Count)
             {
                 TrashModalItems = new List<TableWrapper.TableWrapperData>();
                 TrashModalItems.AddRange(
                     items.Except(
-                        modalItems,
+                        nonImportantItems,
                         new TableWrapper.TableWrapperDataComparer()
                     ).ToList()
                 );
@@ -760,7 +758,7 @@ namespace Jalveren
                 IsTrashModalOpen = true;
             }
 
-            List<TableWrapper.TableWrapperData> folderModalItems = items.Except(
+            List<TableWrapper.TableWrapperData> itemsHoldingNoImportant = items.Except(
                 items.FindAll(item => {
                     return item.Extension == "Folder" && ImportantService.ImportantData.ToList().Exists(importantItem => {
                         return importantItem.Path != item.Path && IsInFolder(importantItem.Path, item.Path);
@@ -768,12 +766,12 @@ namespace Jalveren
                 }),
                 new TableWrapper.TableWrapperDataComparer()
             ).ToList();
-            if (folderModalItems.Count != items.Count)
+            if (itemsHoldingNoImportant.Count != items.Count)
             {
                 TrashFolderModalItems = new List<TableWrapper.TableWrapperData>();
                 TrashFolderModalItems.AddRange(
                     items.Except(
-                        folderModalItems,
+                        itemsHoldingNoImportant,
                         new TableWrapper.TableWrapperDataComparer()
                     ).ToList()
                 );
@@ -789,12 +787,12 @@ namespace Jalveren
                 IsGmailTrashModalOpen = true;
             }
             
-            // Direct restore uses the same intersection rule as OnAddToTrashRange. Mail rows with
+            // Direct removal uses the same intersection rule as OnAddToTrashRange. Mail rows with
             // attachments are left to the mail modal.
-            if (modalItems.Count > 0 && folderModalItems.Count > 0)
+            if (nonImportantItems.Count > 0 && itemsHoldingNoImportant.Count > 0)
             {
-                List<TableWrapper.TableWrapperData> removeItems = modalItems.Intersect(
-                        folderModalItems, new TableWrapper.TableWrapperDataComparer()
+                List<TableWrapper.TableWrapperData> removeItems = nonImportantItems.Intersect(
+                        itemsHoldingNoImportant, new TableWrapper.TableWrapperDataComparer()
                     ).Except(
                         gmailItems,
                         new TableWrapper.TableWrapperDataComparer()
@@ -807,8 +805,8 @@ namespace Jalveren
 
         /// <summary>
         /// Handles confirmation from the mail modal. When adding, only the mail rows are trashed,
-        /// and IsDeleted is not set. When restoring, the attachments are also taken out of the
-        /// trash, as rows whose Path is the attachment name.
+        /// and IsDeleted is not set. When removing for good, the attachments are also removed, as
+        /// rows whose Path is the attachment name.
         /// </summary>
         public void OnGmailTrashAccept(List<TableWrapper.TableWrapperData> attachments, List<GmailAttachment> attachmentsItems)
         {

@@ -179,11 +179,11 @@ public class TrashService {
 		IEnumerable<DriveInfoData> drives = this.ScanningService.GetDrives(false);
 		IEnumerable<DriveInfoData> networkDrives = this.ScanningService.GetNetworkDrives(false);
 
-		for (var i2 = 0; i2 < data.Count; i2++) {
-			DriveInfoData drive = drives.SingleOrDefault(item => item.Name == data[i2].Drive);
+		for (var i = 0; i < data.Count; i++) {
+			DriveInfoData drive = drives.SingleOrDefault(item => item.Name == data[i].Drive);
 
 			if (drive == null) {
-				drive = networkDrives.SingleOrDefault(item => item.Name == data[i2].Drive);
+				drive = networkDrives.SingleOrDefault(item => item.Name == data[i].Drive);
 			}
 
 			if (drive == null) {
@@ -192,7 +192,7 @@ public class TrashService {
 				};
 			}
 
-			drive.DriveSystem.Remove(data[i2].Path);
+			drive.DriveSystem.Remove(data[i].Path);
 		}
 	}
 
