@@ -123,7 +123,7 @@ namespace Jalveren {
       System.Threading.Tasks.Task.Run(() => {
         try {
           var task = Client.Files.BeginDeleteV2(path);
-          var response = Client.Files.EndDeleteV2(task);
+          Client.Files.EndDeleteV2(task);
         }
         catch (Exception ex) {
           SentrySdk.CaptureException(ex);

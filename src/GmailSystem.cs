@@ -98,28 +98,28 @@ namespace Jalveren {
         var attachments = new System.Collections.Generic.List<GmailAttachment>();
 
         // Progress runs 0 to 50 over this loop and 50 to 100 over the next; with 200 messages,
-        // message 100 reports 100*50/200 = 25. Integer division happens before the cast.
+        // message 100 reports 100*50/200 = 25, in integer division.
         Parallel.ForEach(messagesResponse, new ParallelOptions {MaxDegreeOfParallelism = 10}, message => {
           try {
             var scanIndex = Interlocked.Increment(ref messagesScanIndex);
 
-            var friendResponse = GmailService.Users.Messages.Get("me", message.Id).Execute();
+            var messageResponse = GmailService.Users.Messages.Get("me", message.Id).Execute();
 
             // Only top-level parts are walked; a message without parts throws, and it is logged
             // and skipped.
-            foreach (var part in friendResponse.Payload.Parts) {
+            foreach (var part in messageResponse.Payload.Parts) {
               // === attachments ===
               if (!string.IsNullOrEmpty(part.Filename))
                 if (part.Body?.AttachmentId != null)
                   lock (attachments)
                     attachments.Add(new GmailAttachment {
-                      Drive = DriveName, MessageId = friendResponse.Id, AttachmentId = part.Body.AttachmentId,
+                      Drive = DriveName, MessageId = messageResponse.Id, AttachmentId = part.Body.AttachmentId,
                       Name = part.Filename, Size = part.Body.Size ?? 0, MimeType = part.MimeType,
-                      Date = friendResponse.InternalDate ?? 0
+                      Date = messageResponse.InternalDate ?? 0
                     });
             }
 
-            OnUpdateScanProgress?.Invoke((double) (scanIndex * 50 / messagesResponse.Count));
+            OnUpdateScanProgress?.Invoke(scanIndex * 50 / messagesResponse.Count);
           }
           catch (Exception ex) {
             Console.WriteLine("Select messages attachments.");
@@ -173,7 +173,7 @@ namespace Jalveren {
 
             lock (response)
               response.Add(current);
-            OnUpdateScanProgress?.Invoke((double) (scanIndex * 50 / attachments.Count + 50));
+            OnUpdateScanProgress?.Invoke(scanIndex * 50 / attachments.Count + 50);
           }
           catch (Exception ex) {
             Console.WriteLine("Select attachments data.");

@@ -487,9 +487,9 @@ namespace Jalveren
 				var result = request.DownloadWithStatus(stream);
 				if (result.Status == Google.Apis.Download.DownloadStatus.Failed)
 				{
-					var request2 = DriveService.Files.Export(file.File.ExternalId, file.File.MimeType);
-					var result2 = request2.DownloadWithStatus(stream);
-					if (result2.Status == Google.Apis.Download.DownloadStatus.Failed)
+					var exportRequest = DriveService.Files.Export(file.File.ExternalId, file.File.MimeType);
+					var exportResult = exportRequest.DownloadWithStatus(stream);
+					if (exportResult.Status == Google.Apis.Download.DownloadStatus.Failed)
 					{
 						return null;
 					}

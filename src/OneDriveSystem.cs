@@ -94,7 +94,7 @@ namespace Jalveren
                         try
                         {
                             Client = new GraphServiceClient("https://graph.microsoft.com/v1.0",
-                                new DelegateAuthenticationProvider(Test), 
+                                new DelegateAuthenticationProvider(AuthenticateRequestAsync), 
                                 httpProvider: null);
                             return;
                         }
@@ -138,7 +138,7 @@ namespace Jalveren
                     {
 
                         Client = new GraphServiceClient("https://graph.microsoft.com/v1.0",
-                            new DelegateAuthenticationProvider(Test), httpProvider: null);
+                            new DelegateAuthenticationProvider(AuthenticateRequestAsync), httpProvider: null);
                         return;
                     }
                     catch (Exception exception)
@@ -189,7 +189,7 @@ namespace Jalveren
         /// </summary>
         /// <param name="requestMessage"></param>
         /// <returns></returns>
-        private async Task Test(HttpRequestMessage requestMessage)
+        private async Task AuthenticateRequestAsync(HttpRequestMessage requestMessage)
         {
             // Graph calls this provider before each request, so every call first checks the
             // token's expiry and refreshes it if needed.
@@ -306,7 +306,7 @@ namespace Jalveren
             // against the root items.
             var pathData = path.Split('/');
             var level = 1;
-            var currentPath = 0;
+            var currentIndex = 0;
             var currentData = data;
             var driveItem = new DriveItem();
             
@@ -318,23 +318,23 @@ namespace Jalveren
                     // The lookup moves down one level per matching name and stops at the final
                     // segment. When no name matches, the index runs past the list and the
                     // exception path runs.
-                    if (currentData[currentPath].Name == pathData[level])
+                    if (currentData[currentIndex].Name == pathData[level])
                     {
                         if (pathData.Length - 1 < level + 1)
                         {
-                            driveItem = currentData[currentPath];
+                            driveItem = currentData[currentIndex];
                             break;
                         }
                         else
                         {
-                            currentData = currentData[currentPath].Children.ToList();
+                            currentData = currentData[currentIndex].Children.ToList();
                             level++;
-                            currentPath = 0;
+                            currentIndex = 0;
                         }
                     }
                     else
                     {
-                        currentPath++;
+                        currentIndex++;
                     }
                 }
 
@@ -354,7 +354,7 @@ namespace Jalveren
         /// <param name="path"></param>
         /// <param name="isRootDirectory"></param>
         /// <returns></returns>
-        private List<ScannedDirectoryUnit> GetDirectoriesForDirectories(List<DriveItem> data, string path, bool isRootDirectory = false)
+        private List<ScannedDirectoryUnit> GetDirectoriesForFolder(List<DriveItem> data, string path, bool isRootDirectory = false)
         {
             var scannedData = new List<ScannedDirectoryUnit>();
 
@@ -398,38 +398,38 @@ namespace Jalveren
                 // folders.
                 if (isRootDirectory || path == DriveName || string.IsNullOrEmpty(path))
                 {
-                    scannedData = GetDirectoriesForDirectories(data, path, isRootDirectory);
+                    scannedData = GetDirectoriesForFolder(data, path, isRootDirectory);
                 }
                 else if (pathData.Length > 1)
                 {
                     var level = 1;
                     var currentData = data;
-                    var currentPath = 0;
+                    var currentIndex = 0;
                     while (true)
                     {
                         // Only folders with a matching name are entered. A folder with no loaded
                         // children is treated as empty.
-                        if (currentData[currentPath].Folder != null && currentData[currentPath].Name == pathData[level])
+                        if (currentData[currentIndex].Folder != null && currentData[currentIndex].Name == pathData[level])
                         {
-                            if (currentData[currentPath].Children != null)
-                                currentData = currentData[currentPath].Children.ToList();
+                            if (currentData[currentIndex].Children != null)
+                                currentData = currentData[currentIndex].Children.ToList();
                             else
                                 currentData = new List<DriveItem>();
                             level++;
-                            currentPath = 0;
+                            currentIndex = 0;
 
                             // The walk stops early at an empty level, and
-                            // GetDirectoriesForDirectories then returns nothing.
+                            // GetDirectoriesForFolder then returns nothing.
                             if (pathData.Length - 1 >= level && currentData != null && currentData.Count != 0)
                                 continue;
 
                             break;
                         }
-                        currentPath++;
+                        currentIndex++;
                     }
                     // If a segment never matches, the walk runs off the list and the catch returns
                     // an empty result.
-                    scannedData = GetDirectoriesForDirectories(currentData, path);
+                    scannedData = GetDirectoriesForFolder(currentData, path);
                 }
             }
             catch (Exception e)
@@ -497,24 +497,24 @@ namespace Jalveren
                 {
                     var level = 1;
                     var currentData = data;
-                    var currentPath = 0;
+                    var currentIndex = 0;
                     // The loop is bounded by the list length. If a segment is not found, no files
                     // are returned.
-                    while (currentPath < currentData.Count)
+                    while (currentIndex < currentData.Count)
                     {
-                        if (currentData[currentPath].Folder != null && currentData[currentPath].Name == pathData[level])
+                        if (currentData[currentIndex].Folder != null && currentData[currentIndex].Name == pathData[level])
                         {
-                            if (currentData[currentPath].Children != null)
-                                currentData = currentData[currentPath].Children.ToList();
+                            if (currentData[currentIndex].Children != null)
+                                currentData = currentData[currentIndex].Children.ToList();
                             else
                                 currentData = new List<DriveItem>();
                             level++;
-                            currentPath = 0;
+                            currentIndex = 0;
                             if (pathData.Length - 1 >= level)
                                 continue;
                             break;
                         }
-                        currentPath++;
+                        currentIndex++;
                     }
                     if (level == pathData.Length)
                         scannedData = GetFilesForFolder(currentData, path);

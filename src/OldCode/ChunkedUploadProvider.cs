@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -64,7 +65,7 @@ namespace Jalveren.OldCode
 
                     offset += count;
                     // 202 Accepted: more ranges expected. 200/201: the upload is complete.
-                    if (offset >= total || (int)response.StatusCode != 202)
+                    if (offset >= total || response.StatusCode != HttpStatusCode.Accepted)
                         return JsonConvert.DeserializeObject<DriveItem>(body);
                 }
             }
