@@ -165,16 +165,16 @@ namespace Jalveren.Components
         }
 
         /// <summary>
-        /// The parameter carries a category colour, not an index. isHovered is cleared because type
-        /// segments decide visibility from colorTypeSegmentHovered alone. The colour is stored
-        /// before the JS call, so a mouse-out while it runs is not undone when it returns.
+        /// isHovered is cleared because type segments decide visibility from colorTypeSegmentHovered
+        /// alone. The colour is stored before the JS call, so a mouse-out while it runs is not
+        /// undone when it returns.
         /// </summary>
-        private async void OnHoverTypeSegment(string hoverSegmentColorIndex, string id, bool isOther = false)
+        private async void OnHoverTypeSegment(string hoverSegmentColor, string id, bool isOther = false)
         {
             if (IsActive)
             {
                 isHovered = false;
-                colorTypeSegmentHovered = hoverSegmentColorIndex;
+                colorTypeSegmentHovered = hoverSegmentColor;
                 IsLeftDropDownSide = await JS.InvokeAsync<bool>("exampleJsFunctions.segmentIsFits", id, isOther);
                 StateHasChanged();
             }

@@ -25,7 +25,7 @@ namespace Jalveren.Shared
         /// </summary>
         private bool hiddenBreadcrumbMode = false;
         //Отображение всех Breadcrumb
-        private bool isNextBreadcrumSetHiddenbMode = false;
+        private bool isNextBreadcrumbSetHiddenMode = false;
         /// <summary>
         /// In hidden mode, scanned crumbs whose index is below countVisibleBreadcrumb - 1 stay
         /// visible, the second-to-last becomes "..." and the last is always shown. With 6 units and
@@ -499,7 +499,7 @@ namespace Jalveren.Shared
                 else if (width > 250)
                 {
                     hiddenBreadcrumbMode = false;
-                    isNextBreadcrumSetHiddenbMode = false;
+                    isNextBreadcrumbSetHiddenMode = false;
                     StateHasChanged();
                 }
                 else

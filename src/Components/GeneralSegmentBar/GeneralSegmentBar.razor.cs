@@ -230,7 +230,6 @@ namespace Jalveren.Components.GeneralSegmentBar
 
                         // Copies of the loop variables are taken because the lambdas below run
                         // later, at render time, and must see this iteration's values.
-                        var activeColorIter = colorIterator;
                         // Rounded to two decimals. For example, 250 out of a total of 1000 gives
                         // 25 (%). The min-width of 12px keeps tiny items visible and clickable.
                         var percent = Math.Round((double)directoryUnit.TotalSize / TotalSize * 100, 2);
@@ -268,7 +267,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                         
                         rendered_units.Add((builder) =>
                         {
-                            builder.AddContent(1, (RenderFragment)((segmentBuilder) =>
+                            builder.AddContent(1, segmentBuilder =>
                             {
                                 segmentBuilder.OpenElement(10, "div");
                                 segmentBuilder.AddAttribute(11, "class", "segmentContainer");
@@ -287,7 +286,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                                     {(this.GeneralDirectoryColor != -1 && this.GeneralDirectoryColor != localColorIterator || this.GeneralDirectoryColor == localColorIterator && localLevelDirectories >= 2 ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)} !important;" : "")} 
                                     width: 100%; 
                                     {(this.isHovered && localColorIterator == this.colorIndexHovered || this.GeneralDirectoryColor == localColorIterator && localLevelDirectories < 2 ? $"height: {Helper.GeneralBarActiveSegmentHeight} !important; border-radius: 0px 0px 3px 3px; opacity: 1 !important;" : "")} 
-                                    background-color: {Colors[activeColorIter]}; {(this.isHovered && this.colorIndexHovered != -1 && localColorIterator != this.colorIndexHovered ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}" : "opacity: 1;")}");
+                                    background-color: {Colors[localColorIterator]}; {(this.isHovered && this.colorIndexHovered != -1 && localColorIterator != this.colorIndexHovered ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}" : "opacity: 1;")}");
                                 segmentBuilder.AddAttribute(19, "id", id);
                                 segmentBuilder.CloseElement();
 
@@ -334,20 +333,19 @@ namespace Jalveren.Components.GeneralSegmentBar
                                 segmentBuilder.AddAttribute(43, "TotalSize", TotalSize);
                                 segmentBuilder.AddAttribute(44, "ScannedDirectoryUnit", directoryUnit);
                                 segmentBuilder.AddAttribute(45, "Type", Dropdown.Dropdown.DropdownType.Directory);
-                                segmentBuilder.AddAttribute(46, "Color", Colors[activeColorIter]);
+                                segmentBuilder.AddAttribute(46, "Color", Colors[localColorIterator]);
                                 segmentBuilder.AddAttribute(47, "IsLeftSide", IsLeftDropDownSide);
                                 segmentBuilder.AddAttribute(48, "IsVisible", this.isHovered && localColorIterator == this.colorIndexHovered);
                                 segmentBuilder.CloseComponent();
                                 segmentBuilder.CloseElement();
                                 segmentBuilder.AddMarkupContent(49, "\r\n");
-                            }));
+                            });
                         });
                     } 
                     else
                     {
                         var fileUnit = unit as ScannedFileUnit;
 
-                        var activeColorIter = colorIterator;
                         var percent = Math.Round((double) fileUnit.File.Length / TotalSize * 100, 2);
                         var localColorIterator = colorIterator;
                         percentSum += percent;
@@ -356,7 +354,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                         
                         rendered_units.Add((builder) =>
                         {
-                            builder.AddContent(1, (RenderFragment)((segmentBuilder) =>
+                            builder.AddContent(1, segmentBuilder =>
                             {
                                 segmentBuilder.OpenElement(50, "div");
                                 segmentBuilder.AddAttribute(51, "class", "segmentContainer");
@@ -371,7 +369,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                                     {(this.GeneralDirectoryColor != -1 && this.GeneralDirectoryColor != localColorIterator ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)} !important;" : "")}
                                     width: 100%;
                                     {(this.isHovered && localColorIterator == this.colorIndexHovered || this.GeneralDirectoryColor == localColorIterator ? $"height: {Helper.GeneralBarActiveSegmentHeight} !important; border-radius: 0px 0px 3px 3px; opacity: 1 !important;" : "")}
-                                    background-color: {Colors[activeColorIter]};  {(this.isHovered && this.colorIndexHovered != -1 && localColorIterator != this.colorIndexHovered ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}" : "opacity: 1;")}");
+                                    background-color: {Colors[localColorIterator]};  {(this.isHovered && this.colorIndexHovered != -1 && localColorIterator != this.colorIndexHovered ? $"opacity: {Helper.SegmentBarOpacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}" : "opacity: 1;")}");
                                 segmentBuilder.AddAttribute(58, "id", id);
                                 segmentBuilder.AddMarkupContent(59, "\r\n                                &nbsp\r\n                            ");
                                 segmentBuilder.CloseElement();
@@ -382,13 +380,13 @@ namespace Jalveren.Components.GeneralSegmentBar
                                 segmentBuilder.AddAttribute(63, "TotalSize", TotalSize);
                                 segmentBuilder.AddAttribute(64, "ScannedFileUnit", fileUnit);
                                 segmentBuilder.AddAttribute(65, "Type", Dropdown.Dropdown.DropdownType.File);
-                                segmentBuilder.AddAttribute(66, "Color", Colors[activeColorIter]);
+                                segmentBuilder.AddAttribute(66, "Color", Colors[localColorIterator]);
                                 segmentBuilder.AddAttribute(67, "IsLeftSide", IsLeftDropDownSide);
                                 segmentBuilder.AddAttribute(68, "IsVisible", this.isHovered && localColorIterator == this.colorIndexHovered);
                                 segmentBuilder.CloseComponent();
                                 segmentBuilder.CloseElement();
                                 segmentBuilder.AddMarkupContent(69, "\r\n");
-                            }));
+                            });
                         });
                     }
                 }
@@ -428,7 +426,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                 var otherId = "generalBarSegmentOtherSegment";
                 rendered_units.Add((builder) =>
                 {
-                    builder.AddContent(1, (RenderFragment)((segmentBuilder) =>
+                    builder.AddContent(1, segmentBuilder =>
                     {
                         segmentBuilder.OpenElement(70, "div");
                         segmentBuilder.AddAttribute(71, "class", "segmentContainer");
@@ -463,7 +461,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                         segmentBuilder.AddAttribute(88, "IsVisible", this.isHovered && -2 == this.colorIndexHovered);
                         segmentBuilder.CloseComponent();
                         segmentBuilder.CloseElement();
-                    }));
+                    });
                 });
             }
 
@@ -474,7 +472,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                 var freePercent = (100 - percentSum);
                 rendered_units.Add((builder) => 
                                 {
-                                    builder.AddContent(1, (RenderFragment)((segmentBuilder) =>
+                                    builder.AddContent(1, segmentBuilder =>
                                     {
                                         segmentBuilder.OpenElement(89, "div");
                                         segmentBuilder.AddAttribute(90, "class", "segmentContainer");
@@ -486,7 +484,7 @@ namespace Jalveren.Components.GeneralSegmentBar
                                         segmentBuilder.CloseElement();
                                         segmentBuilder.CloseElement();
                                         segmentBuilder.AddMarkupContent(96, "\r\n");
-                                    }));
+                                    });
                                 });
             }
 

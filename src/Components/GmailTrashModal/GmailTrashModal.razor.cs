@@ -1,6 +1,5 @@
 using Jalveren.Components.TableWrapper;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
@@ -67,10 +66,10 @@ namespace Jalveren.Components.GmailTrashModal
                 builder.CloseElement();
                 builder.AddMarkupContent(16, "\r\n                                ");
                 builder.OpenComponent<Jalveren.Components.RoundButton.RoundButton>(17);
-                builder.AddAttribute(18, "Type", RuntimeHelpers.TypeCheck(Jalveren.Components.RoundButton.RoundButton.RoundButtonType.Eye));
+                builder.AddAttribute(18, "Type", Jalveren.Components.RoundButton.RoundButton.RoundButtonType.Eye);
                 // Each eye button opens its own attachment, as the foreach variable is new per
                 // iteration.
-                builder.AddAttribute(19, "OnClick", RuntimeHelpers.TypeCheck(EventCallback.Factory.Create(this, () => OnViewClick(attachment))));
+                builder.AddAttribute(19, "OnClick", EventCallback.Factory.Create(this, () => OnViewClick(attachment)));
                 builder.CloseComponent();
                 builder.CloseElement();
             }

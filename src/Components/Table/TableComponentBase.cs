@@ -352,11 +352,11 @@ namespace Jalveren.Components.Table
                 return CheckType == 0 ? aCast.Date.CompareTo(bCast.Date) : bCast.Date.CompareTo(aCast.Date);
             });
 
-            bool isChecked2 = GetCollapseIsChecked(item);
+            bool isGroupChecked = GetCollapseIsChecked(item);
             bool isPartial = GetCollapseIsPartial(item);
             // For a full or partial group, all copies are sent, so unchecking clears every one.
             // Otherwise the first sorted copy is kept out.
-            int first = ((isChecked2 || isPartial) ? 0 : 1);
+            int first = ((isGroupChecked || isPartial) ? 0 : 1);
             for (int i = first; i < collapseRow.Count; i++)
             {
                 OnRowCheck.InvokeAsync(new TableRowCheckEventArgs

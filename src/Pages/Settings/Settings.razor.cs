@@ -67,8 +67,7 @@ namespace Jalveren.Pages.Settings
 
         private async void InitVersion()
         {
-            var version = await Electron.App.GetVersionAsync();
-            CurrentVersion = version;
+            CurrentVersion = await Electron.App.GetVersionAsync();
             // OnInitialized does not await this call, so the version shows up after the first
             // render.
             StateHasChanged();
